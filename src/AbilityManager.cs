@@ -34,6 +34,7 @@ public class AbilityManager : MonoBehaviour
             // start.
             ResetAllAbilities();
         }
+        else LoadAbilities();
     }
 
     private void OnDestroy()

@@ -8,7 +8,7 @@ using UnityEngine;
 [RequireComponent(typeof(AudioSource))]
 [RequireComponent(typeof(GroundPatrolEnemy))]
 [RequireComponent(typeof(EnemyHealth))]
-public class BushEnemyAudioController : MonoBehaviour
+public class BushEnemyAudioController : EnemyAudioController
 {
     [Header("References")]
     [Tooltip("Main audio source for one-shot sounds")]

@@ -7,7 +7,7 @@ using System.Collections;
 /// </summary>
 [RequireComponent(typeof(AudioSource))]
 [RequireComponent(typeof(EnemyHealth))]
-public class FlyingEnemyAudioController : MonoBehaviour
+public class FlyingEnemyAudioController : EnemyAudioController
 {
     [Header("References")]
     [Tooltip("Main audio source for one-shot sounds")]

@@ -1,0 +1,106 @@
+// Stand-in for the Unity engine (not the engine): Component, Behaviour and MonoBehaviour
+// (coroutines, Invoke), with the engine hooks other stand-in components override.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public partial class Component : Object
+    {
+        [NonSerialized] internal GameObject gameObject_;
+        [NonSerialized] internal bool awoken, enabledState, started;
+
+        public GameObject gameObject => gameObject_;
+        public Transform transform => gameObject_?.transform_;
+        public string tag { get => gameObject_.tag; set => gameObject_.tag = value; }
+        internal override string GetName() => gameObject_?.name;
+        internal override void SetName(string value) { if (gameObject_ != null) gameObject_.name = value; }
+        public bool CompareTag(string tag) => gameObject_.CompareTag(tag);
+
+        public T GetComponent<T>() => gameObject_.GetComponent<T>();
+        public Component GetComponent(Type type) => gameObject_.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => gameObject_.TryGetComponent(out component);
+        public T[] GetComponents<T>() => gameObject_.GetComponents<T>();
+        public Component[] GetComponents(Type type) => gameObject_.GetComponents(type);
+        public void GetComponents<T>(List<T> results) { gameObject_.GetComponents(results); }
+        public T GetComponentInChildren<T>() => gameObject_.GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) => gameObject_.GetComponentInChildren<T>(includeInactive);
+        public Component GetComponentInChildren(Type type, bool includeInactive = false) => gameObject_.GetComponentInChildren(type, includeInactive);
+        public T[] GetComponentsInChildren<T>() => gameObject_.GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject_.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { gameObject_.GetComponentsInChildren(includeInactive, result); }
+        public T GetComponentInParent<T>() => gameObject_.GetComponentInParent<T>(false);
+        public T GetComponentInParent<T>(bool includeInactive) => gameObject_.GetComponentInParent<T>(includeInactive);
+        public Component GetComponentInParent(Type type, bool includeInactive = false) => gameObject_.GetComponentInParent(type, includeInactive);
+        public T[] GetComponentsInParent<T>() => gameObject_.GetComponentsInParent<T>(false);
+        public T[] GetComponentsInParent<T>(bool includeInactive) => gameObject_.GetComponentsInParent<T>(includeInactive);
+
+        public void SendMessage(string methodName) { gameObject_.SendMessage(methodName); }
+        public void SendMessage(string methodName, object value) { gameObject_.SendMessage(methodName, value); }
+        public void SendMessage(string methodName, SendMessageOptions options) { gameObject_.SendMessage(methodName, options); }
+        public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObject_.SendMessage(methodName, value, options); }
+        public void BroadcastMessage(string methodName) { gameObject_.BroadcastMessage(methodName); }
+        public void BroadcastMessage(string methodName, object parameter) { gameObject_.BroadcastMessage(methodName, parameter); }
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { gameObject_.BroadcastMessage(methodName, parameter, options); }
+
+        // Engine hooks for stand-in components (not scripts): called every frame for components of
+        // active live objects (after Update / after LateUpdate), and when the component starts or
+        // stops being enabled and active in the hierarchy.
+        internal virtual void EngineUpdate(float deltaTime) { }
+        internal virtual void EngineLateUpdate() { }
+        internal virtual void EngineEnable() { }
+        internal virtual void EngineDisable() { }
+        internal virtual bool WantsEnabled => true;
+    }
+
+    public partial class Behaviour : Component
+    {
+        [NonSerialized] internal bool enabled_ = true;
+        public bool enabled
+        {
+            get => enabled_;
+            set { if (enabled_ == value) return; enabled_ = value; if (gameObject_ != null && !destroyed) Engine.Activate(this); }
+        }
+        public bool isActiveAndEnabled => enabled_ && gameObject_ != null && gameObject_.IsLive;
+        internal override bool WantsEnabled => enabled_;
+    }
+
+    public partial class MonoBehaviour : Behaviour
+    {
+        [NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
+
+        public bool useGUILayout { get; set; } = true;
+        public static void print(object message) { Debug.Log(message); }
+
+        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            var m = Engine.FindMethod(GetType(), methodName, value);
+            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+            object r;
+            try { r = m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }); }
+            catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return null; }
+            return r is IEnumerator e2 ? Engine.StartCoroutine(this, e2, methodName) : null;
+        }
+        public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) Engine.StopCoroutine(routine); }
+        public void StopCoroutine(IEnumerator routine)
+        {
+            if (routine == null) return;
+            foreach (var c in coroutines.ToArray()) if (c.root == routine) Engine.StopCoroutine(c);
+        }
+        public void StopCoroutine(string methodName)
+        {
+            foreach (var c in coroutines.ToArray()) if (c.methodName == methodName) Engine.StopCoroutine(c);
+        }
+        public void StopAllCoroutines() { foreach (var c in coroutines.ToArray()) Engine.StopCoroutine(c); }
+
+        public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
+        public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
+        public void CancelInvoke() { Engine.invokes.RemoveAll(i => i.owner == this); }
+        public void CancelInvoke(string methodName) { Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
+        public bool IsInvoking() => Engine.invokes.Exists(i => i.owner == this);
+        public bool IsInvoking(string methodName) => Engine.invokes.Exists(i => i.owner == this && i.method == methodName);
+    }
+}

@@ -1,0 +1,86 @@
+// Stand-in for the Unity engine (not the engine): Coroutine, the yield instructions and AsyncOperation.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public partial class YieldInstruction { }
+
+    public sealed partial class Coroutine : YieldInstruction
+    {
+        internal MonoBehaviour owner;
+        internal IEnumerator root;
+        internal string methodName;
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal object wait;
+        internal double waitUntil;
+        internal int yieldFrame, yieldFixedStep;
+        internal bool done;
+        internal List<Coroutine> waiters;
+    }
+
+    public sealed partial class WaitForSeconds : YieldInstruction
+    {
+        internal float m_Seconds;
+        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
+    }
+    public sealed partial class WaitForFixedUpdate : YieldInstruction { }
+    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
+
+    public abstract partial class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public virtual void Reset() { }
+    }
+
+    public partial class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        double until = -1;
+        public float waitTime { get; set; }
+        public WaitForSecondsRealtime(float time) { waitTime = time; }
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (until < 0) until = Time.realtime_ + waitTime;
+                bool wait = Time.realtime_ < until;
+                if (!wait) Reset();
+                return wait;
+            }
+        }
+        public override void Reset() { until = -1; }
+    }
+
+    public sealed partial class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting => !predicate();
+    }
+
+    public sealed partial class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting => predicate();
+    }
+
+    public partial class AsyncOperation : YieldInstruction
+    {
+        internal float progress_;
+        internal bool isDone_;
+        public bool isDone => isDone_;
+        public float progress => progress_;
+        public bool allowSceneActivation { get; set; } = true;
+        public int priority { get; set; }
+        public event Action<AsyncOperation> completed;
+        internal void Complete()
+        {
+            progress_ = 1f; isDone_ = true;
+            try { completed?.Invoke(this); } catch (Exception e) { Debug.LogException(e); }
+        }
+    }
+}

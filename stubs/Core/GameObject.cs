@@ -1,0 +1,211 @@
+// Stand-in for the Unity engine (not the engine): GameObject (activation, components, tags, layers,
+// messages, finding, scene membership) and the host-side prefab maker.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public sealed partial class GameObject : Object
+    {
+        [NonSerialized] internal readonly List<Component> components = new List<Component>();
+        [NonSerialized] internal Transform transform_;
+        [NonSerialized] internal bool activeSelf_ = true;
+        [NonSerialized] internal bool prefabRoot;
+        [NonSerialized] internal int sceneHandle;
+        [NonSerialized] string name_;
+        [NonSerialized] internal string tag_ = "Untagged";
+        [NonSerialized] int layer_;
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name) : this(name, null) { }
+        public GameObject(string name, params Type[] components)
+        {
+            name_ = name;
+            Type tt = components?.FirstOrDefault(t => typeof(Transform).IsAssignableFrom(t)) ?? typeof(Transform);
+            Init(tt, false);
+            if (components != null)
+                foreach (var t in components) if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
+        }
+        internal GameObject(string name, Type transformType, bool prefab) { name_ = name; Init(transformType, prefab); }
+
+        void Init(Type transformType, bool prefab)
+        {
+            prefabRoot = prefab;
+            sceneHandle = prefab ? 0 : SceneManager.activeHandle;
+            Engine.objects.Add(this);
+            var tr = (Transform)Activator.CreateInstance(transformType, true);
+            transform_ = tr;
+            Attach(tr);
+        }
+
+        // Host part: an object outside the scene (like a prefab asset): no lifecycle calls for it or
+        // its children, Find* skips it, scene loads keep it; Instantiate of it makes a live copy.
+        public static GameObject CreatePrefab(string name) => new GameObject(name, typeof(Transform), true);
+
+        internal override string GetName() => name_;
+        internal override void SetName(string value) { name_ = value; }
+
+        public Transform transform => transform_;
+        public GameObject gameObject => this;
+        public int layer
+        {
+            get => layer_;
+            set { if (value < 0 || value > 31) Debug.LogError("A game object can only be in one layer. The layer needs to be in the range [0...31]"); else layer_ = value; }
+        }
+        public string tag
+        {
+            get => tag_;
+            set { if (!TagManager.IsTag(value)) throw new UnityException("Tag: " + value + " is not defined."); tag_ = value; }
+        }
+        public bool CompareTag(string tag) => tag_ == tag;
+        public Scene scene => new Scene(sceneHandle);
+        public bool activeSelf => activeSelf_;
+        public bool activeInHierarchy => activeSelf_ && (transform_.parent_ == null || transform_.parent_.gameObject.activeInHierarchy);
+        internal bool InPrefab => transform_.root.gameObject.prefabRoot;
+        internal bool IsLive => !destroyed && activeInHierarchy && !InPrefab;
+        public bool isStatic { get; set; }
+
+        public void SetActive(bool value)
+        {
+            if (activeSelf_ == value || destroyed) return;
+            Engine.ChangeHierarchy(this, () => activeSelf_ = value);
+        }
+
+        internal void SetSceneRecursive(int handle)
+        {
+            sceneHandle = handle;
+            foreach (var c in transform_.children) c.gameObject.SetSceneRecursive(handle);
+        }
+
+        internal void Attach(Component c)
+        {
+            c.gameObject_ = this;
+            components.Add(c);
+            Engine.components.Add(c);
+            Engine.version++;
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        public Component AddComponent(Type componentType)
+        {
+            if (destroyed) return null;
+            if (typeof(Transform).IsAssignableFrom(componentType))
+            {
+                if (transform_.GetType() != componentType) Engine.SwapTransform(this, componentType);
+                return transform_;
+            }
+            foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                    if (req != null && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
+            var c = (Component)Activator.CreateInstance(componentType, true);
+            if (c is MonoBehaviour) Engine.FillSerializedDefaults(c);
+            Attach(c);
+            Engine.Activate(c);
+            return c;
+        }
+
+        public T GetComponent<T>() { foreach (var c in components) if (c is T t) return t; return default; }
+        public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c)) return c; return null; }
+        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
+        public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
+        public Component[] GetComponents(Type type) => components.Where(type.IsInstanceOfType).ToArray();
+        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(components.OfType<T>()); }
+
+        IEnumerable<GameObject> Descendants(bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy) yield break;
+            yield return this;
+            foreach (var child in transform_.children.ToArray())
+                foreach (var g in child.gameObject.Descendants(includeInactive)) yield return g;
+        }
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            foreach (var g in Descendants(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; }
+            return default;
+        }
+        public Component GetComponentInChildren(Type type, bool includeInactive = false)
+        {
+            foreach (var g in Descendants(includeInactive)) { var c = g.GetComponent(type); if (c != null) return c; }
+            return null;
+        }
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => Descendants(includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { result.Clear(); result.AddRange(GetComponentsInChildren<T>(includeInactive)); }
+        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
+
+        IEnumerable<GameObject> Ancestors(bool includeInactive)
+        {
+            for (var t = transform_; t != null; t = t.parent_)
+                if (includeInactive || t.gameObject.activeInHierarchy) yield return t.gameObject;
+        }
+        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
+        public T GetComponentInParent<T>(bool includeInactive)
+        {
+            foreach (var g in Ancestors(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; }
+            return default;
+        }
+        public Component GetComponentInParent(Type type, bool includeInactive = false)
+        {
+            foreach (var g in Ancestors(includeInactive)) { var c = g.GetComponent(type); if (c != null) return c; }
+            return null;
+        }
+        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
+        public T[] GetComponentsInParent<T>(bool includeInactive) => Ancestors(includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
+
+        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            if (!activeInHierarchy) return;
+            if (!Engine.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
+        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+        {
+            bool any = false;
+            foreach (var g in Descendants(false).ToArray()) any |= Engine.Send(g, methodName, parameter);
+            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+        }
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            bool any = false;
+            foreach (var g in Ancestors(false).ToArray()) any |= Engine.Send(g, methodName, value);
+            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
+        }
+
+        // Calls the method on every MonoBehaviour of this object, disabled ones included (used for
+        // the physics messages OnCollision*/OnTrigger*).
+        internal void SendEngineMessage(string method, object arg) { Engine.Send(this, method, arg); }
+
+        public static GameObject Find(string name)
+        {
+            if (name == null) return null;
+            if (name.Contains('/'))
+            {
+                string path = name.TrimStart('/');
+                int slash = path.IndexOf('/');
+                string rootName = slash < 0 ? path : path.Substring(0, slash);
+                foreach (var g in Engine.LiveObjects(false))
+                {
+                    if (g.transform_.parent_ != null || g.name_ != rootName) continue;
+                    var t = slash < 0 ? g.transform_ : g.transform_.Find(path.Substring(slash + 1));
+                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                }
+                return null;
+            }
+            return Engine.LiveObjects(false).FirstOrDefault(g => g.name_ == name);
+        }
+        static void CheckTag(string tag) { if (!TagManager.IsTag(tag)) throw new UnityException("Tag: " + tag + " is not defined."); }
+        public static GameObject FindGameObjectWithTag(string tag) { CheckTag(tag); return Engine.LiveObjects(false).FirstOrDefault(g => g.tag_ == tag); }
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+        public static GameObject[] FindGameObjectsWithTag(string tag) { CheckTag(tag); return Engine.LiveObjects(false).Where(g => g.tag_ == tag).ToArray(); }
+    }
+}

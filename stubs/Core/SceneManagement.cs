@@ -1,0 +1,142 @@
+// Stand-in for the Unity engine (not the engine): UnityEngine.SceneManagement (Scene, SceneManager).
+// Scenes are not assets here: the host registers a builder per scene name; a load destroys every
+// object not kept by DontDestroyOnLoad, runs the builder (scripts get Awake/OnEnable once it is done,
+// as in a loaded scene), then raises sceneLoaded. Inside a frame a load happens at the end of that
+// frame; called by the host between frames, LoadScene/LoadSceneAsync load at once (this is how the
+// host enters its first scene).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single = 0, Additive = 1 }
+
+    public partial struct Scene : IEquatable<Scene>
+    {
+        readonly int m_Handle;
+        internal Scene(int handle) { m_Handle = handle; }
+        SceneManager.SceneData Data => SceneManager.scenes.TryGetValue(m_Handle, out var d) ? d : null;
+        public int handle => m_Handle;
+        public string name => Data?.name;
+        public string path => Data == null ? null : "Assets/Scenes/" + Data.name + ".unity";
+        public int buildIndex => Data?.buildIndex ?? -1;
+        public bool isLoaded => Data != null && Data.loaded;
+        public bool IsValid() => Data != null && Data.loaded;
+        public int rootCount => GetRootGameObjects().Length;
+        public GameObject[] GetRootGameObjects()
+        {
+            int h = m_Handle;
+            return Engine.objects.Where(g => !g.destroyed && !g.InPrefab && g.transform_.parent_ == null && g.sceneHandle == h).ToArray();
+        }
+        public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
+        public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Handle != rhs.m_Handle;
+        public bool Equals(Scene other) => m_Handle == other.m_Handle;
+        public override bool Equals(object other) => other is Scene s && s.m_Handle == m_Handle;
+        public override int GetHashCode() => m_Handle;
+    }
+
+    public static partial class SceneManager
+    {
+        internal sealed class SceneData { public string name; public int buildIndex; public bool loaded = true; }
+        internal static readonly Dictionary<int, SceneData> scenes = new Dictionary<int, SceneData>();
+        static readonly List<KeyValuePair<string, Action>> builders = new List<KeyValuePair<string, Action>>();
+        internal const int dontDestroyHandle = -1;
+        static int nextHandle = 1;
+        internal static int activeHandle;
+        internal static readonly List<KeyValuePair<object, AsyncOperation>> pendingLoads = new List<KeyValuePair<object, AsyncOperation>>();
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
+
+        static SceneManager() { ResetAll(); }
+
+        internal static void ResetAll()
+        {
+            scenes.Clear(); builders.Clear(); pendingLoads.Clear();
+            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
+            scenes[dontDestroyHandle] = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1 };
+            activeHandle = nextHandle++;
+            scenes[activeHandle] = new SceneData { name = "Untitled", buildIndex = -1 };
+        }
+
+        // Host part: the builder that makes a scene's objects; build index = order of registration.
+        public static void RegisterScene(string name, Action build)
+        {
+            int i = builders.FindIndex(b => b.Key == name);
+            if (i >= 0) builders[i] = new KeyValuePair<string, Action>(name, build);
+            else builders.Add(new KeyValuePair<string, Action>(name, build));
+        }
+
+        public static int sceneCount => 1;
+        public static int sceneCountInBuildSettings => builders.Count;
+        public static Scene GetActiveScene() => new Scene(activeHandle);
+        public static Scene GetSceneByName(string name)
+        {
+            foreach (var kv in scenes) if (kv.Value.loaded && kv.Key != dontDestroyHandle && kv.Value.name == name) return new Scene(kv.Key);
+            return default;
+        }
+
+        public static void LoadScene(string sceneName) { Request(sceneName, null); }
+        public static void LoadScene(int sceneBuildIndex) { Request(sceneBuildIndex, null); }
+        public static void LoadScene(string sceneName, LoadSceneMode mode) { Request(sceneName, null); }
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Request(sceneBuildIndex, null); }
+        public static AsyncOperation LoadSceneAsync(string sceneName) { var op = new AsyncOperation(); Request(sceneName, op); return op; }
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { var op = new AsyncOperation(); Request(sceneBuildIndex, op); return op; }
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName);
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(sceneBuildIndex);
+
+        static void Request(object scene, AsyncOperation op)
+        {
+            if (Engine.inFrame) { pendingLoads.Add(new KeyValuePair<object, AsyncOperation>(scene, op)); return; }
+            Load(scene);
+            op?.Complete();
+        }
+
+        // Called by the engine at the end of a frame.
+        internal static void RunPendingLoads()
+        {
+            while (pendingLoads.Count > 0)
+            {
+                var next = pendingLoads[0];
+                if (next.Value != null && !next.Value.allowSceneActivation) { next.Value.progress_ = 0.9f; return; }
+                pendingLoads.RemoveAt(0);
+                Load(next.Key);
+                next.Value?.Complete();
+            }
+        }
+
+        static void Load(object scene)
+        {
+            string name; Action build = null; int index = -1;
+            if (scene is int i)
+            {
+                if (i >= 0 && i < builders.Count) { name = builders[i].Key; build = builders[i].Value; index = i; }
+                else { Debug.LogError("Cannot load scene: Invalid scene index " + i); name = "Scene" + i; }
+            }
+            else
+            {
+                name = (string)scene;
+                index = builders.FindIndex(b => b.Key == name);
+                if (index >= 0) build = builders[index].Value;
+                else Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
+            }
+            Engine.RunRuntimeInitializers(true);
+            var old = new Scene(activeHandle);
+            foreach (var g in Engine.objects.ToArray())
+                if (!g.destroyed && !g.InPrefab && g.transform_.parent_ == null && g.sceneHandle != dontDestroyHandle) Engine.DestroyNow(g);
+            if (scenes.TryGetValue(activeHandle, out var od)) od.loaded = false;
+            try { sceneUnloaded?.Invoke(old); } catch (Exception e) { Debug.LogException(e); }
+            activeHandle = nextHandle++;
+            scenes[activeHandle] = new SceneData { name = name, buildIndex = index };
+            Time.levelLoadTime_ = Time.time_;
+            var scn = new Scene(activeHandle);
+            Engine.Batch(() => { if (build != null) build(); });
+            try { activeSceneChanged?.Invoke(old, scn); } catch (Exception e) { Debug.LogException(e); }
+            try { sceneLoaded?.Invoke(scn, LoadSceneMode.Single); } catch (Exception e) { Debug.LogException(e); }
+            Engine.RunRuntimeInitializers(false);
+        }
+    }
+}

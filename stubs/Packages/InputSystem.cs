@@ -1,0 +1,111 @@
+// Stand-in for the Unity engine (not the engine): Input System keyboard, controls, actions and callback contexts.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.InputSystem
+{
+    public enum Key
+    {
+        None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash,
+        LeftBracket, RightBracket, Minus, Equals,
+        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
+        LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, LeftMeta, RightMeta, ContextMenu,
+        Escape, LeftArrow, RightArrow, UpArrow, DownArrow, Backspace
+    }
+
+    public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
+
+    public partial class ButtonControl
+    {
+        internal bool held;
+        internal int downFrame = -1, upFrame = -1;
+        public bool isPressed => Keyboard.Sync() && held;
+        public bool wasPressedThisFrame => Keyboard.Sync() && downFrame == Time.frameCount;
+        public bool wasReleasedThisFrame => Keyboard.Sync() && upFrame == Time.frameCount;
+        public float ReadValue() => isPressed ? 1f : 0f;
+    }
+
+    public partial class KeyControl : ButtonControl
+    {
+        public Key keyCode { get; }
+        internal KeyControl(Key key) { keyCode = key; }
+    }
+
+    public partial class Keyboard
+    {
+        public static Keyboard current { get; } = new Keyboard();
+        internal readonly Dictionary<Key, KeyControl> keys = new Dictionary<Key, KeyControl>();
+
+        public KeyControl this[Key key] => keys.TryGetValue(key, out var k) ? k : keys[key] = new KeyControl(key);
+
+        public KeyControl aKey => this[Key.A];
+        public KeyControl dKey => this[Key.D];
+        public KeyControl wKey => this[Key.W];
+        public KeyControl sKey => this[Key.S];
+        public KeyControl qKey => this[Key.Q];
+        public KeyControl jKey => this[Key.J];
+        public KeyControl kKey => this[Key.K];
+        public KeyControl spaceKey => this[Key.Space];
+        public KeyControl enterKey => this[Key.Enter];
+        public KeyControl escapeKey => this[Key.Escape];
+        public KeyControl leftShiftKey => this[Key.LeftShift];
+        public KeyControl leftArrowKey => this[Key.LeftArrow];
+        public KeyControl rightArrowKey => this[Key.RightArrow];
+        public KeyControl upArrowKey => this[Key.UpArrow];
+        public KeyControl downArrowKey => this[Key.DownArrow];
+
+        // Host part: press (true) or release (false) a key; the change belongs to the next frame
+        // stepped (Engine.Step advances Time.frameCount before running it).
+        public void SetKey(Key key, bool pressed)
+        {
+            Sync();
+            var k = this[key];
+            if (k.held == pressed) return;
+            k.held = pressed;
+            if (pressed) k.downFrame = Time.frameCount + 1; else k.upFrame = Time.frameCount + 1;
+        }
+
+        // Frame count going back means Engine.Reset ran: keys from before are released.
+        static int lastFrame;
+        internal static bool Sync()
+        {
+            if (Time.frameCount < lastFrame) current.ReleaseAll();
+            lastFrame = Time.frameCount;
+            return true;
+        }
+
+        // Host part: release every key and forget past presses (between tests / scenes).
+        public void ReleaseAll() { foreach (var k in keys.Values) { k.held = false; k.downFrame = k.upFrame = -1; } }
+    }
+
+    public partial class InputAction
+    {
+        public string name { get; }
+        public InputAction(string name = null) { this.name = name; }
+
+        public partial struct CallbackContext
+        {
+            object value;
+            public InputAction action { get; private set; }
+            public InputActionPhase phase { get; private set; }
+            public bool started => phase == InputActionPhase.Started;
+            public bool performed => phase == InputActionPhase.Performed;
+            public bool canceled => phase == InputActionPhase.Canceled;
+
+            public T ReadValue<T>() where T : struct
+            {
+                if (value is T t) return t;
+                if (typeof(T) == typeof(float) && value is bool b) return (T)(object)(b ? 1f : 0f);
+                if (typeof(T) == typeof(bool) && value is float f) return (T)(object)(f >= 0.5f);
+                return default;
+            }
+
+            public bool ReadValueAsButton() => value is bool b ? b : value is float f && f >= 0.5f;
+
+            // Host part: a context as the Input System would hand it to an action callback.
+            public static CallbackContext ForHost(InputActionPhase phase, object value = null, InputAction action = null)
+                => new CallbackContext { phase = phase, value = value, action = action };
+        }
+    }
+}

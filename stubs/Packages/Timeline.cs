@@ -1,0 +1,65 @@
+// Stand-in for the Unity engine (not the engine): PlayableDirector, playable/timeline/signal assets (no tracks are played).
+using System;
+
+namespace UnityEngine.Playables
+{
+    public enum PlayState { Paused, Playing }
+    public enum DirectorWrapMode { Hold, Loop, None }
+    public enum DirectorUpdateMode { DSPClock, GameTime, UnscaledGameTime, Manual }
+
+    public abstract partial class PlayableAsset : ScriptableObject
+    {
+        public virtual double duration => 0;
+    }
+
+    public partial class PlayableDirector : Behaviour
+    {
+        public PlayableAsset playableAsset;
+        public double time;
+        public DirectorWrapMode extrapolationMode = DirectorWrapMode.None;
+        public DirectorUpdateMode timeUpdateMode = DirectorUpdateMode.GameTime;
+        public PlayState state { get; private set; } = PlayState.Paused;
+        public double duration => playableAsset != null ? playableAsset.duration : 0;
+        public event Action<PlayableDirector> played, paused, stopped;
+        bool graphBuilt;
+
+        public void Play() { graphBuilt = true; state = PlayState.Playing; played?.Invoke(this); }
+        public void Play(PlayableAsset asset) { playableAsset = asset; Play(); }
+        public void Pause() { if (state != PlayState.Playing) return; state = PlayState.Paused; paused?.Invoke(this); }
+        public void Resume() { if (graphBuilt && state != PlayState.Playing) { state = PlayState.Playing; played?.Invoke(this); } }
+        public void Evaluate() { }
+
+        public void Stop()
+        {
+            bool was = graphBuilt;
+            graphBuilt = false;
+            state = PlayState.Paused;
+            time = 0;
+            if (was) stopped?.Invoke(this);
+        }
+
+        // Playing advances time; at the asset's duration None stops (raising stopped), Loop wraps, Hold stays.
+        internal override void EngineUpdate(float deltaTime)
+        {
+            if (!enabled || state != PlayState.Playing || timeUpdateMode == DirectorUpdateMode.Manual) return;
+            time += timeUpdateMode == DirectorUpdateMode.GameTime ? Time.deltaTime : Time.unscaledDeltaTime;
+            double d = duration;
+            if (time < d) return;
+            if (extrapolationMode == DirectorWrapMode.Loop && d > 0) time %= d;
+            else if (extrapolationMode == DirectorWrapMode.Hold) time = d;
+            else Stop();
+        }
+    }
+}
+
+namespace UnityEngine.Timeline
+{
+    public partial class TimelineAsset : UnityEngine.Playables.PlayableAsset
+    {
+        // The stand-in has no tracks, so the timeline lasts its fixedDuration (set by the host).
+        public double fixedDuration;
+        public override double duration => fixedDuration;
+    }
+
+    public partial class SignalAsset : ScriptableObject { }
+}
