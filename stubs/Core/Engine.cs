@@ -534,7 +534,7 @@ namespace UnityEngine
             if (t.IsArray) return t.GetArrayRank() == 1 && SerializableType(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return SerializableType(t.GetGenericArguments()[0]);
             if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract || IsSystemType(t)) return false;
-            return IsEngineType(t) || t.IsSerializable;
+            return IsEngineType(t) || (t.Attributes & TypeAttributes.Serializable) != 0;
         }
 
         // Which fields a clone gets: for scripts the ones Unity serializes, for stand-in engine types
@@ -546,7 +546,7 @@ namespace UnityEngine
                  && k != typeof(Transform) && k != typeof(Object) && k != typeof(object) && k != typeof(ValueType); k = k.BaseType)
                 foreach (var f in k.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsLiteral) continue;
+                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsLiteral) continue;
                     if (script && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !SerializableType(f.FieldType))) continue;
                     yield return f;
                 }
@@ -602,7 +602,7 @@ namespace UnityEngine
                 CopyFields(v, boxed, map, depth + 1);
                 return boxed;
             }
-            if (IsSystemType(t) || !(IsEngineType(t) || t.IsSerializable)) return Skip;
+            if (IsSystemType(t) || !(IsEngineType(t) || (t.Attributes & TypeAttributes.Serializable) != 0)) return Skip;
             var n = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
             CopyFields(v, n, map, depth + 1);

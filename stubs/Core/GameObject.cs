@@ -201,10 +201,16 @@ namespace UnityEngine
                 }
                 return null;
             }
-            return Engine.LiveObjects(false).FirstOrDefault(g => g.name_ == name);
+            foreach (var g in Engine.objects) if (g.name_ == name && !g.destroyed && g.activeInHierarchy && !g.InPrefab) return g;
+            return null;
         }
         static void CheckTag(string tag) { if (!TagManager.IsTag(tag)) throw new UnityException("Tag: " + tag + " is not defined."); }
-        public static GameObject FindGameObjectWithTag(string tag) { CheckTag(tag); return Engine.LiveObjects(false).FirstOrDefault(g => g.tag_ == tag); }
+        public static GameObject FindGameObjectWithTag(string tag)
+        {
+            CheckTag(tag);
+            foreach (var g in Engine.objects) if (g.tag_ == tag && !g.destroyed && g.activeInHierarchy && !g.InPrefab) return g;
+            return null;
+        }
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) { CheckTag(tag); return Engine.LiveObjects(false).Where(g => g.tag_ == tag).ToArray(); }
     }

@@ -29,6 +29,11 @@ namespace UnityEngine
             public bool circle;
             public Vector2 c, h;
             public float r;
+            public int index;
+            public float HalfX => circle ? r : h.x;
+            public float HalfY => circle ? r : h.y;
+            public Area Box(float margin) => new Area(c.x - HalfX - margin, c.y - HalfY - margin, c.x + HalfX + margin, c.y + HalfY + margin);
+            public bool Near(Shape o, float gap) => Mathf.Abs(c.x - o.c.x) <= HalfX + o.HalfX + gap && Mathf.Abs(c.y - o.c.y) <= HalfY + o.HalfY + gap;
 
             public bool Contains(Vector2 p) => circle ? (p - c).sqrMagnitude <= r * r + Eps
                 : Mathf.Abs(p.x - c.x) <= h.x + Eps && Mathf.Abs(p.y - c.y) <= h.y + Eps;
@@ -40,6 +45,18 @@ namespace UnityEngine
                 float m = d.magnitude;
                 return m <= r ? p : c + d * (r / m);
             }
+        }
+
+        // A world rectangle that limits which parts of a collider a query or step needs.
+        internal readonly struct Area
+        {
+            public readonly float minX, minY, maxX, maxY;
+            public Area(float minX, float minY, float maxX, float maxY) { this.minX = minX; this.minY = minY; this.maxX = maxX; this.maxY = maxY; }
+            public static readonly Area All = new Area(float.NegativeInfinity, float.NegativeInfinity, float.PositiveInfinity, float.PositiveInfinity);
+            public bool IsAll => float.IsInfinity(minX) && float.IsInfinity(maxX) && float.IsInfinity(minY) && float.IsInfinity(maxY);
+            public static Area Around(Vector2 a, Vector2 b, float margin) => new Area(Mathf.Min(a.x, b.x) - margin, Mathf.Min(a.y, b.y) - margin, Mathf.Max(a.x, b.x) + margin, Mathf.Max(a.y, b.y) + margin);
+            public Area Union(Area o) => new Area(Mathf.Min(minX, o.minX), Mathf.Min(minY, o.minY), Mathf.Max(maxX, o.maxX), Mathf.Max(maxY, o.maxY));
+            public bool Touches(Shape s) => s.c.x + s.HalfX >= minX && s.c.x - s.HalfX <= maxX && s.c.y + s.HalfY >= minY && s.c.y - s.HalfY <= maxY;
         }
 
         sealed class Pair
@@ -94,9 +111,6 @@ namespace UnityEngine
             return hits.Count > 0 ? hits[0] : default;
         }
 
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-            => Cast(origin, direction, distance, layerMask).ToArray();
-
         public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers)
             => Raycast(start, end - start, (end - start).magnitude, layerMask);
 
@@ -107,11 +121,12 @@ namespace UnityEngine
             float len = direction.magnitude;
             if (len < 1e-9f) return hits;
             Vector2 d = direction / len;
+            Area area = Area.Around(origin, origin + d * Mathf.Min(Mathf.Max(distance, 0f), 1e5f), Eps);
             foreach (var c in Candidates(mask, queriesHitTriggers))
             {
                 bool got = false;
                 RaycastHit2D best = default;
-                foreach (var s in c.Shapes())
+                foreach (var s in c.Shapes(area))
                 {
                     if (!RayShape(s, origin, d, distance, out float t, out Vector2 n) || (got && t >= best.distance)) continue;
                     got = true;
@@ -158,43 +173,45 @@ namespace UnityEngine
 
         public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
         {
-            var l = Overlap(BoxTest(point, size, angle), layerMask, queriesHitTriggers, 1);
+            var l = Overlap(BoxArea(point, size), BoxTest(point, size, angle), layerMask, queriesHitTriggers, 1);
             return l.Count > 0 ? l[0] : null;
         }
 
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
-            => Overlap(BoxTest(point, size, angle), layerMask, queriesHitTriggers, int.MaxValue).ToArray();
+            => Overlap(BoxArea(point, size), BoxTest(point, size, angle), layerMask, queriesHitTriggers, int.MaxValue).ToArray();
 
         public static int OverlapBox(Vector2 point, Vector2 size, float angle, ContactFilter2D contactFilter, Collider2D[] results)
         {
-            var l = Overlap(BoxTest(point, size, angle), AllLayers, true, results.Length, contactFilter.Accepts);
+            var l = Overlap(BoxArea(point, size), BoxTest(point, size, angle), AllLayers, true, results.Length, contactFilter.Accepts);
             l.CopyTo(results);
             return l.Count;
         }
 
         public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
         {
-            var l = Overlap(CircleTest(point, radius), layerMask, queriesHitTriggers, 1);
+            var l = Overlap(Area.Around(point, point, radius + Eps), CircleTest(point, radius), layerMask, queriesHitTriggers, 1);
             return l.Count > 0 ? l[0] : null;
         }
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
-            => Overlap(CircleTest(point, radius), layerMask, queriesHitTriggers, int.MaxValue).ToArray();
+            => Overlap(Area.Around(point, point, radius + Eps), CircleTest(point, radius), layerMask, queriesHitTriggers, int.MaxValue).ToArray();
 
         public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
         {
-            var l = Overlap(s => s.Contains(point), layerMask, queriesHitTriggers, 1);
+            var l = Overlap(Area.Around(point, point, Eps), s => s.Contains(point), layerMask, queriesHitTriggers, 1);
             return l.Count > 0 ? l[0] : null;
         }
 
-        static List<Collider2D> Overlap(Func<Shape, bool> test, int mask, bool triggers, int max, Func<Collider2D, bool> accept = null)
+        static Area BoxArea(Vector2 p, Vector2 size) => Area.Around(p, p, 0.5f * (Mathf.Abs(size.x) + Mathf.Abs(size.y)) + Eps);
+
+        static List<Collider2D> Overlap(Area area, Func<Shape, bool> test, int mask, bool triggers, int max, Func<Collider2D, bool> accept = null)
         {
             var found = new List<Collider2D>();
             foreach (var c in Candidates(mask, triggers))
             {
                 if (found.Count >= max) break;
                 if (accept != null && !accept(c)) continue;
-                foreach (var s in c.Shapes())
+                foreach (var s in c.Shapes(area))
                     if (test(s)) { found.Add(c); break; }
             }
             return found;
@@ -267,40 +284,55 @@ namespace UnityEngine
             }
 
             var shapes = new List<Shape>();
-            foreach (var c in Engine.Live<Collider2D>()) if (Usable(c)) c.AddShapes(shapes, c.attachedRigidbody);
+            foreach (var c in Engine.Live<Collider2D>()) if (Usable(c)) c.AddShapes(shapes, c.attachedRigidbody, Area.All);
+            for (int i = 0; i < shapes.Count; i++) shapes[i].index = i;
             foreach (var rb in bodies) (rb.m_Shapes ??= new List<Shape>()).Clear();
             foreach (var s in shapes) if (Mover(s.body)) (s.body.m_Shapes ??= new List<Shape>()).Add(s);
 
             // Moves: kinematic bodies go where they are sent; dynamic ones in short sub-steps, pushed out of solids.
+            var near = new List<Shape>();
             foreach (var rb in bodies)
             {
                 if (rb.bodyType == RigidbodyType2D.Kinematic) { Shift(rb, rb.m_Step); continue; }
                 float lim = 0.25f;
-                foreach (var s in rb.m_Shapes) if (!s.col.isTrigger) lim = Mathf.Min(lim, s.circle ? s.r : Mathf.Min(s.h.x, s.h.y));
+                bool solid = false;
+                foreach (var s in rb.m_Shapes) if (!s.col.isTrigger) { solid = true; lim = Mathf.Min(lim, Mathf.Min(s.HalfX, s.HalfY)); }
+                if (!solid) { Shift(rb, rb.m_Step); continue; }
                 lim = Mathf.Max(lim, 0.05f);
+                // The solids this body may meet on its way: those by its path, and every moving body.
+                Area path = Area.All;
+                bool first = true;
+                foreach (var s in rb.m_Shapes)
+                {
+                    Area a = s.Box(0.5f).Union(new Area(s.c.x + rb.m_Step.x - s.HalfX - 0.5f, s.c.y + rb.m_Step.y - s.HalfY - 0.5f, s.c.x + rb.m_Step.x + s.HalfX + 0.5f, s.c.y + rb.m_Step.y + s.HalfY + 0.5f));
+                    path = first ? a : path.Union(a);
+                    first = false;
+                }
+                near.Clear();
+                foreach (var s in shapes) if (!s.col.isTrigger && !ReferenceEquals(s.body, rb) && (Mover(s.body) || path.Touches(s))) near.Add(s);
                 int n = Mathf.Clamp(Mathf.CeilToInt(rb.m_Step.magnitude / lim), 1, 64);
                 Vector2 part = rb.m_Step / n;
                 for (int i = 0; i < n; i++)
                 {
                     Shift(rb, part);
-                    Resolve(rb, shapes, ref part);
+                    Resolve(rb, near, ref part);
                 }
             }
 
             // Contacts: every pair of colliders within Skin where one side has a moving body.
             var pairs = new List<Pair>();
             var index = new Dictionary<PairKey, Pair>();
-            for (int i = 0; i < shapes.Count; i++)
+            foreach (Shape sa in shapes)
             {
-                Shape sa = shapes[i];
                 if (!Mover(sa.body)) continue;
-                for (int j = 0; j < shapes.Count; j++)
+                near.Clear();
+                foreach (var s in shapes) if (sa.Near(s, 0.5f)) near.Add(s);
+                foreach (Shape sb in near)
                 {
-                    Shape sb = shapes[j];
-                    if (ReferenceEquals(sa.body, sb.body) || (j < i && Mover(sb.body)) || Ignored(sa, sb)) continue;
+                    if (!sa.Near(sb, Skin) || ReferenceEquals(sa.body, sb.body) || (sb.index < sa.index && Mover(sb.body)) || Ignored(sa, sb)) continue;
                     bool trigger = sa.col.isTrigger || sb.col.isTrigger;
                     if (!trigger && !Dynamic(sa.body) && !Dynamic(sb.body)) continue;
-                    float sep = Contact(sa, sb, shapes, out Vector2 normal, out Vector2 point);
+                    float sep = Contact(sa, sb, near, out Vector2 normal, out Vector2 point);
                     if (sep > Skin) continue;
                     var key = new PairKey(sa.col, sb.col);
                     if (!index.TryGetValue(key, out Pair pair))
@@ -371,7 +403,7 @@ namespace UnityEngine
         }
 
         // Pushes a dynamic body out of every solid shape it overlaps (another dynamic body takes its mass share).
-        static void Resolve(Rigidbody2D a, List<Shape> all, ref Vector2 part)
+        static void Resolve(Rigidbody2D a, List<Shape> near, ref Vector2 part)
         {
             for (int iter = 0; iter < 4; iter++)
             {
@@ -379,10 +411,10 @@ namespace UnityEngine
                 foreach (var sa in a.m_Shapes)
                 {
                     if (sa.col.isTrigger) continue;
-                    foreach (var sb in all)
+                    foreach (var sb in near)
                     {
-                        if (sb.col.isTrigger || ReferenceEquals(sb.body, a) || Ignored(sa, sb)) continue;
-                        float sep = Contact(sa, sb, all, out Vector2 n, out _);
+                        if (!sa.Near(sb, 0f) || Ignored(sa, sb)) continue;
+                        float sep = Contact(sa, sb, near, out Vector2 n, out _);
                         if (sep >= -Eps) continue;
                         Vector2 push = Constrain(a, n * -sep);
                         if (push.sqrMagnitude < Eps * Eps) continue;
@@ -446,14 +478,14 @@ namespace UnityEngine
                 p = new Vector2(b.c.x + sx * b.h.x, b.c.y + sy * b.h.y);
                 return m;
             }
-            bool useX;
-            if (ox < 0f) { useX = true; if (Covered(b, all, true, sx, midY)) return -ox + Skin; }
-            else if (oy < 0f) { useX = false; if (Covered(b, all, false, sy, midX)) return -oy + Skin; }
+            bool useX, seams = !a.col.isTrigger && !b.col.isTrigger;
+            if (ox < 0f) { useX = true; if (seams && Covered(b, all, true, sx, midY)) return -ox + Skin; }
+            else if (oy < 0f) { useX = false; if (seams && Covered(b, all, false, sy, midX)) return -oy + Skin; }
             else
             {
                 // Least overlap, unless that face of b is a seam.
                 useX = ox < oy;
-                if (Covered(b, all, useX, useX ? sx : sy, useX ? midY : midX) && !Covered(b, all, !useX, useX ? sy : sx, useX ? midX : midY)) useX = !useX;
+                if (seams && Covered(b, all, useX, useX ? sx : sy, useX ? midY : midX) && !Covered(b, all, !useX, useX ? sy : sx, useX ? midX : midY)) useX = !useX;
             }
             if (useX) { n = new Vector2(sx, 0f); p = new Vector2(b.c.x + sx * b.h.x, midY); return -ox; }
             n = new Vector2(0f, sy);

@@ -49,7 +49,6 @@ namespace UnityEngine
     {
         public bool useTriggers, useLayerMask;
         public LayerMask layerMask;
-        public ContactFilter2D NoFilter() { useTriggers = true; useLayerMask = false; layerMask = Physics2D.AllLayers; return this; }
         public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
         internal bool Accepts(Collider2D c) => (useTriggers || !c.isTrigger) && (!useLayerMask || (layerMask.value & (1 << c.gameObject.layer)) != 0);
     }
