@@ -88,11 +88,14 @@ public static class Level
         combat.upSlashVFX = VfxPrefab("UpSlashVFX");
         combat.downSlashVFX = VfxPrefab("DownSlashVFX");
         player.AddComponent<PlayerHealth>();
-        player.AddComponent<HitReaction>();
+        var hit = player.AddComponent<HitReaction>();
+        hit.hitSprite = BlankSprite();
+        hit.whiteFlashMaterial = new Material(Shader.Find("Custom/WhiteFlash"));
+        hit.hitVFXList.Add(new HitVFXConfig { prefab = BurstPrefab("HitVFX") });
         player.AddComponent<PlayerHealing>();
         player.AddComponent<HealingVFX>().healVFXPrefab = VfxPrefab("HealVFX");
-        player.AddComponent<JumpTrail>();
-        player.AddComponent<PlayerTrail>();
+        player.AddComponent<JumpTrail>().trailParticles = TrailParticles(player, "JumpTrailParticles");
+        player.AddComponent<PlayerTrail>().trailParticles = TrailParticles(player, "PlayerTrailParticles");
         player.AddComponent<WallJumpVFX>().wallJumpParticlePrefab = VfxPrefab("WallJumpVFX");
         foreach (var c in player.GetComponentsInChildren<MonoBehaviour>()) Placeholders(c);
         return player;
@@ -184,6 +187,27 @@ public static class Level
         prefab.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
         prefab.AddComponent<ParticleSystem>();
         return prefab;
+    }
+
+    // Missing art: a VfxPrefab whose particles play one short burst (a hit spark).
+    public static GameObject BurstPrefab(string name)
+    {
+        var prefab = VfxPrefab(name);
+        var main = prefab.GetComponent<ParticleSystem>().main;
+        main.loop = false;
+        main.duration = 0.3f;
+        main.startLifetime = 0.3f;
+        return prefab;
+    }
+
+    // A child particle system that plays only when a script starts it (the trails).
+    static ParticleSystem TrailParticles(GameObject player, string name)
+    {
+        var particles = Child(player, name, Vector3.zero).AddComponent<ParticleSystem>();
+        var main = particles.main;
+        main.playOnAwake = false;
+        main.startLifetime = 0.3f;
+        return particles;
     }
 
     // Missing art: a blank 1x1 sprite.

@@ -19,23 +19,42 @@ public static class Program
 
     public static void Run(TextReader input, TextWriter output)
     {
-        Level.Load();
-        output.WriteLine("Level " + Level.SceneName + " loaded. " + Status());
-        string line;
-        while ((line = input.ReadLine()) != null)
+        // The scripts' log lines go to `output`, each under the input line that caused it
+        bool echo = Debug.Echo;
+        Debug.Echo = false;
+        try
         {
-            string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length == 0 || words[0].StartsWith("#")) continue;
-            if (!float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+            Level.Load();
+            int logged = PrintLog(output, 0);
+            output.WriteLine("Level " + Level.SceneName + " loaded. " + Status());
+            string line;
+            while ((line = input.ReadLine()) != null)
             {
-                output.WriteLine("? " + line + "  (keys then seconds, e.g. \"D 0.5\" or \"wait 1\")");
-                continue;
+                string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0 || words[0].StartsWith("#")) continue;
+                if (!float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+                {
+                    output.WriteLine("? " + line + "  (keys then seconds, e.g. \"D 0.5\" or \"wait 1\")");
+                    continue;
+                }
+                var keys = new List<Key>();
+                for (int i = 0; i < words.Length - 1; i++)
+                    if (words[i] != "wait" && Enum.TryParse(words[i], true, out Key key)) keys.Add(key);
+                Hold(keys, seconds);
+                output.WriteLine("> " + line.Trim() + "  " + Status());
+                logged = PrintLog(output, logged);
             }
-            var keys = new List<Key>();
-            for (int i = 0; i < words.Length - 1; i++)
-                if (words[i] != "wait" && Enum.TryParse(words[i], true, out Key key)) keys.Add(key);
-            Hold(keys, seconds);
-            output.WriteLine("> " + line.Trim() + "  " + Status());
+        }
+        finally { Debug.Echo = echo; }
+    }
+
+    // Prints the log lines from index `from` on; returns the new count.
+    static int PrintLog(TextWriter output, int from)
+    {
+        lock (Debug.Logged)
+        {
+            for (int i = from; i < Debug.Logged.Count; i++) output.WriteLine("    " + Debug.Logged[i]);
+            return Debug.Logged.Count;
         }
     }
 

@@ -44,6 +44,24 @@ public class BossAnimationEvents : MonoBehaviour
         }
     }
 
+    // Called by animation event - shockwave swing sound and VFX
+    public void AnimEvent_ShockwaveSwing()
+    {
+        if (bossEnemy != null)
+        {
+            bossEnemy.AnimEvent_ShockwaveSwing();
+        }
+    }
+
+    // Called by animation event - attack windup sound
+    public void AnimEvent_AttackCharge()
+    {
+        if (bossEnemy != null)
+        {
+            bossEnemy.AnimEvent_AttackCharge();
+        }
+    }
+
     // Called by animation event - enables movement again
     public void AnimEvent_AttackEnd()
     {

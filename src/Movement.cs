@@ -350,12 +350,14 @@ public class Movement : MonoBehaviour
                 velocity.x = moveInput.x * moveSpeed;
             }
 
-            // Wall slide speed, then the fall speed cap
+            // Wall slide speed, then the fall speed cap; the physics step after FixedUpdate still
+            // adds one step of gravity, so the caps leave room for it
+            float gravityStep = Physics2D.gravity.y * rb.gravityScale * Time.fixedDeltaTime;
             if (isWallSliding)
             {
-                velocity.y = Mathf.Max(velocity.y, -wallSlideSpeed);
+                velocity.y = Mathf.Max(velocity.y, -wallSlideSpeed - gravityStep);
             }
-            velocity.y = Mathf.Max(velocity.y, -maxFallSpeed);
+            velocity.y = Mathf.Max(velocity.y, -maxFallSpeed - gravityStep);
 
             rb.linearVelocity = velocity;
         }

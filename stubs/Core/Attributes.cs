@@ -30,8 +30,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, Inherited = true)]
     public partial class DefaultExecutionOrder : Attribute { public int order { get; } public DefaultExecutionOrder(int order) { this.order = order; } }
     [AttributeUsage(AttributeTargets.Class, Inherited = true)] public sealed partial class ExecuteAlways : Attribute { }
-    [AttributeUsage(AttributeTargets.Class, Inherited = true)] public sealed partial class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class, Inherited = true)] public sealed partial class DisallowMultipleComponent : Attribute { }
 
     public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1, AfterAssembliesLoaded = 2, BeforeSplashScreen = 3, SubsystemRegistration = 4 }
     [AttributeUsage(AttributeTargets.Method)]
@@ -43,7 +41,6 @@ namespace UnityEngine
     }
 
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-    public enum Space { World = 0, Self = 1 }
     public enum FindObjectsSortMode { None = 0, InstanceID = 1 }
     public enum FindObjectsInactive { Exclude = 0, Include = 1 }
 

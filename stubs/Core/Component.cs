@@ -22,27 +22,16 @@ namespace UnityEngine
         public Component GetComponent(Type type) => gameObject_.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => gameObject_.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject_.GetComponents<T>();
-        public Component[] GetComponents(Type type) => gameObject_.GetComponents(type);
-        public void GetComponents<T>(List<T> results) { gameObject_.GetComponents(results); }
         public T GetComponentInChildren<T>() => gameObject_.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject_.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => gameObject_.GetComponentInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>() => gameObject_.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject_.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { gameObject_.GetComponentsInChildren(includeInactive, result); }
         public T GetComponentInParent<T>() => gameObject_.GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => gameObject_.GetComponentInParent<T>(includeInactive);
-        public Component GetComponentInParent(Type type, bool includeInactive = false) => gameObject_.GetComponentInParent(type, includeInactive);
-        public T[] GetComponentsInParent<T>() => gameObject_.GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive) => gameObject_.GetComponentsInParent<T>(includeInactive);
 
-        public void SendMessage(string methodName) { gameObject_.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { gameObject_.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, SendMessageOptions options) { gameObject_.SendMessage(methodName, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObject_.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { gameObject_.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object parameter) { gameObject_.BroadcastMessage(methodName, parameter); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { gameObject_.BroadcastMessage(methodName, parameter, options); }
+        public void SendMessage(string methodName, SendMessageOptions options) { gameObject_.SendMessage(methodName, null, options); }
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject_.SendMessage(methodName, value, options); }
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject_.BroadcastMessage(methodName, parameter, options); }
 
         // Engine hooks for stand-in components (not scripts): called every frame for components of
         // active live objects (after Update / after LateUpdate), and when the component starts or
@@ -69,9 +58,6 @@ namespace UnityEngine
     public partial class MonoBehaviour : Behaviour
     {
         [NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-
-        public bool useGUILayout { get; set; } = true;
-        public static void print(object message) { Debug.Log(message); }
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);

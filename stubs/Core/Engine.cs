@@ -37,7 +37,7 @@ namespace UnityEngine
                 double sdt = Math.Min(deltaTime, Time.maximumDeltaTime) * (double)Time.timeScale_;
                 Time.deltaTime_ = sdt; Time.time_ += sdt;
 
-                RunStarts();
+                RunStarts();   // Start also comes before a script's first FixedUpdate, as in Unity
                 while (Time.fixedTime_ + Time.fixedDeltaTime <= Time.time_ + 1e-7)
                 {
                     Time.fixedTime_ += Time.fixedDeltaTime;
@@ -82,11 +82,13 @@ namespace UnityEngine
         public static void Reset()
         {
             inFrame = false; inFixedStep = false;
+            Physics2D.ResetState(); // no Exit messages to objects that are going too
             foreach (var g in objects.ToArray()) if (!g.destroyed && g.transform_.parent_ == null) DestroyNow(g);
             objects.Clear(); components.Clear(); coroutines.Clear(); invokes.Clear();
             pendingDestroy.Clear(); batch.Clear(); batchDepth = 0; fixedStepCount = 0; version++;
             SceneManager.ResetAll();
-            Physics2D.ResetState();
+            Physics2D.ResetState(); // and nothing their OnDisable/OnDestroy set stays
+            InputSystem.Keyboard.current.ReleaseAll();
             Time.Reset();
             initBefore = initAfter = false;
             lock (Debug.Logged) Debug.Logged.Clear();
@@ -501,9 +503,6 @@ namespace UnityEngine
             return r;
         }
 
-        internal static int RootIndex(Transform t) =>
-            objects.Where(g => !g.destroyed && g.transform_.parent_ == null && g.sceneHandle == t.gameObject_.sceneHandle).Select(g => g.transform_).ToList().IndexOf(t);
-
         internal static void SwapTransform(GameObject g, Type type)
         {
             var old = g.transform_;
@@ -621,7 +620,7 @@ namespace UnityEngine
         static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
         {
             var g = new GameObject(src.name, src.transform_.GetType(), false);
-            g.activeSelf_ = src.activeSelf_; g.layer = src.layer; g.tag_ = src.tag_; g.isStatic = src.isStatic;
+            g.activeSelf_ = src.activeSelf_; g.layer = src.layer; g.tag_ = src.tag_;
             map[src] = g; map[src.transform_] = g.transform_;
             var st = src.transform_; var dt = g.transform_;
             dt.localPosition_ = st.localPosition_; dt.localRotation_ = st.localRotation_; dt.localScale_ = st.localScale_;

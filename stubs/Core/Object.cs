@@ -42,7 +42,6 @@ namespace UnityEngine
             else obj.destroyed = true;
         }
         public static void DestroyImmediate(Object obj) { if (!(obj is null)) Engine.DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -52,29 +51,16 @@ namespace UnityEngine
             go.SetSceneRecursive(SceneManagement.SceneManager.dontDestroyHandle);
         }
 
-        public static Object Instantiate(Object original) => Engine.Clone(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Engine.Clone(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Engine.Clone(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Clone(original, null, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Engine.Clone(original, parent, true, position, rotation);
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Engine.Clone(original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, true, position, rotation);
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Engine.Find<T>(false, sortMode).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
             => Engine.Find<T>(findObjectsInactive == FindObjectsInactive.Include, sortMode).ToArray();
-        public static T[] FindObjectsOfType<T>() where T : Object => Engine.Find<T>(false, FindObjectsSortMode.None).ToArray();
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Engine.Find<T>(includeInactive, FindObjectsSortMode.None).ToArray();
-        public static T FindObjectOfType<T>() where T : Object => Engine.Find<T>(false, FindObjectsSortMode.InstanceID).FirstOrDefault();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => Engine.Find<T>(includeInactive, FindObjectsSortMode.InstanceID).FirstOrDefault();
         public static T FindFirstObjectByType<T>() where T : Object => Engine.Find<T>(false, FindObjectsSortMode.InstanceID).FirstOrDefault();
         public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
             => Engine.Find<T>(findObjectsInactive == FindObjectsInactive.Include, FindObjectsSortMode.InstanceID).FirstOrDefault();
-        public static T FindAnyObjectByType<T>() where T : Object => Engine.Find<T>(false, FindObjectsSortMode.None).FirstOrDefault();
-        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-            => Engine.Find<T>(findObjectsInactive == FindObjectsInactive.Include, FindObjectsSortMode.None).FirstOrDefault();
     }
 }

@@ -6,7 +6,6 @@
 // host enters its first scene).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
@@ -20,16 +19,9 @@ namespace UnityEngine.SceneManagement
         SceneManager.SceneData Data => SceneManager.scenes.TryGetValue(m_Handle, out var d) ? d : null;
         public int handle => m_Handle;
         public string name => Data?.name;
-        public string path => Data == null ? null : "Assets/Scenes/" + Data.name + ".unity";
         public int buildIndex => Data?.buildIndex ?? -1;
         public bool isLoaded => Data != null && Data.loaded;
         public bool IsValid() => Data != null && Data.loaded;
-        public int rootCount => GetRootGameObjects().Length;
-        public GameObject[] GetRootGameObjects()
-        {
-            int h = m_Handle;
-            return Engine.objects.Where(g => !g.destroyed && !g.InPrefab && g.transform_.parent_ == null && g.sceneHandle == h).ToArray();
-        }
         public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
         public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Handle != rhs.m_Handle;
         public bool Equals(Scene other) => m_Handle == other.m_Handle;
@@ -48,15 +40,13 @@ namespace UnityEngine.SceneManagement
         internal static readonly List<KeyValuePair<object, AsyncOperation>> pendingLoads = new List<KeyValuePair<object, AsyncOperation>>();
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         static SceneManager() { ResetAll(); }
 
         internal static void ResetAll()
         {
             scenes.Clear(); builders.Clear(); pendingLoads.Clear();
-            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
+            sceneLoaded = null;
             scenes[dontDestroyHandle] = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1 };
             activeHandle = nextHandle++;
             scenes[activeHandle] = new SceneData { name = "Untitled", buildIndex = -1 };
@@ -70,23 +60,12 @@ namespace UnityEngine.SceneManagement
             else builders.Add(new KeyValuePair<string, Action>(name, build));
         }
 
-        public static int sceneCount => 1;
-        public static int sceneCountInBuildSettings => builders.Count;
         public static Scene GetActiveScene() => new Scene(activeHandle);
-        public static Scene GetSceneByName(string name)
-        {
-            foreach (var kv in scenes) if (kv.Value.loaded && kv.Key != dontDestroyHandle && kv.Value.name == name) return new Scene(kv.Key);
-            return default;
-        }
 
         public static void LoadScene(string sceneName) { Request(sceneName, null); }
         public static void LoadScene(int sceneBuildIndex) { Request(sceneBuildIndex, null); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { Request(sceneName, null); }
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Request(sceneBuildIndex, null); }
         public static AsyncOperation LoadSceneAsync(string sceneName) { var op = new AsyncOperation(); Request(sceneName, op); return op; }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { var op = new AsyncOperation(); Request(sceneBuildIndex, op); return op; }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(sceneBuildIndex);
 
         static void Request(object scene, AsyncOperation op)
         {
@@ -95,10 +74,10 @@ namespace UnityEngine.SceneManagement
             op?.Complete();
         }
 
-        // Called by the engine at the end of a frame.
+        // Called by the engine at the end of a frame; loads asked for during these loads wait a frame.
         internal static void RunPendingLoads()
         {
-            while (pendingLoads.Count > 0)
+            for (int n = pendingLoads.Count; n > 0 && pendingLoads.Count > 0; n--)
             {
                 var next = pendingLoads[0];
                 if (next.Value != null && !next.Value.allowSceneActivation) { next.Value.progress_ = 0.9f; return; }
@@ -124,17 +103,14 @@ namespace UnityEngine.SceneManagement
                 else Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
             }
             Engine.RunRuntimeInitializers(true);
-            var old = new Scene(activeHandle);
             foreach (var g in Engine.objects.ToArray())
                 if (!g.destroyed && !g.InPrefab && g.transform_.parent_ == null && g.sceneHandle != dontDestroyHandle) Engine.DestroyNow(g);
             if (scenes.TryGetValue(activeHandle, out var od)) od.loaded = false;
-            try { sceneUnloaded?.Invoke(old); } catch (Exception e) { Debug.LogException(e); }
             activeHandle = nextHandle++;
             scenes[activeHandle] = new SceneData { name = name, buildIndex = index };
             Time.levelLoadTime_ = Time.time_;
             var scn = new Scene(activeHandle);
             Engine.Batch(() => { if (build != null) build(); });
-            try { activeSceneChanged?.Invoke(old, scn); } catch (Exception e) { Debug.LogException(e); }
             try { sceneLoaded?.Invoke(scn, LoadSceneMode.Single); } catch (Exception e) { Debug.LogException(e); }
             Engine.RunRuntimeInitializers(false);
         }

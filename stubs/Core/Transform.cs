@@ -77,19 +77,9 @@ namespace UnityEngine
                 return V(p.x * localScale_.x, p.y * localScale_.y, p.z * localScale_.z);
             }
         }
-        public Vector3 right { get => Rot(rotation, V(1f, 0f, 0f)); set => rotation = FromTo(V(1f, 0f, 0f), value); }
-        public Vector3 up { get => Rot(rotation, V(0f, 1f, 0f)); set => rotation = FromTo(V(0f, 1f, 0f), value); }
+        public Vector3 right => Rot(rotation, V(1f, 0f, 0f));
+        public Vector3 up => Rot(rotation, V(0f, 1f, 0f));
         public Vector3 forward => Rot(rotation, V(0f, 0f, 1f));
-        static Quaternion FromTo(Vector3 from, Vector3 to)
-        {
-            float len = (float)Math.Sqrt(to.x * to.x + to.y * to.y + to.z * to.z);
-            if (len <= 0f) return new Quaternion(0f, 0f, 0f, 1f);
-            var t = V(to.x / len, to.y / len, to.z / len);
-            float dot = from.x * t.x + from.y * t.y + from.z * t.z;
-            var axis = V(from.y * t.z - from.z * t.y, from.z * t.x - from.x * t.z, from.x * t.y - from.y * t.x);
-            if (dot < -0.999999f) return AxisAngle(Math.Abs(from.x) > 0.5f ? V(0f, 0f, 1f) : V(1f, 0f, 0f), 180f);
-            return Norm(new Quaternion(axis.x, axis.y, axis.z, 1f + dot));
-        }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -97,43 +87,15 @@ namespace UnityEngine
             local = V(local.x + localPosition_.x, local.y + localPosition_.y, local.z + localPosition_.z);
             return parent_ == null ? local : parent_.TransformPoint(local);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(V(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             if (parent_ != null) p = parent_.InverseTransformPoint(p);
             var d = Rot(Inv(localRotation_), V(p.x - localPosition_.x, p.y - localPosition_.y, p.z - localPosition_.z));
             return V(SafeDiv(d.x, localScale_.x), SafeDiv(d.y, localScale_.y), SafeDiv(d.z, localScale_.z));
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(V(x, y, z));
-        public Vector3 TransformDirection(Vector3 d) => Rot(rotation, d);
-        public Vector3 InverseTransformDirection(Vector3 d) => Rot(Inv(rotation), d);
-        public Vector3 TransformVector(Vector3 v) { var s = lossyScale; return Rot(rotation, V(v.x * s.x, v.y * s.y, v.z * s.z)); }
         public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, lossyScale);
 
-        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            var d = relativeTo == Space.World ? translation : TransformDirection(translation);
-            var p = position;
-            position = V(p.x + d.x, p.y + d.y, p.z + d.z);
-        }
-        public void Translate(float x, float y, float z) { Translate(V(x, y, z), Space.Self); }
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = Mul(localRotation_, q);
-            else rotation = Mul(q, rotation);
-        }
-        public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(V(xAngle, yAngle, zAngle), Space.Self); }
-        public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            if (relativeTo == Space.Self) localRotation = Mul(localRotation_, AxisAngle(axis, angle));
-            else rotation = Mul(AxisAngle(axis, angle), rotation);
-        }
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { this.localPosition = localPosition; this.localRotation = localRotation; }
+        public void Rotate(Vector3 axis, float angle) { localRotation = Mul(localRotation_, AxisAngle(axis, angle)); }
 
         public Transform parent { get => parent_; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t.parent_ != null) t = t.parent_; return t; } }
@@ -153,16 +115,6 @@ namespace UnityEngine
             }
             return cur;
         }
-        public int GetSiblingIndex() => parent_ == null ? Engine.RootIndex(this) : parent_.children.IndexOf(this);
-        public void SetSiblingIndex(int index)
-        {
-            if (parent_ == null) return;
-            parent_.children.Remove(this);
-            parent_.children.Insert(Math.Max(0, Math.Min(index, parent_.children.Count)), this);
-        }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null, true); }
 
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)

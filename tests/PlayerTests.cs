@@ -1,0 +1,197 @@
+using System;
+using System.Linq;
+using Unity.Cinemachine;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+public class PlayerTests
+{
+    // The example level, the player landed at the spawn point.
+    static GameObject Load(Action extra = null)
+    {
+        Debug.Echo = false;
+        GameObject player = Level.Load(extra);
+        Engine.Run(0.3f);
+        return player;
+    }
+
+    static void Hold(float seconds, params Key[] keys) => Program.Hold(keys, seconds);
+
+    static int Played(string clip) => AudioSource.Played.Count(p => p.Clip == clip);
+
+    // J1: walk, jump and land; wall jump and dash stay locked until AbilityManager unlocks them.
+    [Fact]
+    public void MoveWalksJumpsLandsAndWallJumpsAndDashesOnceUnlocked()
+    {
+        GameObject player = Load();
+        var movement = player.GetComponent<Movement>();
+        var jumpTrail = player.GetComponent<JumpTrail>().trailParticles;
+        var airTrail = player.GetComponent<PlayerTrail>().trailParticles;
+
+        Hold(0.25f, Key.D);
+        Assert.True(player.transform.position.x > 1.5f);
+        Hold(0.1f, Key.Space);
+        Assert.False(movement.isGrounded);
+        Assert.True(player.transform.position.y > 0.5f);
+        Assert.True(jumpTrail.particleCount > 0);
+        Assert.True(airTrail.isPlaying);
+        Engine.Run(1f);
+        Assert.True(movement.IsGrounded);
+        Assert.Equal(-0.5f, player.transform.position.y, 2);
+        Assert.False(airTrail.isPlaying);
+
+        // Jump against the right wall (x = 30), slide, jump again: x after the second jump
+        float WallJump()
+        {
+            player.transform.position = new Vector3(29.5f, -0.5f, 0f);
+            Engine.Run(0.1f);
+            Hold(0.45f, Key.D, Key.Space);
+            Hold(0.15f, Key.D);
+            Hold(0.1f, Key.D, Key.Space);
+            return player.transform.position.x;
+        }
+        float Dash()
+        {
+            player.transform.position = new Vector3(20f, -0.5f, 0f);
+            Engine.Run(0.6f);
+            Hold(0.2f, Key.K);
+            return Mathf.Abs(player.transform.position.x - 20f);
+        }
+        Assert.True(WallJump() > 29.4f);
+        Assert.True(Dash() < 0.01f);
+
+        AbilityManager.Instance.UnlockAbility("walljump");
+        AbilityManager.Instance.UnlockAbility("dash");
+        Assert.True(WallJump() < 28.8f);
+        Assert.Equal(-1, movement.facingDirection);
+        Assert.NotNull(GameObject.Find("WallJumpVFX(Clone)"));
+        Assert.True(Dash() > 3f);
+        Assert.Equal(1, Played("wallJumpSounds"));
+        Assert.Equal(1, Played("dashSounds"));
+    }
+
+    // Falling and wall sliding never go faster than maxFallSpeed / wallSlideSpeed.
+    [Fact]
+    public void FallAndWallSlideSpeedsAreCapped()
+    {
+        GameObject player = Load();
+        var movement = player.GetComponent<Movement>();
+        var rb = player.GetComponent<Rigidbody2D>();
+        float Slowest(float seconds)
+        {
+            float min = 0f;
+            for (int i = 0; i < seconds * 60; i++) { Engine.Step(1f / 60f); min = Mathf.Min(min, rb.linearVelocity.y); }
+            return min;
+        }
+
+        player.transform.position = new Vector3(0f, 30f, 0f);
+        Assert.Equal(-movement.maxFallSpeed, Slowest(1f), 2);
+
+        AbilityManager.Instance.UnlockAbility("walljump");
+        player.transform.position = new Vector3(29.5f, 6f, 0f);
+        movement.MoveAction(InputAction.CallbackContext.ForHost(InputActionPhase.Performed, Vector2.right));
+        Engine.Run(0.2f);
+        Assert.True(movement.isWallSliding);
+        Assert.Equal(-movement.wallSlideSpeed, Slowest(0.5f), 2);
+    }
+
+    // J2: side, up and down attacks; hits reach IAttackable/EnemyHealth, gain soul, pogo and push back.
+    [Fact]
+    public void AttackHitsTheEnemyGainsSoulPogosAndPushesBack()
+    {
+        GameObject player = Load(() =>
+        {
+            Level.Box("Spikes", "Enemy", new Vector2(-10f, -0.75f), new Vector2(2f, 0.5f)).AddComponent<KnockbackUp>();
+            Level.Box("Post", "Enemy", new Vector2(-13f, 1.5f), new Vector2(1f, 2f)).AddComponent<KnockbackSideways>();
+        });
+        var health = player.GetComponent<PlayerHealth>();
+        var rb = player.GetComponent<Rigidbody2D>();
+        GameObject enemy = GameObject.Find("PatrolEnemy");
+        player.transform.position = new Vector3(10.4f, -0.5f, 0f);
+        enemy.transform.position = new Vector3(11.6f, -0.5f, 0f);
+        Engine.Step(1f / 60f);
+        AudioSource.Played.Clear();
+
+        // Side attack on the patrol enemy; the slash follows the player
+        Hold(0.1f, Key.J);
+        Assert.Equal(2, enemy.GetComponent<EnemyHealth>().currentHealth);
+        Assert.Equal(health.soulPerHit, health.CurrentSoul);
+        Assert.Equal(1, Played("weaponSwingSounds"));
+        Assert.Equal(1, Played("enemyImpactSounds"));
+        GameObject slash = GameObject.Find("SlashVFX(Clone)");
+        Assert.NotNull(slash.GetComponent<VFXFollower>());
+        Hold(0.1f, Key.D);
+        Assert.Equal(player.transform.position.x + 0.5f, slash.transform.position.x, 2);
+
+        // Pressed during the cooldown: buffered, it swings when the cooldown ends
+        Hold(0.05f, Key.J);
+        Assert.Equal(1, Played("weaponSwingSounds"));
+        Engine.Run(0.2f);
+        Assert.Equal(2, Played("weaponSwingSounds"));
+
+        Engine.Run(0.5f);
+        Hold(0.1f, Key.W, Key.J);
+        Assert.NotNull(GameObject.Find("UpSlashVFX(Clone)"));
+
+        // Down attack in the air over KnockbackUp spikes: pogo
+        Engine.Run(0.5f);
+        player.transform.position = new Vector3(-10f, 0.9f, 0f);
+        Engine.Run(0.05f);
+        Hold(0.05f, Key.S, Key.J);
+        Assert.NotNull(GameObject.Find("DownSlashVFX(Clone)"));
+        Assert.True(rb.linearVelocity.y > 5f);
+        Assert.Equal(2 * health.soulPerHit, health.CurrentSoul);
+
+        // Side attack in the air on a KnockbackSideways post (to the left): pushed right
+        Engine.Run(1.5f);
+        player.transform.position = new Vector3(-11.6f, -0.5f, 0f);
+        Hold(0.05f, Key.A);
+        Hold(0.1f, Key.Space);
+        Hold(0.05f, Key.J);
+        Assert.True(rb.linearVelocity.x > 10f);
+    }
+
+    // J3: damage lowers health; HitReaction freezes, flashes, knocks back, shakes the camera and
+    // makes the player invincible (blinking) until it ends.
+    [Fact]
+    public void HurtFreezesFlashesKnocksBackAndProtectsUntilInvincibilityEnds()
+    {
+        GameObject player = Load();
+        var health = player.GetComponent<PlayerHealth>();
+        var hit = player.GetComponent<HitReaction>();
+        var rb = player.GetComponent<Rigidbody2D>();
+        var sprite = player.GetComponentInChildren<SpriteRenderer>();
+        var composer = UnityEngine.Object.FindFirstObjectByType<CinemachinePositionComposer>();
+
+        health.TakeDamage(1, player.transform.position + Vector3.right);
+        Engine.Step(1f / 60f);
+        Assert.Equal(4, health.CurrentHealth);
+        Assert.True(hit.IsFreezing);
+        Assert.Equal(RigidbodyType2D.Kinematic, rb.bodyType);
+        Assert.Same(hit.whiteFlashMaterial, sprite.material);
+        Assert.NotEqual(Vector3.zero, composer.TargetOffset);
+        GameObject vfx = GameObject.Find("HitVFX(Clone)");
+
+        Engine.Run(0.35f);
+        Assert.False(hit.IsFreezing);
+        Assert.True(rb.linearVelocity.x < -10f);
+        Assert.True(health.IsInvincible);
+        health.TakeDamage(1, Vector2.zero);
+        Assert.Equal(4, health.CurrentHealth);
+        bool blinked = false;
+        for (int i = 0; i < 30; i++)
+        {
+            Engine.Step(1f / 60f);
+            blinked |= sprite.material.color != Color.white;
+        }
+        Assert.True(blinked);
+
+        Engine.Run(1.5f);
+        Assert.False(health.IsInvincible);
+        Assert.Equal(Color.white, sprite.material.color);
+        Assert.False(vfx.activeSelf);
+        health.TakeDamage(1, Vector2.zero);
+        Assert.Equal(3, health.CurrentHealth);
+    }
+}
