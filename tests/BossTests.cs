@@ -8,7 +8,7 @@ using Xunit;
 public class BossTests
 {
     // The boss arena as the scene would hold it, beside the example level (its patrol enemy is left
-    // out, the player stands at x=10): the boss (root: body, health, AI, audio; child "Sprite":
+    // out, the player, with 8 hearts, stands at x=10): the boss (root: body, health, AI, audio; child "Sprite":
     // renderer, Animator, BossAnimationEvents) at x=22, its shockwave prefab, and for BossEnemyNew the
     // title card, music manager, ceiling debris and the boss door (spawned open) with opener and fix.
     static GameObject Arena(bool newBoss)
@@ -17,6 +17,7 @@ public class BossTests
         {
             GameObject.Find("PatrolEnemy").SetActive(false);
             Level.Player.transform.position = new Vector3(10f, -0.5f, 0f);
+            Level.Player.GetComponent<PlayerHealth>().maxHealth = 8;
 
             var boss = new GameObject("Boss");
             boss.layer = LayerMask.NameToLayer("Enemy");
@@ -24,8 +25,7 @@ public class BossTests
             boss.AddComponent<BoxCollider2D>().size = new Vector2(2f, 3f);
             var health = boss.AddComponent<EnemyHealth>();
             health.maxHealth = 2;
-            health.knockbackForceX = 2f;
-            health.knockbackForceY = 0f;
+            health.knockbackForceX = health.knockbackForceY = 0f;   // a heavy boss
             var sprite = Level.Child(boss, "Sprite", Vector3.zero);
             sprite.AddComponent<SpriteRenderer>().sprite = Level.BlankSprite();
             sprite.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
@@ -140,7 +140,7 @@ public class BossTests
             wave.transform.position = new Vector3(player.transform.position.x + (i % 20 < 10 ? 0f : 3f), -1f, 0f);
             Engine.Step(1f / 60f);
         }
-        Assert.Equal(4, hp.CurrentHealth);   // hurt once
+        Assert.Equal(7, hp.CurrentHealth);   // hurt once
         Assert.True(debris.position.y < debrisY - 1f);
         wave.gameObject.SendMessage("AnimEvent_DestroyShockwave");
         sprite.SendMessage("AnimEvent_AttackEnd");
@@ -148,7 +148,7 @@ public class BossTests
         Assert.True(Until(() => anim.GetBool("Attack"), 5f));   // walked within club range
         foreach (var e in new[] { "AnimEvent_Footstep", "AnimEvent_ClubSwing", "AnimEvent_ClubImpact", "AnimEvent_AttackEnd" })
             sprite.SendMessage(e);
-        Assert.Equal(2, hp.CurrentHealth);
+        Assert.Equal(5, hp.CurrentHealth);
         Assert.Empty(Shockwaves());
 
         Engine.Run(1.6f);   // invincibility over; the sword: two hits kill it
@@ -168,5 +168,41 @@ public class BossTests
                                     "cinematicDeathSound", "deathDecaySound", "debrisSpawnSounds", "doorOpenSound" })
             Assert.True(Heard(cue), cue);
         Assert.DoesNotContain(Debug.Logged, l => l.StartsWith("Error"));
+    }
+
+    [Fact]
+    public void J16_BossEnemy_ActivatesHopsBackWithShockwavesWalksJumpSlamsClubsAndHurtsOnContact()
+    {
+        var boss = Arena(newBoss: false).transform;
+        var anim = boss.GetComponentInChildren<Animator>();
+        var player = Level.Player;
+        var hp = player.GetComponent<PlayerHealth>();
+
+        Engine.Run(0.5f);   // 12 units away: idle
+        Assert.False(anim.GetBool("Alert"));
+        player.transform.position = new Vector3(13f, -0.5f, 0f);   // 9 units: activates
+        Engine.Run(1.4f);
+        Assert.True(anim.GetBool("Alert"));
+        Assert.Equal(22f, boss.position.x);   // waits out the alert
+
+        Assert.True(Until(() => Shockwaves().Length == 2, 1f));   // hop back, then a wave each way
+        Assert.Equal(24f, boss.position.x, 3);
+        Assert.Equal(new[] { -1f, 1f }, Shockwaves().Select(w => w.transform.localScale.x).OrderBy(x => x));
+
+        Assert.True(Until(() => anim.GetBool("Walk") && boss.position.x < 23.5f, 2f));
+        float top = 0f;
+        Assert.True(Until(() => { top = Mathf.Max(top, boss.position.y); return hp.CurrentHealth < 8; }, 3f));
+        Assert.True(top > 2.5f);   // the jump slam lands on the player
+        Assert.Equal(6, hp.CurrentHealth);
+
+        Assert.True(Until(() => !hp.IsInvincible, 4f));
+        player.transform.position = new Vector3(boss.position.x - 2.5f, -0.5f, 0f);   // in club range
+        Assert.True(Until(() => hp.CurrentHealth < 6, 4f));
+        Assert.Equal(4, hp.CurrentHealth);
+
+        Assert.True(Until(() => !hp.IsInvincible, 4f));
+        player.transform.position = new Vector3(boss.position.x - 1.35f, -0.5f, 0f);   // touching
+        Engine.Run(0.1f);
+        Assert.Equal(3, hp.CurrentHealth);
     }
 }

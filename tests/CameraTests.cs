@@ -107,7 +107,7 @@ public class CameraTests
         GameObject player = Load(() => { });
         var health = player.GetComponent<PlayerHealth>();
         var trauma = Shake(player, () => CameraShake.Instance.AddTrauma(0.6f), 1f);
-        var hit = Shake(player, () => health.TakeDamage(1, Vector2.zero), 1f);
+        var hit = Shake(player, () => health.TakeDamage(1, Vector2.zero), 2f);   // outlasts the invincibility too
         var death = Shake(player, () => health.TakeDamage(10, Vector2.zero), 3.5f);
         output.WriteLine($"trauma {trauma} hit {hit} death {death}");
         Assert.True(trauma.Item1 > 0.1f && hit.Item1 > 0.01f && death.Item1 > 0.5f);

@@ -25,6 +25,7 @@ public class PlayerTests
     public void MoveWalksJumpsLandsAndWallJumpsAndDashesOnceUnlocked()
     {
         GameObject player = Load();
+        GameObject.Find("PatrolEnemy").SetActive(false);
         var movement = player.GetComponent<Movement>();
         var jumpTrail = player.GetComponent<JumpTrail>().trailParticles;
         var airTrail = player.GetComponent<PlayerTrail>().trailParticles;
@@ -35,20 +36,22 @@ public class PlayerTests
         Assert.False(movement.isGrounded);
         Assert.True(player.transform.position.y > 0.5f);
         Assert.True(jumpTrail.particleCount > 0);
-        Assert.True(airTrail.isPlaying);
+        Assert.True(airTrail.particleCount > 0);
         Engine.Run(1f);
         Assert.True(movement.IsGrounded);
         Assert.Equal(-0.5f, player.transform.position.y, 2);
-        Assert.False(airTrail.isPlaying);
+        Assert.Equal(0, airTrail.particleCount);
 
-        // Jump against the right wall (x = 30), slide, jump again: x after the second jump
+        // Holding right against the right wall (x = 30): jump, slide, jump again; x after it
         float WallJump()
         {
             player.transform.position = new Vector3(29.5f, -0.5f, 0f);
             Engine.Run(0.1f);
-            Hold(0.45f, Key.D, Key.Space);
-            Hold(0.15f, Key.D);
-            Hold(0.1f, Key.D, Key.Space);
+            movement.MoveAction(InputAction.CallbackContext.ForHost(InputActionPhase.Performed, Vector2.right));
+            Hold(0.45f, Key.Space);
+            Engine.Run(0.15f);
+            Hold(0.1f, Key.Space);
+            movement.MoveAction(InputAction.CallbackContext.ForHost(InputActionPhase.Canceled, Vector2.zero));
             return player.transform.position.x;
         }
         float Dash()

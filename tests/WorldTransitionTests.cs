@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -25,12 +24,8 @@ public class WorldTransitionTests
     }
 
     // The level's player, moved up onto the bridge's left end (the scene starts it there).
-    static GameObject OnBridge()
-    {
-        var player = GameObject.FindGameObjectWithTag("Player");
-        player.transform.position = new Vector3(-11.5f, 2.5f, 0f);
-        return player;
-    }
+    static void OnBridge() =>
+        GameObject.FindGameObjectWithTag("Player").transform.position = new Vector3(-11.5f, 2.5f, 0f);
 
     [Fact]
     public void BridgeCollapse_PlayerEntryFreezesRemovesTilesDropsAndReleases()
