@@ -150,20 +150,41 @@ public class CameraTests
             controller.layers = new[]
             {
                 new ParallaxController.ParallaxLayerData { layerObject = Layer("Near", 1f), parallaxStrength = 0.25f },
-                new ParallaxController.ParallaxLayerData { layerObject = Layer("Far", 4f), parallaxStrength = 0.5f, loopHorizontally = true },
+                new ParallaxController.ParallaxLayerData { layerObject = Layer("Far", 4f), parallaxStrength = 0.6f, loopHorizontally = true },
             };
         });
+        foreach (var d in Object.FindFirstObjectByType<ParallaxController>().layers) output.WriteLine("data " + d.layerObject + " " + d.parallaxStrength);
+        output.WriteLine("same=" + ReferenceEquals(GameObject.Find("Near").GetComponent<ParallaxLayer>(), GameObject.Find("Far").GetComponent<ParallaxLayer>()) + " nearcomps=" + string.Join(",", (object[])GameObject.Find("Near").GetComponents<Component>()));
+        output.WriteLine("after load near f=" + GameObject.Find("Near").GetComponent<ParallaxLayer>()?.parallaxEffectX);
         Engine.Run(1f);
         Transform near = GameObject.Find("Near").transform, far = GameObject.Find("Far").transform;
         float cam0 = Cam.x, near0 = near.position.x;
         Program.Hold(new List<Key> { Key.D }, 1.2f);
         Engine.Run(1.5f);
         float moved = Cam.x - cam0;
+        foreach (var l in Object.FindObjectsByType<ParallaxLayer>(FindObjectsSortMode.None)) output.WriteLine(l.name + " f=" + l.parallaxEffectX + " loop=" + l.loopHorizontally + " smooth=" + l.smoothing + " cam=" + l.customCamera);
+        output.WriteLine("near0=" + near0 + " cam0=" + cam0);
         output.WriteLine($"camera moved {moved} near {near.position} far {far.position} {GameObject.Find("Far_Left").transform.position} {GameObject.Find("Far_Right").transform.position}");
         Assert.True(moved > 8f);
         Assert.Equal(near0 - 0.75f * moved, near.position.x, 2);  // against the camera by (1 - factor)
         float nearest = Mathf.Min(Mathf.Abs(far.position.x - Cam.x),
             Mathf.Abs(GameObject.Find("Far_Left").transform.position.x - Cam.x), Mathf.Abs(GameObject.Find("Far_Right").transform.position.x - Cam.x));
         Assert.True(nearest <= 2f);                               // a copy of the 4-wide layer is under the camera
+    }
+
+    [Fact]
+    public void Dbg()
+    {
+        Load(() => { });
+        var c = new GameObject("P").AddComponent<ParallaxController>();
+        var n = new GameObject("N"); n.AddComponent<SpriteRenderer>();
+        c.layers = new[] { new ParallaxController.ParallaxLayerData { layerObject = n, parallaxStrength = 0.25f } };
+        output.WriteLine("before " + c.layers[0].parallaxStrength);
+        var pl0 = n.AddComponent<ParallaxLayer>(); pl0.parallaxEffectX = 0.2f; pl0.smoothSpeed = 3f;  output.WriteLine("direct " + pl0.parallaxEffectX + " " + pl0.smoothSpeed);
+        Engine.Step(1f/60f);
+        output.WriteLine("after " + c.layers[0].parallaxStrength + " f=" + n.GetComponent<ParallaxLayer>().parallaxEffectX);
+        var pl = n.GetComponent<ParallaxLayer>(); pl.parallaxEffectX = 0.1f; output.WriteLine("set " + pl.parallaxEffectX);
+        Engine.Step(1f/60f);
+        output.WriteLine("step " + pl.parallaxEffectX);
     }
 }

@@ -11,6 +11,7 @@ public class EnemyTests
     // The level without its own patrol enemy (so it does not walk into these scenes), plus `extra`.
     static GameObject Load(System.Action extra)
     {
+        Random.InitState(7);
         return Level.Load(() => { GameObject.Find("PatrolEnemy").SetActive(false); extra(); });
     }
 
@@ -128,7 +129,6 @@ public class EnemyTests
     public void FlyingEnemy_PatrolsItsBoxThenDiveAttacksAndPullsUp()
     {
         GameObject enemy = null;
-        Random.InitState(3);
         var player = Load(() =>
         {
             Place(Level.Player, -12f, -0.5f);

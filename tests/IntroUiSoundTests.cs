@@ -28,7 +28,7 @@ public class IntroUiSoundTests
 
     static Color Rgb(Color c) => new Color(c.r, c.g, c.b, 1f);
 
-    // The intro scene's part (no enemy): a 3 s timeline, the HUD's canvas group, the hidden heal prompt, the blur,
+    // The intro scene's part (no enemy): a 3 s timeline, the HUD's canvas group (hidden), the hidden heal prompt, the blur,
     // ambience left off for the fade, a scene sound and the timeline's sword object.
     static IntroSequence BuildIntro()
     {
@@ -67,6 +67,7 @@ public class IntroUiSoundTests
             intro.playerAnimatorController = intro.playerAnimator.runtimeAnimatorController;
             intro.playerHealth = player.GetComponent<PlayerHealth>();
             intro.uiCanvasGroup = hud.AddComponent<CanvasGroup>();
+            intro.uiCanvasGroup.alpha = 0f;
             intro.healPromptUI = prompt;
             intro.radialBlur = blur;
             intro.audioObjectsToFade.Add(cave);

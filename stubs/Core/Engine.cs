@@ -329,7 +329,7 @@ namespace UnityEngine
                 {
                     if (x.destroyed) continue;
                     x.destroyed = true;
-                    foreach (var c in x.components) { c.destroyed = true; components.Remove(c); }
+                    foreach (var c in x.components) { c.destroyed = true; components.Remove(c); if (c is MonoBehaviour mb) StopRoutines(mb); }
                     objects.Remove(x);
                 }
                 version++;
