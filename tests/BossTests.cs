@@ -7,12 +7,13 @@ using Xunit;
 
 public class BossTests
 {
-    // The boss arena as the scene would hold it, beside the example level (its patrol enemy is left
-    // out, the player, with 8 hearts, stands at x=10): the boss (root: body, health, AI, audio; child "Sprite":
-    // renderer, Animator, BossAnimationEvents) at x=22, its shockwave prefab, and for BossEnemyNew the
-    // title card, music manager, ceiling debris and the boss door (spawned open) with opener and fix.
+    // The boss arena as the scene would hold it, beside the example level (its patrol enemy left out;
+    // the player, with 8 hearts, at x=10): the boss at x=22 (root: body, health, AI, audio; child
+    // "Sprite": renderer, Animator, BossAnimationEvents), its shockwave prefab, and for BossEnemyNew
+    // the title card, music manager, ceiling debris and the boss door (spawned open) with opener and fix.
     static GameObject Arena(bool newBoss)
     {
+        UnityEngine.Random.InitState(15);
         Level.Load(() =>
         {
             GameObject.Find("PatrolEnemy").SetActive(false);
@@ -99,6 +100,9 @@ public class BossTests
         return done();
     }
 
+    // The player's hit reaction has ended and with it the invincibility.
+    static bool Recovered() => !Level.Player.GetComponent<HitReaction>().IsHitReacting && !Level.Player.GetComponent<PlayerHealth>().IsInvincible;
+
     static BossShockwave[] Shockwaves() => UnityEngine.Object.FindObjectsByType<BossShockwave>(FindObjectsSortMode.None);
 
     [Fact]
@@ -151,14 +155,11 @@ public class BossTests
         Assert.Equal(5, hp.CurrentHealth);
         Assert.Empty(Shockwaves());
 
-        Engine.Run(1.6f);   // invincibility over; the sword: two hits kill it
+        Assert.True(Until(Recovered, 4f));   // the sword: two hits kill it
         player.transform.position = new Vector3(boss.transform.position.x - 1.8f, -0.5f, 0f);
         Program.Hold(new[] { Key.D }, 0.02f);
-        Console.WriteLine($"DBG {boss.transform.position} {player.transform.position} {boss.GetComponent<EnemyHealth>().currentHealth} f={player.GetComponent<Movement>().facingDirection} hp={hp.CurrentHealth}");
         Program.Hold(new[] { Key.J }, 0.5f);
-        Console.WriteLine($"DBG {boss.transform.position} {player.transform.position} {boss.GetComponent<EnemyHealth>().currentHealth} hp={hp.CurrentHealth}");
         Program.Hold(new[] { Key.J }, 0.5f);
-        Console.WriteLine($"DBG {boss.transform.position} {player.transform.position} {boss.GetComponent<EnemyHealth>().currentHealth} hp={hp.CurrentHealth}");
         Assert.True(boss.GetComponent<EnemyHealth>().IsDead);
         Assert.True(Until(() => door.GetComponent<Animator>().GetBool("IsOpen"), 3f));
         Assert.True(Until(() => music.ambientSource.isPlaying && !music.battleSource.isPlaying, 3f));
@@ -195,12 +196,12 @@ public class BossTests
         Assert.True(top > 2.5f);   // the jump slam lands on the player
         Assert.Equal(6, hp.CurrentHealth);
 
-        Assert.True(Until(() => !hp.IsInvincible, 4f));
+        Assert.True(Until(Recovered, 4f));
         player.transform.position = new Vector3(boss.position.x - 2.5f, -0.5f, 0f);   // in club range
         Assert.True(Until(() => hp.CurrentHealth < 6, 4f));
         Assert.Equal(4, hp.CurrentHealth);
 
-        Assert.True(Until(() => !hp.IsInvincible, 4f));
+        Assert.True(Until(Recovered, 4f));
         player.transform.position = new Vector3(boss.position.x - 1.35f, -0.5f, 0f);   // touching
         Engine.Run(0.1f);
         Assert.Equal(3, hp.CurrentHealth);

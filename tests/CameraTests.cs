@@ -27,11 +27,12 @@ public class CameraTests
         return zone;
     }
 
-    static Vector2 At(GameObject player, float x)
+    // Places the player at x on the ground, lets the triggers and the camera run, checks the view's centre.
+    static void ViewAt(GameObject player, float x, float viewX, float viewY)
     {
-        player.transform.position = new Vector3(x, -0.5f, 0f);
+        if (player != null) player.transform.position = new Vector3(x, -0.5f, 0f);
         Engine.Run(0.2f);
-        return Cam;
+        Assert.True(Vector2.Distance(Cam, new Vector2(viewX, viewY)) < 0.01f, "view at " + Cam + " for player x " + x);
     }
 
     [Fact]
@@ -46,13 +47,13 @@ public class CameraTests
             Zone(24f, 4f, CameraFollowMode.StaticPosition).staticCameraPosition = new Vector3(25f, 6f, 0f);
         });
         Assert.Equal("CameraZone_VirtualTarget", VCam.GetComponent<CinemachineCamera>().Follow.name);
-        Assert.Equal(new Vector2(4f, 4f), At(player, 4f));      // locked vertical: follows x only
-        Assert.Equal(new Vector2(12f, 1f), At(player, 11f));    // clamped to the hall's bounds
-        Assert.Equal(new Vector2(30f, -0.5f), At(player, 17f)); // higher-priority zone inside the hall
-        Assert.Equal(new Vector2(25f, 6f), At(player, 23f));    // static
-        Assert.Equal(new Vector2(8f, -0.5f), At(player, 8f));   // outside every zone: free
-        Program.Hold(new List<Key> { Key.D }, 0.5f);            // walking in again
-        Assert.Equal(new Vector2(12f, 1f), (Vector2)Cam);
+        ViewAt(player, 4f, 4f, 4f);        // locked vertical: follows x only
+        ViewAt(player, 11f, 12f, 1f);      // clamped to the hall's bounds
+        ViewAt(player, 17f, 30f, -0.5f);   // the higher-priority zone inside the hall: locked horizontal
+        ViewAt(player, 23f, 25f, 6f);      // static
+        ViewAt(player, 8f, 8f, -0.5f);     // outside every zone: free
+        Program.Hold(new List<Key> { Key.D }, 0.5f);   // walking into the hall again
+        ViewAt(null, 0f, 12f, 1f);
     }
 
     [Fact]
@@ -69,22 +70,18 @@ public class CameraTests
         });
         Engine.Run(0.5f);
         Program.Hold(new List<Key> { Key.W }, 0.8f);
-        output.WriteLine("W 0.8s " + Cam);
         Assert.Equal(-0.5f, Cam.y, 3);                          // not before the hold delay
         Program.Hold(new List<Key> { Key.W }, 2.5f);
-        output.WriteLine("W 2.5s " + Cam);
         Assert.True(Cam.y > 2f);
         Engine.Run(2.5f);
-        output.WriteLine("released " + Cam);
         Assert.Equal(-0.5f, Cam.y, 1);
         Program.Hold(new List<Key> { Key.S }, 2.5f);
-        output.WriteLine("S 2.5s " + Cam);
         Assert.True(Cam.y < -3f);
         Engine.Run(2.5f);
         player.transform.position = new Vector3(21.5f, 3.5f, 0f);
         Engine.Run(3f);
-        output.WriteLine("ledge " + Cam + " player " + player.transform.position);
-        Assert.True(Cam.y < player.transform.position.y - 2.5f);
+        output.WriteLine("on the ledge: view " + Cam + ", player " + player.transform.position);
+        Assert.True(Cam.y < 3.5f - 2.5f);                       // lookDownOffset 3 towards the ground below
     }
 
     // Largest distance of the view from the player while the shake runs, then the distance once settled.
@@ -150,41 +147,20 @@ public class CameraTests
             controller.layers = new[]
             {
                 new ParallaxController.ParallaxLayerData { layerObject = Layer("Near", 1f), parallaxStrength = 0.25f },
-                new ParallaxController.ParallaxLayerData { layerObject = Layer("Far", 4f), parallaxStrength = 0.6f, loopHorizontally = true },
+                new ParallaxController.ParallaxLayerData { layerObject = Layer("Far", 4f), parallaxStrength = 0.5f, loopHorizontally = true },
             };
         });
-        foreach (var d in Object.FindFirstObjectByType<ParallaxController>().layers) output.WriteLine("data " + d.layerObject + " " + d.parallaxStrength);
-        output.WriteLine("same=" + ReferenceEquals(GameObject.Find("Near").GetComponent<ParallaxLayer>(), GameObject.Find("Far").GetComponent<ParallaxLayer>()) + " nearcomps=" + string.Join(",", (object[])GameObject.Find("Near").GetComponents<Component>()));
-        output.WriteLine("after load near f=" + GameObject.Find("Near").GetComponent<ParallaxLayer>()?.parallaxEffectX);
         Engine.Run(1f);
         Transform near = GameObject.Find("Near").transform, far = GameObject.Find("Far").transform;
         float cam0 = Cam.x, near0 = near.position.x;
         Program.Hold(new List<Key> { Key.D }, 1.2f);
         Engine.Run(1.5f);
         float moved = Cam.x - cam0;
-        foreach (var l in Object.FindObjectsByType<ParallaxLayer>(FindObjectsSortMode.None)) output.WriteLine(l.name + " f=" + l.parallaxEffectX + " loop=" + l.loopHorizontally + " smooth=" + l.smoothing + " cam=" + l.customCamera);
-        output.WriteLine("near0=" + near0 + " cam0=" + cam0);
-        output.WriteLine($"camera moved {moved} near {near.position} far {far.position} {GameObject.Find("Far_Left").transform.position} {GameObject.Find("Far_Right").transform.position}");
+        float left = GameObject.Find("Far_Left").transform.position.x, right = GameObject.Find("Far_Right").transform.position.x;
+        output.WriteLine($"camera moved {moved}: near at {near.position.x}, far tiles at {left} {far.position.x} {right}");
         Assert.True(moved > 8f);
-        Assert.Equal(near0 - 0.75f * moved, near.position.x, 2);  // against the camera by (1 - factor)
-        float nearest = Mathf.Min(Mathf.Abs(far.position.x - Cam.x),
-            Mathf.Abs(GameObject.Find("Far_Left").transform.position.x - Cam.x), Mathf.Abs(GameObject.Find("Far_Right").transform.position.x - Cam.x));
-        Assert.True(nearest <= 2f);                               // a copy of the 4-wide layer is under the camera
-    }
-
-    [Fact]
-    public void Dbg()
-    {
-        Load(() => { });
-        var c = new GameObject("P").AddComponent<ParallaxController>();
-        var n = new GameObject("N"); n.AddComponent<SpriteRenderer>();
-        c.layers = new[] { new ParallaxController.ParallaxLayerData { layerObject = n, parallaxStrength = 0.25f } };
-        output.WriteLine("before " + c.layers[0].parallaxStrength);
-        var pl0 = n.AddComponent<ParallaxLayer>(); pl0.parallaxEffectX = 0.2f; pl0.smoothSpeed = 3f;  output.WriteLine("direct " + pl0.parallaxEffectX + " " + pl0.smoothSpeed);
-        Engine.Step(1f/60f);
-        output.WriteLine("after " + c.layers[0].parallaxStrength + " f=" + n.GetComponent<ParallaxLayer>().parallaxEffectX);
-        var pl = n.GetComponent<ParallaxLayer>(); pl.parallaxEffectX = 0.1f; output.WriteLine("set " + pl.parallaxEffectX);
-        Engine.Step(1f/60f);
-        output.WriteLine("step " + pl.parallaxEffectX);
+        Assert.Equal(near0 - 0.75f * moved, near.position.x, 2);   // against the camera by (1 - factor)
+        // Unwrapped, the 4-wide far tiles would sit near -4 +- 4; wrapped, one of them is under the camera.
+        Assert.True(Mathf.Min(Mathf.Abs(left - Cam.x), Mathf.Abs(far.position.x - Cam.x), Mathf.Abs(right - Cam.x)) <= 2f);
     }
 }

@@ -140,7 +140,7 @@ public class EnemyTests
         var rb = enemy.GetComponent<Rigidbody2D>();
         float travelled = 0f;
         Vector3 last = enemy.transform.position;
-        for (int i = 0; i < 240; i++)
+        for (int i = 0; i < 480; i++)
         {
             Engine.Step(Frame);
             Vector3 p = enemy.transform.position;
@@ -149,7 +149,7 @@ public class EnemyTests
             Assert.InRange(p.x, 0.5f, 7.5f);                     // patrol box 6 x 4 around the spawn
             Assert.InRange(p.y, 1.5f, 6.5f);
         }
-        Assert.True(travelled > 2f);
+        Assert.True(travelled > 4f);
 
         Place(player, 4f, -0.5f);
         bool charged = false, dived = false, pulledUp = false;
