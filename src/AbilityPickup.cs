@@ -117,6 +117,7 @@ public class AbilityPickup : MonoBehaviour
     private bool hasBeenPickedUp = false;
     private AudioSource audioSource;
     private SpriteRenderer spriteRenderer;
+    private string prefKey; // Taken at Start, before bobbing moves a pickup that is its own visual
     
     private static readonly int BlendAmountPropertyID = Shader.PropertyToID("_BlendAmount");
     
@@ -135,8 +136,8 @@ public class AbilityPickup : MonoBehaviour
         spriteRenderer = GetComponentInChildren<SpriteRenderer>();
         
         // Built from the world position, so moving the pickup in the scene gives it a new key and
-        // it shows up again. This key must match the one written in PickupSequence.
-        string prefKey = $"AbilityPickup_{abilityName}_{transform.position.x}_{transform.position.y}";
+        // it shows up again. PickupSequence writes this same key.
+        prefKey = $"AbilityPickup_{abilityName}_{transform.position.x}_{transform.position.y}";
         if (PlayerPrefs.GetInt(prefKey, 0) == 1)
         {
             Destroy(gameObject);
@@ -183,7 +184,6 @@ public class AbilityPickup : MonoBehaviour
         if (AbilityManager.Instance != null)
             AbilityManager.Instance.UnlockAbility(abilityName);
         
-        string prefKey = $"AbilityPickup_{abilityName}_{transform.position.x}_{transform.position.y}";
         PlayerPrefs.SetInt(prefKey, 1);
         PlayerPrefs.Save();
         

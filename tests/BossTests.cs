@@ -189,6 +189,7 @@ public class BossTests
         Assert.True(Until(() => Shockwaves().Length == 2, 1f));   // hop back, then a wave each way
         Assert.Equal(24f, boss.position.x, 3);
         Assert.Equal(new[] { -1f, 1f }, Shockwaves().Select(w => w.transform.localScale.x).OrderBy(x => x));
+        foreach (var w in Shockwaves()) w.SendMessage("AnimEvent_DestroyShockwave");   // their clips end
 
         Assert.True(Until(() => anim.GetBool("Walk") && boss.position.x < 23.5f, 2f));
         float top = 0f;
@@ -201,7 +202,7 @@ public class BossTests
         Assert.True(Until(() => hp.CurrentHealth < 6, 4f));
         Assert.Equal(4, hp.CurrentHealth);
 
-        Assert.True(Until(Recovered, 4f));
+        Assert.True(Until(() => Recovered() && boss.position.y < 0.55f, 4f));
         player.transform.position = new Vector3(boss.position.x - 1.35f, -0.5f, 0f);   // touching
         Engine.Run(0.1f);
         Assert.Equal(3, hp.CurrentHealth);

@@ -242,7 +242,7 @@ public class EnemyTests
         Place(player, 14f, -0.5f);                               // the player steps aside as it dives
         for (int i = 0; i < 60 && rb.bodyType == RigidbodyType2D.Dynamic; i++) Engine.Step(Frame);
         Assert.Equal(RigidbodyType2D.Kinematic, rb.bodyType);
-        Assert.Equal(stopY, enemy.transform.position.y, 0);
+        Assert.Equal(stopY, enemy.transform.position.y, 0.0);
     }
 
     [Fact]

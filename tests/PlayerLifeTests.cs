@@ -164,10 +164,8 @@ public class PlayerLifeTests
     {
         GameObject pickup = Level.Box("DashPickup", "Default", new Vector2(2f, -0.5f), new Vector2(1f, 1f));
         pickup.GetComponent<BoxCollider2D>().isTrigger = true;
-        GameObject visual = Level.Child(pickup, "Visual", Vector3.zero);
-        visual.AddComponent<SpriteRenderer>().sprite = Level.BlankSprite();
+        pickup.AddComponent<SpriteRenderer>().sprite = Level.BlankSprite(); // its own bobbing visual
         var ability = pickup.AddComponent<AbilityPickup>();
-        ability.visualObject = visual.transform;
         ability.abilityName = "Dash";
         ability.displayName = "Shadow Dash";
         Level.Placeholders(ability);

@@ -180,6 +180,8 @@ public class PlayerTests
         Assert.False(hit.IsFreezing);
         Assert.True(rb.linearVelocity.x < -10f);
         Assert.True(health.IsInvincible);
+        int playerLayer = player.layer, enemyLayer = LayerMask.NameToLayer("Enemy");
+        Assert.True(Physics2D.GetIgnoreLayerCollision(playerLayer, enemyLayer));
         health.TakeDamage(1, Vector2.zero);
         Assert.Equal(4, health.CurrentHealth);
         bool blinked = false;
@@ -192,6 +194,7 @@ public class PlayerTests
 
         Engine.Run(1.5f);
         Assert.False(health.IsInvincible);
+        Assert.False(Physics2D.GetIgnoreLayerCollision(playerLayer, enemyLayer));
         Assert.Equal(Color.white, sprite.material.color);
         Assert.False(vfx.activeSelf);
         health.TakeDamage(1, Vector2.zero);
