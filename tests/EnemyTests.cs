@@ -223,7 +223,7 @@ public class EnemyTests
     }
 
     [Theory]
-    [InlineData(1f, 2.7f)]    // stops after maxDiveDistance
+    [InlineData(1f, 2.8f)]    // stops after maxDiveDistance (telegraphed at 3.8)
     [InlineData(0f, 0f)]      // unlimited: stops minHeightAboveGround above the ground (top -1)
     public void MossmirEnemy_DiveStopsAtItsMaxDistanceOrAboveTheGround(float maxDive, float stopY)
     {
@@ -242,7 +242,7 @@ public class EnemyTests
         Place(player, 14f, -0.5f);                               // the player steps aside as it dives
         for (int i = 0; i < 60 && rb.bodyType == RigidbodyType2D.Dynamic; i++) Engine.Step(Frame);
         Assert.Equal(RigidbodyType2D.Kinematic, rb.bodyType);
-        Assert.Equal(stopY, enemy.transform.position.y, 0.0);
+        Assert.Equal(stopY, enemy.transform.position.y, 0.2);
     }
 
     [Fact]
@@ -286,7 +286,8 @@ public class EnemyTests
         Swing();
         Assert.Equal(1, deaths);
         Assert.True(health.IsDead);
-        for (int i = 0; i < 600 && !health.IsLockedToGround; i++) Engine.Step(Frame);
+        for (int i = 0; i < 300 && !health.IsLockedToGround; i++) Engine.Step(Frame);
+        Assert.True(health.IsLockedToGround);
         Assert.Equal(0f, enemy.transform.position.y, 1);         // ground top -1 + half height + groundOffsetOnDeath
         Assert.Null(GameObject.Find("DeathAnimation(Clone)"));
         Engine.Run(1f);

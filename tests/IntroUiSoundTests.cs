@@ -324,8 +324,9 @@ public class IntroUiSoundTests
         AudioSource waterfall = GameObject.Find("Waterfall").GetComponent<AudioSource>();
         Assert.True(waterfall.isPlaying && waterfall.loop);
         Assert.Equal(0.5f, waterfall.volume);
+        Assert.Contains("SpatialAmbientAudio: Playing waterfall", Debug.Logged);
         Assert.True(GameObject.Find("Wind").GetComponent<AudioSource>().isPlaying);
-        Assert.True(played.Count(p => p.Source == "Creak") >= 2, "the non-looping sound repeats");
+        Assert.InRange(played.Count(p => p.Source == "Creak"), 2, 3); // at 0, then every 1 to 1.5 s
 
         int sources = Level.Player.GetComponentsInChildren<AudioSource>(true).Length;
         Assert.Contains("AudioListener.volume: 1", Debug.Logged);
