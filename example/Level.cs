@@ -111,8 +111,10 @@ public static class Level
         enemy.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
         var patrol = enemy.AddComponent<GroundPatrolEnemy>();
         patrol.playerLayer = LayerMask.GetMask("Player");
-        patrol.groundLayer = LayerMask.GetMask("Ground");
-        enemy.GetComponent<Rigidbody2D>().constraints = RigidbodyConstraints2D.FreezeRotation;
+        patrol.groundLayer = LayerMask.GetMask("Ground", "Wall");
+        var body = enemy.GetComponent<Rigidbody2D>();
+        body.constraints = RigidbodyConstraints2D.FreezeRotation;
+        body.gravityScale = 3f; // the prefab's value: EnemyHealth keeps the gravity it finds in Awake
         return enemy;
     }
 

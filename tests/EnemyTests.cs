@@ -427,6 +427,6 @@ public class EnemyTests
         float first = Time.time;
         for (int i = 0; i < 180 && health.CurrentHealth == 4; i++) Engine.Step(Frame);
         Assert.Equal(3, health.CurrentHealth);
-        Assert.Equal(secondHitAfter, Time.time - first, 1);
+        Assert.Equal(secondHitAfter, Time.time - first, 0.05);
     }
 }
