@@ -90,6 +90,7 @@ public static class Level
         player.AddComponent<PlayerHealth>();
         var hit = player.AddComponent<HitReaction>();
         hit.hitSprite = BlankSprite();
+        hit.deathAnimation = new AnimationClip { length = 1f }; // missing art: a blank death clip
         hit.whiteFlashMaterial = new Material(Shader.Find("Custom/WhiteFlash"));
         hit.hitVFXList.Add(new HitVFXConfig { prefab = BurstPrefab("HitVFX") });
         player.AddComponent<PlayerHealing>();

@@ -36,7 +36,6 @@ public class PlayerLifeTests
     public void DeathFadesToBlackAndRespawnsAtLastCheckpointWithFullHealth()
     {
         GameObject player = LoadLevel();
-        player.GetComponent<HitReaction>().deathAnimation = new AnimationClip { length = 1f };
         var health = player.GetComponent<PlayerHealth>();
         RestAtCheckpoint(player);
         player.transform.position = new Vector3(-2f, -0.5f, 0f);
