@@ -72,16 +72,16 @@ public class HKTransitionManager : MonoBehaviour
             }
         }
 
-        // The old doors go with the old scene, so nothing else would clear the vignette.
-        if (DoorVignette.Instance != null)
-        {
-            DoorVignette.Instance.ClearVignette();
-        }
-
         AsyncOperation loadOperation = SceneManager.LoadSceneAsync(targetScene);
         while (loadOperation != null && !loadOperation.isDone)
         {
             yield return null;
+        }
+
+        // The old doors went with the old scene (they set it while it loaded), so nothing else would clear the vignette.
+        if (DoorVignette.Instance != null)
+        {
+            DoorVignette.Instance.ClearVignette();
         }
 
         // One frame for the new scene's Awake and Start.

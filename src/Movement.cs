@@ -84,7 +84,9 @@ public class Movement : MonoBehaviour
     // Public state read by other scripts (PlayerCombat, PlayerHealing, JumpTrail, PlayerTrail,
     // CameraLookUpDown, SpriteBridgeCollapse, HitReaction, WallJumpVFX)
     public Vector2 moveInput { get; private set; } // Last value of the move action
-    public bool isGrounded { get; private set; } // Standing on groundLayer (not while moving up)
+    // Standing on groundLayer (not while moving up); checked afresh while disabled, as FixedUpdate is not running
+    public bool isGrounded { get => enabled ? groundedAtLastStep : CheckGround(); private set => groundedAtLastStep = value; }
+    private bool groundedAtLastStep;
     public bool IsGrounded => isGrounded; // Same value, for the scripts that use this name
     public bool isWallSliding { get; private set; } // Sliding down a wall (wall jump unlocked)
     // 1 = right, -1 = left. Public field: PlayerHealth sets it back to 1 on respawn

@@ -121,6 +121,12 @@ public class PlayerLifeTests
         Assert.False(player.GetComponent<Movement>().IsGrounded);
         Assert.Equal(40, health.CurrentSoul);
         Assert.Null(GameObject.Find("HealVFX(Clone)"));
+
+        Engine.Run(1.5f);
+        player.GetComponent<Movement>().enabled = false;   // held by another script while thrown into the air
+        player.GetComponent<Rigidbody2D>().linearVelocity = new Vector2(0f, 20f);
+        Press(0.3f, Key.Q);
+        Assert.Equal(40, health.CurrentSoul);
     }
 
     [Fact]
