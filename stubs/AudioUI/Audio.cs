@@ -59,7 +59,7 @@ namespace UnityEngine
         public bool ignoreListenerPause { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
-        [NonSerialized] bool playing, awakePending;
+        [NonSerialized] bool playing;
         [NonSerialized] float position;
         [NonSerialized] List<(AudioClip clip, float pos)> oneShots;
 
@@ -91,16 +91,14 @@ namespace UnityEngine
 
         public void Stop() { playing = false; position = 0f; oneShots?.Clear(); }
 
-        // playOnAwake starts the source on its first frame each time it becomes enabled and active; disabling stops it.
-        internal override void EngineEnable() { awakePending = true; }
-        internal override void EngineDisable() { awakePending = false; Stop(); }
+        // playOnAwake starts the source at once each time it becomes enabled and active; disabling stops it.
+        internal override void EngineEnable() { if (playOnAwake && clip != null && isActiveAndEnabled && !playing) Play(); }
+        internal override void EngineDisable() { Stop(); }
 
         // Audio runs on the device clock, so time scale does not slow it.
         internal override void EngineUpdate(float deltaTime)
         {
             if (!isActiveAndEnabled) return;
-            if (awakePending && playOnAwake && clip != null && !playing) Play();
-            awakePending = false;
             if (AudioListener.pause && !ignoreListenerPause) return;
             float step = Time.unscaledDeltaTime * Math.Abs(pitch);
             if (playing && clip != null)

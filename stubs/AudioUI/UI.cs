@@ -48,17 +48,12 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
-        public Camera worldCamera { get; set; }
     }
 
     public partial class CanvasGroup : Behaviour
     {
         float a = 1f;
         public float alpha { get => a; set => a = Mathf.Clamp01(value); }
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 }
 

@@ -18,11 +18,6 @@ namespace UnityEngine
             for (int i = 0; i < 32; i++) if (TagManager.layers[i] == layerName) return i;
             return -1;
         }
-        public static string LayerToName(int layer)
-        {
-            TagManager.Load();
-            return layer >= 0 && layer < 32 ? TagManager.layers[layer] ?? "" : "";
-        }
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;

@@ -62,10 +62,25 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() => new Scene(activeHandle);
 
-        public static void LoadScene(string sceneName) { Request(sceneName, null); }
-        public static void LoadScene(int sceneBuildIndex) { Request(sceneBuildIndex, null); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { var op = new AsyncOperation(); Request(sceneName, op); return op; }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { var op = new AsyncOperation(); Request(sceneBuildIndex, op); return op; }
+        public static void LoadScene(string sceneName) { if (Find(sceneName) >= 0) Request(sceneName, null); }
+        public static void LoadScene(int sceneBuildIndex) { if (Find(sceneBuildIndex) >= 0) Request(sceneBuildIndex, null); }
+        public static AsyncOperation LoadSceneAsync(string sceneName) { if (Find(sceneName) < 0) return null; var op = new AsyncOperation(); Request(sceneName, op); return op; }
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { if (Find(sceneBuildIndex) < 0) return null; var op = new AsyncOperation(); Request(sceneBuildIndex, op); return op; }
+
+        // The build index of a registered scene; a scene that is not registered logs the error (and nothing is loaded).
+        static int Find(object scene)
+        {
+            if (scene is int i)
+            {
+                if (i >= 0 && i < builders.Count) return i;
+                Debug.LogError("Cannot load scene: Invalid scene index " + i);
+                return -1;
+            }
+            string name = (string)scene;
+            int index = builders.FindIndex(b => b.Key == name);
+            if (index < 0) Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
+            return index;
+        }
 
         static void Request(object scene, AsyncOperation op)
         {
@@ -89,26 +104,15 @@ namespace UnityEngine.SceneManagement
 
         static void Load(object scene)
         {
-            string name; Action build = null; int index = -1;
-            if (scene is int i)
-            {
-                if (i >= 0 && i < builders.Count) { name = builders[i].Key; build = builders[i].Value; index = i; }
-                else { Debug.LogError("Cannot load scene: Invalid scene index " + i); name = "Scene" + i; }
-            }
-            else
-            {
-                name = (string)scene;
-                index = builders.FindIndex(b => b.Key == name);
-                if (index >= 0) build = builders[index].Value;
-                else Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
-            }
+            int index = Find(scene);
+            if (index < 0) return;
+            string name = builders[index].Key; Action build = builders[index].Value;
             Engine.RunRuntimeInitializers(true);
             foreach (var g in Engine.objects.ToArray())
                 if (!g.destroyed && !g.InPrefab && g.transform_.parent_ == null && g.sceneHandle != dontDestroyHandle) Engine.DestroyNow(g);
             if (scenes.TryGetValue(activeHandle, out var od)) od.loaded = false;
             activeHandle = nextHandle++;
             scenes[activeHandle] = new SceneData { name = name, buildIndex = index };
-            Time.levelLoadTime_ = Time.time_;
             var scn = new Scene(activeHandle);
             Engine.Batch(() => { if (build != null) build(); });
             try { sceneLoaded?.Invoke(scn, LoadSceneMode.Single); } catch (Exception e) { Debug.LogException(e); }

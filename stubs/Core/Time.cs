@@ -7,13 +7,12 @@ namespace UnityEngine
     public static partial class Time
     {
         // Kept in double so long runs do not drift; the engine loop (Engine.Step) advances them.
-        internal static double time_, deltaTime_, unscaledTime_, unscaledDeltaTime_, fixedTime_, realtime_, levelLoadTime_;
+        internal static double time_, deltaTime_, unscaledTime_, unscaledDeltaTime_, fixedTime_, realtime_;
         internal static float timeScale_ = 1f;
         public static float time => (float)(Engine.inFixedStep ? fixedTime_ : time_);
         public static float deltaTime => Engine.inFixedStep ? fixedDeltaTime : (float)deltaTime_;
         public static float unscaledTime => (float)unscaledTime_;
         public static float unscaledDeltaTime => (float)unscaledDeltaTime_;
-        public static float fixedTime => (float)fixedTime_;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         internal const float maximumDeltaTime = 1f / 3f;
         public static float timeScale
@@ -22,12 +21,10 @@ namespace UnityEngine
             set { if (value < 0f || value > 100f) Debug.LogError("Time.timeScale is out of range. Needs to be between 0 and 100."); else timeScale_ = value; }
         }
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => (float)realtime_;
-        public static float timeSinceLevelLoad => (float)(time_ - levelLoadTime_);
 
         internal static void Reset()
         {
-            time_ = deltaTime_ = unscaledTime_ = unscaledDeltaTime_ = fixedTime_ = realtime_ = levelLoadTime_ = 0;
+            time_ = deltaTime_ = unscaledTime_ = unscaledDeltaTime_ = fixedTime_ = realtime_ = 0;
             timeScale_ = 1f; fixedDeltaTime = 0.02f; frameCount = 0;
         }
     }
@@ -53,14 +50,10 @@ namespace UnityEngine
             lock (Logged) Logged.Add("Exception: " + exception.GetType().Name + ": " + exception.Message);
             if (Echo) Console.WriteLine("Exception: " + exception);
         }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
     }
 
     public static partial class Application
     {
         public static bool isPlaying => true;
-        public static int targetFrameRate { get; set; } = -1;
-        public static void Quit() { }
     }
 }

@@ -46,26 +46,5 @@ namespace UnityEngine
                 return new Vector2(MathF.Cos(a) * r, MathF.Sin(a) * r);
             }
         }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f), a = value * 2f * Mathf.PI, r = MathF.Sqrt(MathF.Max(0f, 1f - z * z));
-                return new Vector3(MathF.Cos(a) * r, MathF.Sin(a) * r, z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * MathF.Cbrt(value);
-
-        public static Quaternion rotation
-        {
-            get
-            {
-                float u1 = value, u2 = value * 2f * Mathf.PI, u3 = value * 2f * Mathf.PI;
-                float a = MathF.Sqrt(1f - u1), b = MathF.Sqrt(u1);
-                return new Quaternion(a * MathF.Sin(u2), a * MathF.Cos(u2), b * MathF.Sin(u3), b * MathF.Cos(u3));
-            }
-        }
     }
 }

@@ -23,13 +23,11 @@ namespace UnityEngine.InputSystem
         public bool isPressed => Keyboard.Sync() && held;
         public bool wasPressedThisFrame => Keyboard.Sync() && downFrame == Time.frameCount;
         public bool wasReleasedThisFrame => Keyboard.Sync() && upFrame == Time.frameCount;
-        public float ReadValue() => isPressed ? 1f : 0f;
     }
 
     public partial class KeyControl : ButtonControl
     {
-        public Key keyCode { get; }
-        internal KeyControl(Key key) { keyCode = key; }
+        internal KeyControl() { }
     }
 
     public partial class Keyboard
@@ -37,23 +35,9 @@ namespace UnityEngine.InputSystem
         public static Keyboard current { get; } = new Keyboard();
         internal readonly Dictionary<Key, KeyControl> keys = new Dictionary<Key, KeyControl>();
 
-        public KeyControl this[Key key] => keys.TryGetValue(key, out var k) ? k : keys[key] = new KeyControl(key);
+        public KeyControl this[Key key] => keys.TryGetValue(key, out var k) ? k : keys[key] = new KeyControl();
 
-        public KeyControl aKey => this[Key.A];
-        public KeyControl dKey => this[Key.D];
-        public KeyControl wKey => this[Key.W];
-        public KeyControl sKey => this[Key.S];
         public KeyControl qKey => this[Key.Q];
-        public KeyControl jKey => this[Key.J];
-        public KeyControl kKey => this[Key.K];
-        public KeyControl spaceKey => this[Key.Space];
-        public KeyControl enterKey => this[Key.Enter];
-        public KeyControl escapeKey => this[Key.Escape];
-        public KeyControl leftShiftKey => this[Key.LeftShift];
-        public KeyControl leftArrowKey => this[Key.LeftArrow];
-        public KeyControl rightArrowKey => this[Key.RightArrow];
-        public KeyControl upArrowKey => this[Key.UpArrow];
-        public KeyControl downArrowKey => this[Key.DownArrow];
 
         // Host part: press (true) or release (false) a key; the change belongs to the next frame
         // stepped (Engine.Step advances Time.frameCount before running it).
@@ -81,9 +65,6 @@ namespace UnityEngine.InputSystem
 
     public partial class InputAction
     {
-        public string name { get; }
-        public InputAction(string name = null) { this.name = name; }
-
         public partial struct CallbackContext
         {
             object value;
@@ -100,8 +81,6 @@ namespace UnityEngine.InputSystem
                 if (typeof(T) == typeof(bool) && value is float f) return (T)(object)(f >= 0.5f);
                 return default;
             }
-
-            public bool ReadValueAsButton() => value is bool b ? b : value is float f && f >= 0.5f;
 
             // Host part: a context as the Input System would hand it to an action callback.
             public static CallbackContext ForHost(InputActionPhase phase, object value = null, InputAction action = null)

@@ -25,17 +25,5 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => Control(key)?.isPressed ?? false;
         public static bool GetKeyDown(KeyCode key) => Control(key)?.wasPressedThisFrame ?? false;
         public static bool GetKeyUp(KeyCode key) => Control(key)?.wasReleasedThisFrame ?? false;
-        public static bool anyKey { get { foreach (var k in Keyboard.current.keys.Values) if (k.isPressed) return true; return false; } }
-        public static bool anyKeyDown { get { foreach (var k in Keyboard.current.keys.Values) if (k.wasPressedThisFrame) return true; return false; } }
-
-        public static float GetAxisRaw(string axis)
-        {
-            var kb = Keyboard.current;
-            if (axis == "Horizontal") return (kb[Key.D].isPressed || kb[Key.RightArrow].isPressed ? 1f : 0f) - (kb[Key.A].isPressed || kb[Key.LeftArrow].isPressed ? 1f : 0f);
-            if (axis == "Vertical") return (kb[Key.W].isPressed || kb[Key.UpArrow].isPressed ? 1f : 0f) - (kb[Key.S].isPressed || kb[Key.DownArrow].isPressed ? 1f : 0f);
-            return 0f;
-        }
-
-        public static float GetAxis(string axis) => GetAxisRaw(axis);
     }
 }

@@ -20,14 +20,10 @@ namespace UnityEngine.Playables
         public DirectorUpdateMode timeUpdateMode = DirectorUpdateMode.GameTime;
         public PlayState state { get; private set; } = PlayState.Paused;
         public double duration => playableAsset != null ? playableAsset.duration : 0;
-        public event Action<PlayableDirector> played, paused, stopped;
+        public event Action<PlayableDirector> stopped;
         bool graphBuilt;
 
-        public void Play() { graphBuilt = true; state = PlayState.Playing; played?.Invoke(this); }
-        public void Play(PlayableAsset asset) { playableAsset = asset; Play(); }
-        public void Pause() { if (state != PlayState.Playing) return; state = PlayState.Paused; paused?.Invoke(this); }
-        public void Resume() { if (graphBuilt && state != PlayState.Playing) { state = PlayState.Playing; played?.Invoke(this); } }
-        public void Evaluate() { }
+        public void Play() { graphBuilt = true; state = PlayState.Playing; }
 
         public void Stop()
         {

@@ -277,10 +277,8 @@ namespace UnityEngine
                 rb.m_Force = Vector2.zero;
                 rb.m_Torque = 0f;
                 rb.m_Step = rb.m_MovePosition.HasValue ? Constrain(rb, rb.m_MovePosition.Value - rb.position) : v * step;
-                if (rb.m_MoveRotation.HasValue) rb.rotation = rb.m_MoveRotation.Value;
-                else if (w != 0f) rb.rotation = rb.rotation + w * step;
+                if (w != 0f) rb.rotation = rb.rotation + w * step;
                 rb.m_MovePosition = null;
-                rb.m_MoveRotation = null;
             }
 
             var shapes = new List<Shape>();
@@ -390,7 +388,7 @@ namespace UnityEngine
 
         static void Shift(Rigidbody2D rb, Vector2 d)
         {
-            if (d == Vector2.zero) return;
+            if (d.x == 0f && d.y == 0f) return;
             rb.transform.position += new Vector3(d.x, d.y, 0f);
             foreach (var s in rb.m_Shapes) s.c += d;
         }
@@ -534,7 +532,7 @@ namespace UnityEngine
                 ContactPoint2D k = p.contacts[i];
                 list[i] = new ContactPoint2D { point = k.point, normal = forA ? k.normal : -k.normal, separation = k.separation, relativeVelocity = rel, collider = other, otherCollider = self };
             }
-            return new Collision2D { collider = other, otherCollider = self, rigidbody = otherBody, otherRigidbody = selfBody, relativeVelocity = rel, m_Contacts = list };
+            return new Collision2D { collider = other, rigidbody = otherBody, m_Contacts = list };
         }
     }
 }

@@ -16,11 +16,9 @@ namespace UnityEngine
         public RigidbodyConstraints2D constraints;
         public RigidbodyInterpolation2D interpolation;
         public CollisionDetectionMode2D collisionDetectionMode;
-        public RigidbodySleepMode2D sleepMode = RigidbodySleepMode2D.StartAwake;
         [NonSerialized] internal Vector2 m_Force;
         [NonSerialized] internal float m_Torque;
         [NonSerialized] internal Vector2? m_MovePosition;
-        [NonSerialized] internal float? m_MoveRotation;
         [NonSerialized] internal Vector2 m_Step, m_PreVelocity;
         [NonSerialized] internal System.Collections.Generic.List<Physics2D.Shape> m_Shapes;
 
@@ -32,7 +30,6 @@ namespace UnityEngine
             set { m_BodyType = value; if (value == RigidbodyType2D.Static) { m_Velocity = Vector2.zero; angularVelocity = 0f; } }
         }
 
-        public bool isKinematic { get => m_BodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
 
         // The body is its Transform: reading or writing position/rotation reads or moves the object at once.
         public Vector2 position
@@ -48,7 +45,6 @@ namespace UnityEngine
         }
 
         public void MovePosition(Vector2 position) => m_MovePosition = position;
-        public void MoveRotation(float angle) => m_MoveRotation = angle;
 
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {
@@ -63,7 +59,6 @@ namespace UnityEngine
         }
 
         public void WakeUp() { }
-        public void Sleep() { }
 
         internal float Mass => mass > 0.0001f ? mass : 0.0001f;
 

@@ -8,15 +8,12 @@ namespace UnityEngine
     public enum ForceMode2D { Force = 0, Impulse = 1 }
     public enum CollisionDetectionMode2D { Discrete = 0, Continuous = 1 }
     public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
-    public enum RigidbodySleepMode2D { NeverSleep = 0, StartAwake = 1, StartAsleep = 2 }
 
     public partial struct RaycastHit2D
     {
         public Vector2 point, normal;
         public float distance, fraction;
         public Collider2D collider;
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Transform transform => rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
@@ -25,24 +22,17 @@ namespace UnityEngine
         public Vector2 point, normal, relativeVelocity;
         public float separation;
         public Collider2D collider, otherCollider;
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Rigidbody2D otherRigidbody => otherCollider != null ? otherCollider.attachedRigidbody : null;
     }
 
-    // What one side of a contact receives: collider is the other side's collider, otherCollider its own.
+    // What one side of a contact receives: collider and rigidbody are the other side's.
     public partial class Collision2D
     {
         internal ContactPoint2D[] m_Contacts = new ContactPoint2D[0];
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Vector2 relativeVelocity { get; internal set; }
         public Rigidbody2D rigidbody { get; internal set; }
-        public Rigidbody2D otherRigidbody { get; internal set; }
         public Transform transform => rigidbody is not null ? rigidbody.transform : collider?.transform;
         public GameObject gameObject => rigidbody is not null ? rigidbody.gameObject : collider?.gameObject;
         public ContactPoint2D[] contacts => (ContactPoint2D[])m_Contacts.Clone();
-        public int contactCount => m_Contacts.Length;
-        public ContactPoint2D GetContact(int index) => m_Contacts[index];
     }
 
     public partial struct ContactFilter2D

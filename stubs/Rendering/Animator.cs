@@ -61,7 +61,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => Bools[name] = value;
         public bool GetBool(string name) => Bools.TryGetValue(name, out bool v) && v;
         public void SetFloat(string name, float value) => Floats[name] = value;
-        public float GetFloat(string name) => Floats.TryGetValue(name, out float v) ? v : 0f;
         // A trigger stays set until reset (no state machine consumes it); GetBool reads it.
         public void SetTrigger(string name) => Bools[name] = true;
         public void ResetTrigger(string name) => Bools[name] = false;
