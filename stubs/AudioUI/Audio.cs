@@ -10,15 +10,12 @@ namespace UnityEngine
 
     public partial class AudioClip : Object
     {
-        int lengthSamples, clipChannels, clipFrequency;
+        int lengthSamples, clipFrequency;
         AudioClip() { }
         public float length => clipFrequency > 0 ? (float)lengthSamples / clipFrequency : 0f;
-        public int samples => lengthSamples;
-        public int frequency => clipFrequency;
-        public int channels => clipChannels;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-            => new AudioClip { name = name, lengthSamples = lengthSamples, clipChannels = channels, clipFrequency = frequency };
+            => new AudioClip { name = name, lengthSamples = lengthSamples, clipFrequency = frequency };
     }
 
     public partial class AudioListener : Behaviour

@@ -28,10 +28,8 @@ namespace TMPro
     {
         public partial class OptionData
         {
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
             public string text { get; set; }
-            public Sprite image { get; set; }
         }
         public partial class DropdownEvent : UnityEvent<int> { }
 
@@ -55,7 +53,6 @@ namespace TMPro
         }
 
         public void AddOptions(List<string> options) { foreach (var o in options) this.options.Add(new OptionData(o)); RefreshShownValue(); }
-        public void ClearOptions() { options.Clear(); v = 0; RefreshShownValue(); }
 
         public void RefreshShownValue()
         {

@@ -65,7 +65,6 @@ namespace UnityEngine.UI
         public virtual Color color { get; set; } = Color.white;
         public virtual Material material { get; set; }
         public virtual bool raycastTarget { get; set; } = true;
-        public RectTransform rectTransform => transform as RectTransform;
         public virtual void SetVerticesDirty() { }
         public virtual void SetMaterialDirty() { }
     }
@@ -96,14 +95,13 @@ namespace UnityEngine.UI
         }
     }
 
-    public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public partial class Button : Selectable, IPointerClickHandler
     {
         public partial class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
         void Press() { if (enabled && gameObject.activeInHierarchy && interactable) onClick.Invoke(); }
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) Press(); }
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
     public abstract partial class BaseMeshEffect : UIBehaviour { }

@@ -13,14 +13,11 @@ namespace UnityEngine
 
         public GameObject gameObject => gameObject_;
         public Transform transform => gameObject_?.transform_;
-        public string tag { get => gameObject_.tag; set => gameObject_.tag = value; }
         internal override string GetName() => gameObject_?.name;
         internal override void SetName(string value) { if (gameObject_ != null) gameObject_.name = value; }
         public bool CompareTag(string tag) => gameObject_.CompareTag(tag);
 
         public T GetComponent<T>() => gameObject_.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject_.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => gameObject_.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject_.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObject_.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject_.GetComponentInChildren<T>(includeInactive);
@@ -29,9 +26,7 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => gameObject_.GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => gameObject_.GetComponentInParent<T>(includeInactive);
 
-        public void SendMessage(string methodName, SendMessageOptions options) { gameObject_.SendMessage(methodName, null, options); }
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject_.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject_.BroadcastMessage(methodName, parameter, options); }
 
         // Engine hooks for stand-in components (not scripts): called every frame for components of
         // active live objects (after Update / after LateUpdate), and when the component starts or
@@ -83,10 +78,6 @@ namespace UnityEngine
         public void StopAllCoroutines() { foreach (var c in coroutines.ToArray()) Engine.StopCoroutine(c); }
 
         public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Engine.invokes.RemoveAll(i => i.owner == this); }
         public void CancelInvoke(string methodName) { Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
-        public bool IsInvoking() => Engine.invokes.Exists(i => i.owner == this);
-        public bool IsInvoking(string methodName) => Engine.invokes.Exists(i => i.owner == this && i.method == methodName);
     }
 }

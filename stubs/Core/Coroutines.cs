@@ -54,33 +54,11 @@ namespace UnityEngine
         public override void Reset() { until = -1; }
     }
 
-    public sealed partial class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
     public partial class AsyncOperation : YieldInstruction
     {
-        internal float progress_;
         internal bool isDone_;
         public bool isDone => isDone_;
-        public float progress => progress_;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
-        internal void Complete()
-        {
-            progress_ = 1f; isDone_ = true;
-            try { completed?.Invoke(this); } catch (Exception e) { Debug.LogException(e); }
-        }
+        internal void Complete() { isDone_ = true; }
     }
 }

@@ -48,7 +48,6 @@ namespace UnityEngine
         internal override void SetName(string value) { name_ = value; }
 
         public Transform transform => transform_;
-        public GameObject gameObject => this;
         public int layer
         {
             get => layer_;
@@ -96,7 +95,7 @@ namespace UnityEngine
                 return transform_;
             }
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                foreach (var req in new[] { rc.m_Type0, rc.m_Type1 })
                     if (req != null && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
             var c = (Component)Activator.CreateInstance(componentType, true);
             if (c is MonoBehaviour) Engine.FillSerializedDefaults(c);
@@ -107,7 +106,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { foreach (var c in components) if (c is T t) return t; return default; }
         public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c)) return c; return null; }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
         IEnumerable<GameObject> Descendants(bool includeInactive)
@@ -138,18 +136,11 @@ namespace UnityEngine
             return default;
         }
 
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             if (!activeInHierarchy) return;
             if (!Engine.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            foreach (var g in Descendants(false).ToArray()) any |= Engine.Send(g, methodName, parameter);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
 
         // Calls the method on every MonoBehaviour of this object, disabled ones included (used for
@@ -182,7 +173,5 @@ namespace UnityEngine
             foreach (var g in Engine.objects) if (g.tag_ == tag && !g.destroyed && g.activeInHierarchy && !g.InPrefab) return g;
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) { CheckTag(tag); return Engine.LiveObjects(false).Where(g => g.tag_ == tag).ToArray(); }
     }
 }

@@ -17,11 +17,7 @@ namespace UnityEngine.SceneManagement
         readonly int m_Handle;
         internal Scene(int handle) { m_Handle = handle; }
         SceneManager.SceneData Data => SceneManager.scenes.TryGetValue(m_Handle, out var d) ? d : null;
-        public int handle => m_Handle;
         public string name => Data?.name;
-        public int buildIndex => Data?.buildIndex ?? -1;
-        public bool isLoaded => Data != null && Data.loaded;
-        public bool IsValid() => Data != null && Data.loaded;
         public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
         public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Handle != rhs.m_Handle;
         public bool Equals(Scene other) => m_Handle == other.m_Handle;
@@ -31,7 +27,7 @@ namespace UnityEngine.SceneManagement
 
     public static partial class SceneManager
     {
-        internal sealed class SceneData { public string name; public int buildIndex; public bool loaded = true; }
+        internal sealed class SceneData { public string name; }
         internal static readonly Dictionary<int, SceneData> scenes = new Dictionary<int, SceneData>();
         static readonly List<KeyValuePair<string, Action>> builders = new List<KeyValuePair<string, Action>>();
         internal const int dontDestroyHandle = -1;
@@ -47,9 +43,9 @@ namespace UnityEngine.SceneManagement
         {
             scenes.Clear(); builders.Clear(); pendingLoads.Clear();
             sceneLoaded = null;
-            scenes[dontDestroyHandle] = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1 };
+            scenes[dontDestroyHandle] = new SceneData { name = "DontDestroyOnLoad" };
             activeHandle = nextHandle++;
-            scenes[activeHandle] = new SceneData { name = "Untitled", buildIndex = -1 };
+            scenes[activeHandle] = new SceneData { name = "Untitled" };
         }
 
         // Host part: the builder that makes a scene's objects; build index = order of registration.
@@ -63,19 +59,11 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => new Scene(activeHandle);
 
         public static void LoadScene(string sceneName) { if (Find(sceneName) >= 0) Request(sceneName, null); }
-        public static void LoadScene(int sceneBuildIndex) { if (Find(sceneBuildIndex) >= 0) Request(sceneBuildIndex, null); }
         public static AsyncOperation LoadSceneAsync(string sceneName) { if (Find(sceneName) < 0) return null; var op = new AsyncOperation(); Request(sceneName, op); return op; }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { if (Find(sceneBuildIndex) < 0) return null; var op = new AsyncOperation(); Request(sceneBuildIndex, op); return op; }
 
         // The build index of a registered scene; a scene that is not registered logs the error (and nothing is loaded).
         static int Find(object scene)
         {
-            if (scene is int i)
-            {
-                if (i >= 0 && i < builders.Count) return i;
-                Debug.LogError("Cannot load scene: Invalid scene index " + i);
-                return -1;
-            }
             string name = (string)scene;
             int index = builders.FindIndex(b => b.Key == name);
             if (index < 0) Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
@@ -95,7 +83,7 @@ namespace UnityEngine.SceneManagement
             for (int n = pendingLoads.Count; n > 0 && pendingLoads.Count > 0; n--)
             {
                 var next = pendingLoads[0];
-                if (next.Value != null && !next.Value.allowSceneActivation) { next.Value.progress_ = 0.9f; return; }
+                if (next.Value != null && !next.Value.allowSceneActivation) return;
                 pendingLoads.RemoveAt(0);
                 Load(next.Key);
                 next.Value?.Complete();
@@ -110,9 +98,8 @@ namespace UnityEngine.SceneManagement
             Engine.RunRuntimeInitializers(true);
             foreach (var g in Engine.objects.ToArray())
                 if (!g.destroyed && !g.InPrefab && g.transform_.parent_ == null && g.sceneHandle != dontDestroyHandle) Engine.DestroyNow(g);
-            if (scenes.TryGetValue(activeHandle, out var od)) od.loaded = false;
             activeHandle = nextHandle++;
-            scenes[activeHandle] = new SceneData { name = name, buildIndex = index };
+            scenes[activeHandle] = new SceneData { name = name };
             var scn = new Scene(activeHandle);
             Engine.Batch(() => { if (build != null) build(); });
             try { sceneLoaded?.Invoke(scn, LoadSceneMode.Single); } catch (Exception e) { Debug.LogException(e); }

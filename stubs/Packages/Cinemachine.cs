@@ -6,7 +6,6 @@ namespace Unity.Cinemachine
     public partial class CinemachineCamera : MonoBehaviour
     {
         public Transform Follow;
-        public Transform LookAt;
         public int Priority;
 
         bool IsLive => enabled && gameObject.activeInHierarchy && Follow != null;

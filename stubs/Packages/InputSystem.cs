@@ -68,7 +68,6 @@ namespace UnityEngine.InputSystem
         public partial struct CallbackContext
         {
             object value;
-            public InputAction action { get; private set; }
             public InputActionPhase phase { get; private set; }
             public bool started => phase == InputActionPhase.Started;
             public bool performed => phase == InputActionPhase.Performed;
@@ -83,8 +82,8 @@ namespace UnityEngine.InputSystem
             }
 
             // Host part: a context as the Input System would hand it to an action callback.
-            public static CallbackContext ForHost(InputActionPhase phase, object value = null, InputAction action = null)
-                => new CallbackContext { phase = phase, value = value, action = action };
+            public static CallbackContext ForHost(InputActionPhase phase, object value = null)
+                => new CallbackContext { phase = phase, value = value };
         }
     }
 }

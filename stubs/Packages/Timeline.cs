@@ -4,8 +4,6 @@ using System;
 namespace UnityEngine.Playables
 {
     public enum PlayState { Paused, Playing }
-    public enum DirectorWrapMode { Hold, Loop, None }
-    public enum DirectorUpdateMode { DSPClock, GameTime, UnscaledGameTime, Manual }
 
     public abstract partial class PlayableAsset : ScriptableObject
     {
@@ -16,8 +14,6 @@ namespace UnityEngine.Playables
     {
         public PlayableAsset playableAsset;
         public double time;
-        public DirectorWrapMode extrapolationMode = DirectorWrapMode.None;
-        public DirectorUpdateMode timeUpdateMode = DirectorUpdateMode.GameTime;
         public PlayState state { get; private set; } = PlayState.Paused;
         public double duration => playableAsset != null ? playableAsset.duration : 0;
         public event Action<PlayableDirector> stopped;
@@ -34,16 +30,12 @@ namespace UnityEngine.Playables
             if (was) stopped?.Invoke(this);
         }
 
-        // Playing advances time; at the asset's duration None stops (raising stopped), Loop wraps, Hold stays.
+        // Playing advances time (game time); at the asset's duration it stops, raising stopped.
         internal override void EngineUpdate(float deltaTime)
         {
-            if (!enabled || state != PlayState.Playing || timeUpdateMode == DirectorUpdateMode.Manual) return;
-            time += timeUpdateMode == DirectorUpdateMode.GameTime ? Time.deltaTime : Time.unscaledDeltaTime;
-            double d = duration;
-            if (time < d) return;
-            if (extrapolationMode == DirectorWrapMode.Loop && d > 0) time %= d;
-            else if (extrapolationMode == DirectorWrapMode.Hold) time = d;
-            else Stop();
+            if (!enabled || state != PlayState.Playing) return;
+            time += Time.deltaTime;
+            if (time >= duration) Stop();
         }
     }
 }

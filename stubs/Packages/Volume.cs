@@ -21,15 +21,6 @@ namespace UnityEngine.Rendering
             return false;
         }
 
-        public bool Has<T>() where T : VolumeComponent => TryGet<T>(out _);
-
-        public T Add<T>(bool overrides = false) where T : VolumeComponent
-        {
-            if (Has<T>()) throw new InvalidOperationException("Component already exists in the volume");
-            var c = CreateInstance<T>();
-            components.Add(c);
-            return c;
-        }
     }
 
     public partial class Volume : MonoBehaviour

@@ -26,7 +26,6 @@ namespace UnityEngine
         }
         public float normalizedTime { get; }
         public float length { get; }
-        public int shortNameHash => Animator.StringToHash(m_Name);
         public bool IsName(string name) => name == m_Name || name == "Base Layer." + m_Name;
     }
 

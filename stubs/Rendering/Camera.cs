@@ -26,13 +26,11 @@ namespace UnityEngine
 
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
         {
-            currentTexture = texture; currentHotspot = hotspot; currentMode = cursorMode;
+            currentTexture = texture;
         }
 
-        // Host part: the last SetCursor arguments, so the host can read back the cursor.
+        // Host part: the last SetCursor texture, so the host can read back the cursor.
         public static Texture2D currentTexture;
-        public static Vector2 currentHotspot;
-        public static CursorMode currentMode;
     }
 
     public static partial class Gizmos

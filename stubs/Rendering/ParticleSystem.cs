@@ -125,7 +125,6 @@ namespace UnityEngine
         }
 
         public bool isPlaying => m_Playing && !m_Paused;
-        public bool isEmitting => m_Playing && m_Emitting && !m_Paused;
         public int particleCount => Particles.Count;
 
         public bool IsAlive(bool withChildren = true)
