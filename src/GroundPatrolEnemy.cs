@@ -351,9 +351,10 @@ public class GroundPatrolEnemy : MonoBehaviour, IAttackable
             // Stop chasing if outside patrol range
             if (transform.position.x < leftBound || transform.position.x > rightBound)
             {
-                // Leaving the range drops to patrol, which then walks back toward the bounds;
-                // DetectPlayer may restart the chase next frame if the player is still near.
+                // Leaving the range halts the enemy and drops to patrol; DetectPlayer may restart
+                // the chase next frame if the player is still near.
                 isChasingPlayer = false;
+                rb.linearVelocity = new Vector2(0, rb.linearVelocity.y);
                 return;
             }
         }

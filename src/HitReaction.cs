@@ -149,7 +149,7 @@ public class HitReaction : MonoBehaviour
     {
         // Hits that arrive during a reaction or after death are dropped, not queued.
         if (!isHitReacting && !isDead)
-            StartCoroutine(HitReactionSequence());
+            StartCoroutine("HitReactionSequence");
     }
 
     private void OnEnvironmentalHit(Vector2 hazardSource)

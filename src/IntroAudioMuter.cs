@@ -16,7 +16,7 @@ public class IntroAudioMuter : MonoBehaviour
     private static bool hasPlayedIntroOnce = false;
 
     /// <summary>
-    /// Only restores the global volume; sources zeroed in Awake keep volume 0.
+    /// Only restores the global volume; sources stopped in Awake stay stopped.
     /// </summary>
     public static void UnregisterMuter()
     {
@@ -77,7 +77,6 @@ public class IntroAudioMuter : MonoBehaviour
                     Debug.Log("[IntroAudioMuter] Skipping player audio: " + source.gameObject.name);
                 else
                 {
-                    source.volume = 0f;
                     source.Stop();
                     Debug.Log("[IntroAudioMuter] Muted and stopped: " + source.gameObject.name);
                 }

@@ -114,9 +114,7 @@ public class IntroSequence : MonoBehaviour
                     continue;
                 }
                 
-                // Volume is zeroed as well as stopped, so a source that restarts itself stays
-                // silent until the fade restores it.
-                audioSource.volume = 0f;
+                // Stopped but not zeroed, so the fade later stores the volume the scene gave it.
                 audioSource.Stop();
                 mutedCount++;
                 Debug.Log($"[IntroSequence] Muted: {audioSource.gameObject.name}");

@@ -162,7 +162,7 @@ public class SpatialAmbientSound : MonoBehaviour
         else
         {
             // One-shot ambient (random cave drip, creak, etc.)
-            audioSource.PlayOneShot(ambientClip, targetVolume);
+            audioSource.PlayOneShot(ambientClip);
             // The wait is measured from the start of this one-shot, so a clip longer than the
             // interval plays back to back.
             ScheduleNextPlay();

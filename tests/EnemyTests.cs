@@ -59,6 +59,19 @@ public class EnemyTests
         var health = player.GetComponent<PlayerHealth>();
         Assert.Equal(4, health.CurrentHealth);
         Assert.True(health.IsInvincible);
+
+        Place(player, 4.5f, -0.5f);                              // left of the patrol enemy's bound at 12 - 5
+        Place(patrol.gameObject, 9f, -0.5f);
+        float minX = 99f;
+        bool chased = false;
+        for (int i = 0; i < 90; i++)
+        {
+            Engine.Step(Frame);
+            minX = Mathf.Min(minX, patrol.transform.position.x);
+            chased |= patrol.IsChasingPlayer;
+        }
+        Assert.True(chased);
+        Assert.InRange(minX, 6.8f, 8f);                          // the chase stops at the bound
     }
 
     [Fact]

@@ -71,6 +71,11 @@ public class IntroUiSoundTests
             intro.healPromptUI = prompt;
             intro.radialBlur = blur;
             intro.audioObjectsToFade.Add(cave);
+            var music = new GameObject("MusicAmbience").AddComponent<AudioSource>();
+            music.clip = Level.Clip("music");
+            music.volume = 0.8f;
+            music.gameObject.SetActive(false);
+            intro.audioObjectsToFade.Add(music.gameObject);
             intro.objectToDestroy = new GameObject("Sword start");
         });
         return intro;
@@ -88,7 +93,6 @@ public class IntroUiSoundTests
         var fade = GameObject.Find("FadeImage").GetComponent<Image>();
         var blur = intro.radialBlur.blurMaterial;
         Assert.Equal(0f, AudioListener.volume);
-        Assert.Equal(0f, GameObject.Find("Waterfall").GetComponent<AudioSource>().volume);
         Assert.Equal(1f, fade.color.a);
         Assert.Equal(PlayState.Playing, intro.timeline.state);
         Assert.False(movement.enabled);
@@ -113,6 +117,7 @@ public class IntroUiSoundTests
         var cave = GameObject.Find("CaveAmbience").GetComponent<AudioSource>();
         Assert.True(cave.isPlaying);
         Assert.Equal(0.6f, cave.volume, 3);
+        Assert.Equal(0.8f, GameObject.Find("MusicAmbience").GetComponent<AudioSource>().volume, 3);
         var promptGroup = intro.healPromptUI.GetComponent<CanvasGroup>();
         var pulse = new List<float>();
         for (int i = 0; i < 60; i++) { Engine.Step(Frame); pulse.Add(promptGroup.alpha); }
@@ -311,6 +316,8 @@ public class IntroUiSoundTests
             var creak = new GameObject("Creak").AddComponent<SpatialAmbientSound>();
             creak.ambientClip = Level.Clip("creak");
             creak.loop = false;
+            creak.volume = 0.3f;
+            creak.volumeVariation = 0f;
             creak.intervalMin = 1f;
             creak.intervalMax = 1.5f;
             new GameObject("Diagnostics").AddComponent<AudioDiagnostics>();
@@ -327,6 +334,7 @@ public class IntroUiSoundTests
         Assert.Contains("SpatialAmbientAudio: Playing waterfall", Debug.Logged);
         Assert.True(GameObject.Find("Wind").GetComponent<AudioSource>().isPlaying);
         Assert.InRange(played.Count(p => p.Source == "Creak"), 2, 3); // at 0, then every 1 to 1.5 s
+        Assert.All(played.Where(p => p.Source == "Creak"), p => Assert.Equal(0.3f, p.Volume, 3));
 
         int sources = Level.Player.GetComponentsInChildren<AudioSource>(true).Length;
         Assert.Contains("AudioListener.volume: 1", Debug.Logged);

@@ -41,7 +41,11 @@ public class PlayerLifeTests
         player.transform.position = new Vector3(-2f, -0.5f, 0f);
         Engine.Run(0.2f);
 
-        health.TakeDamage(5, new Vector2(-1f, -0.5f));
+        health.TakeDamage(4, new Vector2(-1f, -0.5f));
+        Engine.Run(0.1f);
+        health.TakeDamage(1, new Vector2(-1f, -0.5f));          // the killing hit lands during the first one's freeze
+        Engine.Run(0.6f);
+        Assert.False(player.GetComponent<Movement>().enabled || player.GetComponent<PlayerCombat>().enabled);
         float darkest = 0f;
         for (int i = 0; i < 360 && player.transform.position.x < 0f; i++)
         {
