@@ -207,6 +207,7 @@ public class BossAudioController : MonoBehaviour
     private EnemyHealth enemyHealth;
     private float nextIdleSoundTime;
     private bool wasMoving;
+    private float lastPositionX;
     private bool isDead;
     private bool hasLanded;
     private bool deathSoundsPlayed;
@@ -357,6 +358,7 @@ public class BossAudioController : MonoBehaviour
         }
 
         ScheduleNextIdleSound();
+        lastPositionX = transform.position.x;
     }
 
     void OnDestroy()
@@ -376,7 +378,7 @@ public class BossAudioController : MonoBehaviour
     {
         // If boss is dead, we don't play ANY sounds (no hit, no movement, no idle)
         // This check must be FIRST to prevent any other audio from being processed
-        // We only play death sounds in PlayDeathSound(), controlled explicitly
+        // We only play death sounds in PlayDeathSound(), and the impact below once at rest
         if (enemyHealth != null && enemyHealth.IsDead)
         {
             // isDead latches, so the movement loop is faded out exactly once; later frames only
@@ -385,6 +387,11 @@ public class BossAudioController : MonoBehaviour
             {
                 isDead = true;
                 StopMovementSound();
+            }
+            if (!hasLanded && enemyHealth.IsLockedToGround)
+            {
+                hasLanded = true;
+                PlayDeathImpactSound();
             }
             // Boss is dead - skip ALL other audio logic (no hit sounds, no movement, no idle)
             return;
@@ -450,11 +457,16 @@ public class BossAudioController : MonoBehaviour
         if (rb == null)
             return false;
 
+        // Both bosses walk by moving the transform, so the speed comes from the position change
+        // since the last frame rather than from the Rigidbody2D velocity.
+        float speedX = (transform.position.x - lastPositionX) / Time.deltaTime;
+        lastPositionX = transform.position.x;
+
         // Don't consider as moving if being knocked back
         if (enemyHealth != null && enemyHealth.IsBeingKnockedBack)
             return false;
 
-        bool isMovingHorizontal = Mathf.Abs(rb.linearVelocity.x) > movementThreshold;
+        bool isMovingHorizontal = Mathf.Abs(speedX) > movementThreshold;
         bool grounded = IsGrounded();
 
         return isMovingHorizontal && grounded;
@@ -768,8 +780,6 @@ public class BossAudioController : MonoBehaviour
         if (deathDecaySound == null || deathDecayAudioSource == null)
             return;
 
-        // Use EnemyDeathEffect's delay if available, otherwise use our own
-        float delay = deathEffect != null ? deathEffect.orangeDeathAnimationDelay : deathDecayDelay;
         float duration = deathDecayDuration;
         
         // Use a MonoBehaviour coroutine runner instead of StartCoroutine
@@ -785,7 +795,8 @@ public class BossAudioController : MonoBehaviour
             runner = decaySource.AddComponent<DeathDecayCoroutineRunner>();
         }
         
-        runner.StartDecaySound(deathDecayAudioSource, deathDecaySound, delay, duration, deathDecayVolume, deathDecayPitch);
+        // DelayedDeathDecay has already waited the delay, so the runner starts at once.
+        runner.StartDecaySound(deathDecayAudioSource, deathDecaySound, 0f, duration, deathDecayVolume, deathDecayPitch);
     }
 
     IEnumerator PlayDeathDecayDelayed(float delay, float duration)

@@ -34,6 +34,8 @@ public class BossTests
             boss.AddComponent<AudioSource>();
             var audio = boss.AddComponent<BossAudioController>();
             Level.Placeholders(audio);
+            audio.groundLayer = LayerMask.GetMask("Ground");
+            audio.groundCheckDistance = 1.6f;
 
             var shock = GameObject.CreatePrefab("Shockwave");
             var box = shock.AddComponent<BoxCollider2D>();
@@ -133,6 +135,7 @@ public class BossTests
         Assert.True(music.battleSource.isPlaying && !music.ambientSource.isPlaying);
         Assert.True(anim.GetBool("ShockwaveAttack"));   // walked toward the player, then within 8 units
         Assert.True(boss.transform.position.x < 21.5f);
+        Assert.True(Heard("movementLoopSound"));   // the walk on the ground started the loop
         foreach (var e in new[] { "AnimEvent_AttackCharge", "AnimEvent_ShockwaveSwing", "AnimEvent_ShockwaveImpact" })
             sprite.SendMessage(e);
         var wave = Shockwaves().Single();
@@ -146,6 +149,7 @@ public class BossTests
         }
         Assert.Equal(7, hp.CurrentHealth);   // hurt once
         Assert.True(debris.position.y < debrisY - 1f);
+        Assert.False(boss.GetComponent<BossAudioController>().movementAudioSource.isPlaying);   // halted: the loop stopped
         wave.gameObject.SendMessage("AnimEvent_DestroyShockwave");
         sprite.SendMessage("AnimEvent_AttackEnd");
 
@@ -168,6 +172,9 @@ public class BossTests
                                     "footstepSounds", "clubSwingSounds", "clubImpactSounds", "hitSounds", "deathSounds",
                                     "cinematicDeathSound", "deathDecaySound", "debrisSpawnSounds", "doorOpenSound" })
             Assert.True(Heard(cue), cue);
+        float died = AudioSource.Played.Single(p => p.Clip == "deathSounds").Time;
+        Assert.InRange(AudioSource.Played.Single(p => p.Clip == "deathDecaySound").Time - died, 0.5f, 0.55f);   // deathDecayDelay, waited once
+        Assert.Single(AudioSource.Played, p => p.Clip == "deathImpactSounds");   // once, at rest on the ground
         Assert.DoesNotContain(Debug.Logged, l => l.StartsWith("Error"));
     }
 
