@@ -22,8 +22,8 @@ namespace UnityEngine
 
     public sealed partial class WaitForSeconds : YieldInstruction
     {
-        internal float m_Seconds;
-        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
+        internal float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
     public sealed partial class WaitForFixedUpdate : YieldInstruction { }
     public sealed partial class WaitForEndOfFrame : YieldInstruction { }

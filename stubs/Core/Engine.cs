@@ -77,8 +77,8 @@ namespace UnityEngine
         }
 
         // Host part: destroys every object (OnDisable/OnDestroy run), prefabs and DontDestroyOnLoad
-        // ones included; clears scenes and their builders, sceneLoaded listeners, time, the log, and
-        // lets RuntimeInitializeOnLoadMethod methods run again. PlayerPrefs are kept (they are on disk).
+        // ones included; clears scenes and their builders, time, the log, and lets
+        // RuntimeInitializeOnLoadMethod methods run again. PlayerPrefs are kept (they are on disk).
         public static void Reset()
         {
             inFrame = false; inFixedStep = false;
@@ -403,7 +403,7 @@ namespace UnityEngine
                 co.wait = y;
                 co.yieldFrame = Time.frameCount;
                 co.yieldFixedStep = fixedStepCount;
-                if (y is WaitForSeconds ws) co.waitUntil = (inFixedStep ? Time.fixedTime_ : Time.time_) + ws.m_Seconds;
+                if (y is WaitForSeconds ws) co.waitUntil = (inFixedStep ? Time.fixedTime_ : Time.time_) + ws.seconds;
                 return;
             }
         }

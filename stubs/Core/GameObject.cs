@@ -150,19 +150,6 @@ namespace UnityEngine
         public static GameObject Find(string name)
         {
             if (name == null) return null;
-            if (name.Contains('/'))
-            {
-                string path = name.TrimStart('/');
-                int slash = path.IndexOf('/');
-                string rootName = slash < 0 ? path : path.Substring(0, slash);
-                foreach (var g in Engine.LiveObjects(false))
-                {
-                    if (g.transform_.parent_ != null || g.name_ != rootName) continue;
-                    var t = slash < 0 ? g.transform_ : g.transform_.Find(path.Substring(slash + 1));
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-                return null;
-            }
             foreach (var g in Engine.objects) if (g.name_ == name && !g.destroyed && g.activeInHierarchy && !g.InPrefab) return g;
             return null;
         }

@@ -1,17 +1,13 @@
 // Stand-in for the Unity engine (not the engine): UnityEngine.SceneManagement (Scene, SceneManager).
 // Scenes are not assets here: the host registers a builder per scene name; a load destroys every
 // object not kept by DontDestroyOnLoad, runs the builder (scripts get Awake/OnEnable once it is done,
-// as in a loaded scene), then raises sceneLoaded. Inside a frame a load happens at the end of that
-// frame; called by the host between frames, LoadScene/LoadSceneAsync load at once (this is how the
-// host enters its first scene).
+// as in a loaded scene). Inside a frame a load happens at the end of that frame; called by the host
+// between frames, LoadScene/LoadSceneAsync load at once (this is how the host enters its first scene).
 using System;
 using System.Collections.Generic;
-using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
-
     public partial struct Scene : IEquatable<Scene>
     {
         readonly int m_Handle;
@@ -35,14 +31,11 @@ namespace UnityEngine.SceneManagement
         internal static int activeHandle;
         internal static readonly List<KeyValuePair<object, AsyncOperation>> pendingLoads = new List<KeyValuePair<object, AsyncOperation>>();
 
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-
         static SceneManager() { ResetAll(); }
 
         internal static void ResetAll()
         {
             scenes.Clear(); builders.Clear(); pendingLoads.Clear();
-            sceneLoaded = null;
             scenes[dontDestroyHandle] = new SceneData { name = "DontDestroyOnLoad" };
             activeHandle = nextHandle++;
             scenes[activeHandle] = new SceneData { name = "Untitled" };
@@ -100,9 +93,7 @@ namespace UnityEngine.SceneManagement
                 if (!g.destroyed && !g.InPrefab && g.transform_.parent_ == null && g.sceneHandle != dontDestroyHandle) Engine.DestroyNow(g);
             activeHandle = nextHandle++;
             scenes[activeHandle] = new SceneData { name = name };
-            var scn = new Scene(activeHandle);
             Engine.Batch(() => { if (build != null) build(); });
-            try { sceneLoaded?.Invoke(scn, LoadSceneMode.Single); } catch (Exception e) { Debug.LogException(e); }
             Engine.RunRuntimeInitializers(false);
         }
     }

@@ -7,20 +7,16 @@ namespace UnityEngine
     [Serializable]
     public partial struct Bounds : IEquatable<Bounds>
     {
-        Vector3 m_Center;
-        Vector3 m_Extents;
+        public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
 
-        public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
+        public Vector3 center { get; private set; }
+        public Vector3 extents { get; private set; }
+        public Vector3 size => extents * 2f;
+        public Vector3 min => center - extents;
+        public Vector3 max => center + extents;
 
-        public Vector3 center => m_Center;
-        public Vector3 extents => m_Extents;
-        public Vector3 size => m_Extents * 2f;
-        public Vector3 min => m_Center - m_Extents;
-        public Vector3 max => m_Center + m_Extents;
-
-        public void SetMinMax(Vector3 min, Vector3 max) { m_Extents = (max - min) * 0.5f; m_Center = min + m_Extents; }
-        public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-        public void Encapsulate(Bounds bounds) { Encapsulate(bounds.min); Encapsulate(bounds.max); }
+        // The box from min to max: its middle, and half its size.
+        public void SetMinMax(Vector3 min, Vector3 max) { center = (min + max) * 0.5f; extents = (max - min) * 0.5f; }
 
         public bool Contains(Vector3 point)
         {
@@ -28,31 +24,31 @@ namespace UnityEngine
             return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
         }
 
-        public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);
+        public bool Equals(Bounds other) => center.Equals(other.center) && extents.Equals(other.extents);
         public override bool Equals(object other) => other is Bounds b && Equals(b);
-        public override int GetHashCode() => m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", m_Center, m_Extents);
+        public override int GetHashCode() => HashCode.Combine(center, extents);
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", center, extents);
     }
 
     [Serializable]
     public partial struct BoundsInt : IEquatable<BoundsInt>
     {
-        Vector3Int m_Position;
-        Vector3Int m_Size;
+        Vector3Int position;
+        Vector3Int size;
 
         public BoundsInt(int xMin, int yMin, int zMin, int sizeX, int sizeY, int sizeZ)
-        { m_Position = new Vector3Int(xMin, yMin, zMin); m_Size = new Vector3Int(sizeX, sizeY, sizeZ); }
+        { position = new Vector3Int(xMin, yMin, zMin); size = new Vector3Int(sizeX, sizeY, sizeZ); }
 
-        public int xMin => Math.Min(m_Position.x, m_Position.x + m_Size.x);
-        public int yMin => Math.Min(m_Position.y, m_Position.y + m_Size.y);
-        public int zMin => Math.Min(m_Position.z, m_Position.z + m_Size.z);
-        public int xMax => Math.Max(m_Position.x, m_Position.x + m_Size.x);
-        public int yMax => Math.Max(m_Position.y, m_Position.y + m_Size.y);
-        public int zMax => Math.Max(m_Position.z, m_Position.z + m_Size.z);
+        public int xMin => Math.Min(position.x, position.x + size.x);
+        public int yMin => Math.Min(position.y, position.y + size.y);
+        public int zMin => Math.Min(position.z, position.z + size.z);
+        public int xMax => Math.Max(position.x, position.x + size.x);
+        public int yMax => Math.Max(position.y, position.y + size.y);
+        public int zMax => Math.Max(position.z, position.z + size.z);
 
-        public bool Equals(BoundsInt other) => m_Position.Equals(other.m_Position) && m_Size.Equals(other.m_Size);
+        public bool Equals(BoundsInt other) => position.Equals(other.position) && size.Equals(other.size);
         public override bool Equals(object other) => other is BoundsInt b && Equals(b);
-        public override int GetHashCode() => HashCode.Combine(m_Position, m_Size);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Position: {0}, Size: {1}", m_Position, m_Size);
+        public override int GetHashCode() => HashCode.Combine(position, size);
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Position: {0}, Size: {1}", position, size);
     }
 }

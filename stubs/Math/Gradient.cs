@@ -22,13 +22,13 @@ namespace UnityEngine
     [Serializable]
     public partial class Gradient
     {
-        GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-        GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+        GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
+        GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
-            m_ColorKeys = (GradientColorKey[])colorKeys.Clone(); Array.Sort(m_ColorKeys, (p, q) => p.time.CompareTo(q.time));
-            m_AlphaKeys = (GradientAlphaKey[])alphaKeys.Clone(); Array.Sort(m_AlphaKeys, (p, q) => p.time.CompareTo(q.time));
+            this.colorKeys = (GradientColorKey[])colorKeys.Clone(); Array.Sort(this.colorKeys, (p, q) => p.time.CompareTo(q.time));
+            this.alphaKeys = (GradientAlphaKey[])alphaKeys.Clone(); Array.Sort(this.alphaKeys, (p, q) => p.time.CompareTo(q.time));
         }
     }
 }

@@ -42,7 +42,13 @@ namespace UnityEngine
         }
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
         public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
-        public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
+        // Equal but for rounding: apart by less than a millionth of the larger of the two, or, near
+        // zero, by less than a few of the smallest float steps.
+        public static bool Approximately(float a, float b)
+        {
+            float tolerance = Max(Abs(a), Abs(b)) * 1e-6f;
+            return Abs(a - b) < Max(tolerance, 8f * Epsilon);
+        }
 
         // 2D gradient noise (Perlin's improved noise), mapped to about [0, 1]; 0.5 on integer lattice points.
         static readonly int[] perm = BuildPermutation();

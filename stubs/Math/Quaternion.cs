@@ -120,15 +120,18 @@ namespace UnityEngine
             return m < Mathf.Epsilon ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
         }
 
+        // Degrees of the turn from a to b. |a.b| is the cosine of half that turn (q and -q are the
+        // same rotation); a cosine within kEpsilon of 1 is rounding and counts as no turn.
         public static float Angle(Quaternion a, Quaternion b)
         {
-            float d = MathF.Min(MathF.Abs(Dot(a, b)), 1f);
-            return d > 1f - kEpsilon ? 0f : MathF.Acos(d) * 2f * Mathf.Rad2Deg;
+            float cosHalf = Mathf.Clamp01(Mathf.Abs(Dot(a, b)));
+            if (1f - cosHalf < kEpsilon) return 0f;
+            return 2f * MathF.Acos(cosHalf) * Mathf.Rad2Deg;
         }
 
         public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
         public override bool Equals(object other) => other is Quaternion q && Equals(q);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
     }
 }

@@ -6,17 +6,14 @@ namespace Unity.Cinemachine
     public partial class CinemachineCamera : MonoBehaviour
     {
         public Transform Follow;
-        public int Priority;
 
         bool IsLive => enabled && gameObject.activeInHierarchy && Follow != null;
 
-        // After LateUpdate: the live camera with the highest Priority places itself and Camera.main
-        // at Follow + the composer's TargetOffset, each keeping its own z.
+        // After LateUpdate: a live camera places itself and Camera.main at Follow + the composer's
+        // TargetOffset, each keeping its own z.
         internal override void EngineLateUpdate()
         {
             if (!IsLive) return;
-            foreach (var other in FindObjectsByType<CinemachineCamera>(FindObjectsSortMode.None))
-                if (other != this && other.IsLive && other.Priority > Priority) return;
             var composer = GetComponent<CinemachinePositionComposer>();
             Vector3 p = Follow.position;
             if (composer != null && composer.enabled) p += composer.TargetOffset;
@@ -31,7 +28,5 @@ namespace Unity.Cinemachine
     public partial class CinemachinePositionComposer : MonoBehaviour
     {
         public Vector3 TargetOffset;
-        public Vector3 Damping = new Vector3(1f, 0.5f, 1f);
-        public float CameraDistance = 10f;
     }
 }

@@ -19,10 +19,9 @@ namespace UnityEngine.InputSystem
     public partial class ButtonControl
     {
         internal bool held;
-        internal int downFrame = -1, upFrame = -1;
+        internal int downFrame = -1;
         public bool isPressed => Keyboard.Sync() && held;
         public bool wasPressedThisFrame => Keyboard.Sync() && downFrame == Time.frameCount;
-        public bool wasReleasedThisFrame => Keyboard.Sync() && upFrame == Time.frameCount;
     }
 
     public partial class KeyControl : ButtonControl
@@ -47,7 +46,7 @@ namespace UnityEngine.InputSystem
             var k = this[key];
             if (k.held == pressed) return;
             k.held = pressed;
-            if (pressed) k.downFrame = Time.frameCount + 1; else k.upFrame = Time.frameCount + 1;
+            if (pressed) k.downFrame = Time.frameCount + 1;
         }
 
         // Frame count going back means Engine.Reset ran: keys from before are released.
@@ -60,7 +59,7 @@ namespace UnityEngine.InputSystem
         }
 
         // Host part: release every key and forget past presses (between tests / scenes).
-        public void ReleaseAll() { foreach (var k in keys.Values) { k.held = false; k.downFrame = k.upFrame = -1; } }
+        public void ReleaseAll() { foreach (var k in keys.Values) { k.held = false; k.downFrame = -1; } }
     }
 
     public partial class InputAction

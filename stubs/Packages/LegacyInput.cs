@@ -22,8 +22,6 @@ namespace UnityEngine
             return Enum.TryParse(n, out Key key) && key != Key.None ? Keyboard.current[key] : null;
         }
 
-        public static bool GetKey(KeyCode key) => Control(key)?.isPressed ?? false;
         public static bool GetKeyDown(KeyCode key) => Control(key)?.wasPressedThisFrame ?? false;
-        public static bool GetKeyUp(KeyCode key) => Control(key)?.wasReleasedThisFrame ?? false;
     }
 }

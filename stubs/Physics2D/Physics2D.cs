@@ -187,21 +187,6 @@ namespace UnityEngine
             return l.Count;
         }
 
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
-        {
-            var l = Overlap(Area.Around(point, point, radius + Eps), CircleTest(point, radius), layerMask, queriesHitTriggers, 1);
-            return l.Count > 0 ? l[0] : null;
-        }
-
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
-            => Overlap(Area.Around(point, point, radius + Eps), CircleTest(point, radius), layerMask, queriesHitTriggers, int.MaxValue).ToArray();
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            var l = Overlap(Area.Around(point, point, Eps), s => s.Contains(point), layerMask, queriesHitTriggers, 1);
-            return l.Count > 0 ? l[0] : null;
-        }
-
         static Area BoxArea(Vector2 p, Vector2 size) => Area.Around(p, p, 0.5f * (Mathf.Abs(size.x) + Mathf.Abs(size.y)) + Eps);
 
         static List<Collider2D> Overlap(Area area, Func<Shape, bool> test, int mask, bool triggers, int max, Func<Collider2D, bool> accept = null)
@@ -216,12 +201,6 @@ namespace UnityEngine
             }
             return found;
         }
-
-        static Func<Shape, bool> CircleTest(Vector2 p, float radius) => s =>
-        {
-            if (s.circle) { float rr = s.r + radius; return (s.c - p).sqrMagnitude <= rr * rr + Eps; }
-            return (s.Closest(p) - p).sqrMagnitude <= radius * radius + Eps;
-        };
 
         // A box turned by angle degrees against axis-aligned boxes (separating axes) and circles.
         static Func<Shape, bool> BoxTest(Vector2 p, Vector2 size, float angle)
@@ -276,9 +255,8 @@ namespace UnityEngine
                 rb.m_PreVelocity = v;
                 rb.m_Force = Vector2.zero;
                 rb.m_Torque = 0f;
-                rb.m_Step = rb.m_MovePosition.HasValue ? Constrain(rb, rb.m_MovePosition.Value - rb.position) : v * step;
+                rb.m_Step = v * step;
                 if (w != 0f) rb.rotation = rb.rotation + w * step;
-                rb.m_MovePosition = null;
             }
 
             var shapes = new List<Shape>();

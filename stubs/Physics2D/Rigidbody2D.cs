@@ -18,7 +18,6 @@ namespace UnityEngine
         public CollisionDetectionMode2D collisionDetectionMode;
         [NonSerialized] internal Vector2 m_Force;
         [NonSerialized] internal float m_Torque;
-        [NonSerialized] internal Vector2? m_MovePosition;
         [NonSerialized] internal Vector2 m_Step, m_PreVelocity;
         [NonSerialized] internal System.Collections.Generic.List<Physics2D.Shape> m_Shapes;
 
@@ -43,8 +42,6 @@ namespace UnityEngine
             get => transform.eulerAngles.z;
             set { Vector3 e = transform.eulerAngles; transform.rotation = Quaternion.Euler(e.x, e.y, value); }
         }
-
-        public void MovePosition(Vector2 position) => m_MovePosition = position;
 
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {

@@ -57,9 +57,14 @@ namespace UnityEngine
             Bounds local = sprite.bounds;
             Vector3 c = local.center, e = local.extents;
             if (flipX) c.x = -c.x;
-            Bounds b = new Bounds(transform.TransformPoint(c - e), Vector3.zero);
+            Vector3 lo = transform.TransformPoint(c - e), hi = lo;
             for (int i = 1; i < 8; i++)
-                b.Encapsulate(transform.TransformPoint(c + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z)));
+            {
+                Vector3 corner = transform.TransformPoint(c + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z));
+                lo = Vector3.Min(lo, corner); hi = Vector3.Max(hi, corner);
+            }
+            Bounds b = default;
+            b.SetMinMax(lo, hi);
             return b;
         }
     }
