@@ -3,6 +3,7 @@ using System.Reflection;
 using TMPro;
 using Unity.Cinemachine;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -78,6 +79,7 @@ public static class Level
 
         var audio = player.AddComponent<AudioSource>();
         player.AddComponent<PlayerAudioController>().audioSource = audio;
+        player.AddComponent<PlayerInput>();
         player.AddComponent<Movement>();
         var combat = player.AddComponent<PlayerCombat>();
         combat.attackPoint = Child(player, "AttackPoint", new Vector3(0.8f, 0f, 0f)).transform;

@@ -59,12 +59,13 @@ public static class Program
     }
 
     // The host's part of Unity's PlayerInput: key state for the scripts that poll the keyboard, and
-    // the move, jump, dash and attack actions handed to the player's handlers.
+    // the move, jump, dash and attack actions handed to the player's handlers while its PlayerInput is enabled.
     public static void Hold(IList<Key> keys, float seconds)
     {
         GameObject player = Level.Player;
-        var movement = player != null ? player.GetComponent<Movement>() : null;
-        var combat = player != null ? player.GetComponent<PlayerCombat>() : null;
+        bool acting = player != null && player.GetComponent<PlayerInput>().enabled;
+        var movement = acting ? player.GetComponent<Movement>() : null;
+        var combat = acting ? player.GetComponent<PlayerCombat>() : null;
         foreach (var key in keys) Keyboard.current.SetKey(key, true);
         Vector2 move = new Vector2((keys.Contains(Key.D) ? 1 : 0) - (keys.Contains(Key.A) ? 1 : 0),
                                    (keys.Contains(Key.W) ? 1 : 0) - (keys.Contains(Key.S) ? 1 : 0));

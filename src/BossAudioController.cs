@@ -179,7 +179,7 @@ public class BossAudioController : MonoBehaviour
     public float cinematicDeathDuration = 5f;
 
     [Header("Movement Detection")]
-    [Tooltip("Rigidbody2D to check velocity")]
+    [Tooltip("Rigidbody2D of the boss; movement sounds play only when it is set")]
     public Rigidbody2D rb;
     [Tooltip("Minimum velocity to be considered moving")]
     public float movementThreshold = 0.1f;

@@ -46,6 +46,9 @@ public class PlayerLifeTests
         health.TakeDamage(1, new Vector2(-1f, -0.5f));          // the killing hit lands during the first one's freeze
         Engine.Run(0.6f);
         Assert.False(player.GetComponent<Movement>().enabled || player.GetComponent<PlayerCombat>().enabled);
+        AudioSource.Played.Clear();
+        Press(0.1f, Key.J);                                      // a dead player's input is off: no swing
+        Assert.DoesNotContain(AudioSource.Played, p => p.Clip == "weaponSwingSounds");
         float darkest = 0f;
         for (int i = 0; i < 360 && player.transform.position.x < 0f; i++)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (not the engine): Input System keyboard, controls, actions and callback contexts.
+// Stand-in for the Unity engine (not the engine): Input System keyboard, controls, actions, callback contexts and PlayerInput.
 using System;
 using System.Collections.Generic;
 
@@ -61,6 +61,9 @@ namespace UnityEngine.InputSystem
         // Host part: release every key and forget past presses (between tests / scenes).
         public void ReleaseAll() { foreach (var k in keys.Values) { k.held = false; k.downFrame = -1; } }
     }
+
+    // The player's input component; the host hands it the actions while it is enabled.
+    public class PlayerInput : MonoBehaviour { }
 
     public partial class InputAction
     {
