@@ -201,8 +201,7 @@ public class AnimatedDoor : MonoBehaviour
         // Disable colliders after animation delay
         if (colliderDisableDelay > 0)
         {
-            // Still fires if the door is closed before the delay runs out, so a quick close can be
-            // followed by colliders switching off.
+            // CloseDoor cancels it, so a quick close keeps the colliders on.
             Invoke(nameof(DisableColliders), colliderDisableDelay);
         }
         else
@@ -239,7 +238,13 @@ public class AnimatedDoor : MonoBehaviour
         }
 
         // Re-enable colliders
+        CancelInvoke(nameof(DisableColliders));
         EnableColliders();
+
+        if (saveState)
+        {
+            SaveState();
+        }
     }
 
     /// <summary>

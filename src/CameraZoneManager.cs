@@ -56,8 +56,8 @@ public class CameraZoneManager : MonoBehaviour
     private Coroutine initCoroutine;
     
     /// <summary>
-    /// All setup is gated on both camera and player being found here; if either is missing, the
-    /// virtual target is never created and LateUpdate does nothing.
+    /// All setup is gated on both camera and player being found here; if either is missing,
+    /// LateUpdate runs it again once they are.
     /// </summary>
     private void Start()
     {
@@ -326,7 +326,12 @@ public class CameraZoneManager : MonoBehaviour
         }
         
         if (virtualFollowTarget == null)
-            return;
+        {
+            // A player spawned after Start gets the setup now that it is found.
+            Start();
+            if (virtualFollowTarget == null)
+                return;
+        }
         
         // If camera is locked (e.g., after boss defeat), keep it at locked position
         if (isCameraLocked)

@@ -516,8 +516,9 @@ public class DestructibleVineDoor : MonoBehaviour
         currentHits = 0;
         isDestroyed = false;
 
-        // Only reset saved destruction state, keep saved hits
+        // Reset saved destruction state and hits
         PlayerPrefs.DeleteKey(doorID + "_Destroyed");
+        PlayerPrefs.DeleteKey(doorID + "_Hits");
         PlayerPrefs.Save();
 
         // Restore visibility

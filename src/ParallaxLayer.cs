@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Moves this object against camera motion so the layer appears at depth, and optionally keeps
-/// three copies side by side so the layer never shows a gap.
+/// Moves this object with part of the camera's motion so the layer appears at depth, and
+/// optionally keeps three copies side by side so the layer never shows a gap.
 /// </summary>
 public class ParallaxLayer : MonoBehaviour
 {
@@ -127,16 +127,15 @@ public class ParallaxLayer : MonoBehaviour
             effectiveParallaxY = parallaxEffectX; // Match horizontal speed for consistent motion
         }
         
-        // A factor of 1 leaves the layer fixed in world space, and a factor of 0 subtracts the
-        // full camera delta. Example: camera moves +2 on x with factor 0.25, layer target moves
-        // -1.5.
+        // A factor of 0 leaves the layer fixed in world space, and a factor of 1 adds the full
+        // camera delta. Example: camera moves +2 on x with factor 0.25, layer target moves +0.5.
         Vector3 parallaxMovement = new Vector3(
-            deltaCameraPosition.x * (1f - parallaxEffectX),
-            deltaCameraPosition.y * (1f - effectiveParallaxY),
+            deltaCameraPosition.x * parallaxEffectX,
+            deltaCameraPosition.y * effectiveParallaxY,
             0f
         );
         
-        targetPosition -= parallaxMovement;
+        targetPosition += parallaxMovement;
         
         if (smoothing)
         {
@@ -169,9 +168,9 @@ public class ParallaxLayer : MonoBehaviour
             // Reposition based on camera direction
             float direction = Mathf.Sign(mainX - cameraX);
             Vector3 newPos = transform.position;
-            // Places the original one width on the opposite side of the camera, leaving the camera
-            // over the copy that was ahead.
-            newPos.x = cameraX - direction * spriteWidth;
+            // Moves the original one width towards the camera, so the tiles keep their pattern and
+            // the camera stays over one of them.
+            newPos.x -= direction * spriteWidth;
             transform.position = newPos;
             // The target is overwritten too, otherwise smoothing would pull the layer back across
             // the jump.

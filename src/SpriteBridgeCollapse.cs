@@ -515,7 +515,7 @@ public class SpriteBridgeCollapse : MonoBehaviour
         audioSource.pitch = collapseSoundPitch;
         audioSource.volume = collapseSoundVolume;
         
-        audioSource.PlayOneShot(collapseSound, collapseSoundVolume);
+        audioSource.PlayOneShot(collapseSound);
         
         // If max duration is set, stop the sound after the duration
         if (collapseSoundMaxDuration > 0f)
@@ -544,6 +544,11 @@ public class SpriteBridgeCollapse : MonoBehaviour
             
             // Stop also cuts any other one-shot playing on this source.
             audioSource.Stop();
+        }
+        else
+        {
+            // Full length: keep the pitch and volume until the clip has played out at this pitch.
+            yield return new WaitForSecondsRealtime(collapseSound.length / collapseSoundPitch);
         }
         
         // Reset pitch and volume

@@ -57,6 +57,21 @@ public class CameraTests
     }
 
     [Fact]
+    public void J25_ZonesAlsoSteerTheViewOfAPlayerThatAppearsAfterTheManagerStarted()
+    {
+        GameObject player = null;
+        Load(() =>
+        {
+            player = Level.Player;
+            player.SetActive(false);
+            VCam.GetComponent<CameraZoneManager>().player = null;
+            Zone(4f, 4f, CameraFollowMode.LockedVertical).lockedYPosition = 4f;
+        });
+        player.SetActive(true);
+        ViewAt(player, 4f, 4f, 4f);
+    }
+
+    [Fact]
     public void J26_HoldingUpOrDownShiftsTheViewAfterItsDelayAndLedgesLookDown()
     {
         GameObject player = Load(() =>
@@ -147,7 +162,7 @@ public class CameraTests
             controller.layers = new[]
             {
                 new ParallaxController.ParallaxLayerData { layerObject = Layer("Near", 1f), parallaxStrength = 0.25f },
-                new ParallaxController.ParallaxLayerData { layerObject = Layer("Far", 4f), parallaxStrength = 0.5f, loopHorizontally = true },
+                new ParallaxController.ParallaxLayerData { layerObject = Layer("Far", 2f), parallaxStrength = 0.5f, loopHorizontally = true },
             };
         });
         Engine.Run(1f);
@@ -159,8 +174,8 @@ public class CameraTests
         float left = GameObject.Find("Far_Left").transform.position.x, right = GameObject.Find("Far_Right").transform.position.x;
         output.WriteLine($"camera moved {moved}: near at {near.position.x}, far tiles at {left} {far.position.x} {right}");
         Assert.True(moved > 8f);
-        Assert.Equal(near0 - 0.75f * moved, near.position.x, 2);   // against the camera by (1 - factor)
-        // Unwrapped, the 4-wide far tiles would sit near -4 +- 4; wrapped, one of them is under the camera.
-        Assert.True(Mathf.Min(Mathf.Abs(left - Cam.x), Mathf.Abs(far.position.x - Cam.x), Mathf.Abs(right - Cam.x)) <= 2f);
+        Assert.Equal(near0 + 0.25f * moved, near.position.x, 2);   // with the camera by its factor
+        // Unwrapped, the 2-wide far tiles would lag half the camera's move behind it; wrapped, one of them is under it.
+        Assert.True(Mathf.Min(Mathf.Abs(left - Cam.x), Mathf.Abs(far.position.x - Cam.x), Mathf.Abs(right - Cam.x)) <= 1f);
     }
 }

@@ -64,6 +64,10 @@ public class WorldTests
         Reload();
         Assert.False(door.GetComponent<Collider2D>().enabled);
         Assert.True(door.GetComponent<Animator>().GetBool("IsOpen"));
+        door.canClose = true;
+        door.CloseDoor();
+        Reload();
+        Assert.True(door.GetComponent<Collider2D>().enabled);   // closing is saved too
     }
 
     [Fact]
