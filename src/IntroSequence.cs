@@ -456,8 +456,8 @@ public class IntroSequence : MonoBehaviour
             StartCoroutine(FadeInUI());
         }
         
-        // Show Heal Prompt
-        if (healPromptUI != null && gameObject.activeInHierarchy)
+        // Show Heal Prompt (without one the heal step still starts, so controls come back after it)
+        if (gameObject.activeInHierarchy)
         {
             StartCoroutine(ShowHealPromptWithFade());
             // Enable Heal Prompt logic
@@ -591,6 +591,7 @@ public class IntroSequence : MonoBehaviour
         if (healPromptUI == null)
         {
             Debug.LogWarning("HealPrompt UI not assigned in IntroSequence!");
+            isIntroHealActive = true;
             yield break;
         }
 
@@ -598,6 +599,7 @@ public class IntroSequence : MonoBehaviour
         if (healPromptUI.GetComponentInParent<Canvas>() == null)
         {
             Debug.LogError("HealPrompt must be a child of a Canvas to be visible! Please move it under a Canvas in the hierarchy.");
+            isIntroHealActive = true;
             yield break;
         }
 
@@ -630,7 +632,7 @@ public class IntroSequence : MonoBehaviour
         // Re-enable pulsing
         if (pulseScript != null) pulseScript.enabled = true;
 
-        // The Q key is accepted only once the prompt is fully visible.
+        // The Q key is accepted only once the prompt is fully visible (at once when none can show).
         isIntroHealActive = true;
     }
 

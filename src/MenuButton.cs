@@ -366,10 +366,10 @@ public class MenuButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
         if (buttonText != null)
         {
             buttonText.color = currentTextColor;
-            // For TextMeshProUGUI, we need to ensure the vertex colors are updated
-            buttonText.faceColor = currentTextColor;
-            // The text mesh and material are marked dirty so the new face colour shows on this
-            // frame.
+            // TextMeshPro multiplies the vertex colour by the face colour, so the face stays white
+            // and the text shows currentTextColor itself.
+            buttonText.faceColor = Color.white;
+            // The text mesh and material are marked dirty so the new colour shows on this frame.
             buttonText.SetVerticesDirty();
             buttonText.SetMaterialDirty();
         }

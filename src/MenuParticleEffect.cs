@@ -59,6 +59,8 @@ public class MenuParticleEffect : MonoBehaviour
         // from -0.5 to 0.5 and y rises at 0.5 to 2.
         velocityOverLifetime.x = new ParticleSystem.MinMaxCurve(-speedRange.x, speedRange.x);
         velocityOverLifetime.y = new ParticleSystem.MinMaxCurve(speedRange.x, speedRange.y);
+        // All three axes must share one curve mode, so z is a two-constant range of zero.
+        velocityOverLifetime.z = new ParticleSystem.MinMaxCurve(0f, 0f);
 
         var colorOverLifetime = ps.colorOverLifetime;
         colorOverLifetime.enabled = true;

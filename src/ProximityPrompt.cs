@@ -154,8 +154,7 @@ public class ProximityPrompt : MonoBehaviour
         
         if (isDestroying)
         {
-            // This only fades the alpha. It neither destroys anything nor deactivates the canvas,
-            // so the prompt stays at near-zero alpha.
+            // Fades the alpha, then destroys the canvas once it is faded out.
             FadeOutAndDestroy();
             return;
         }
@@ -364,7 +363,8 @@ public class ProximityPrompt : MonoBehaviour
         {
             isDestroying = true;
             // Unity does not run coroutines on an object that is being destroyed, so this fade may
-            // never run.
+            // never run; the canvas then fades out and goes by its own ProximityPromptCanvas.
+            if (promptCanvas.GetComponent<ProximityPromptCanvas>() == null) promptCanvas.gameObject.AddComponent<ProximityPromptCanvas>();
             StartCoroutine(FadeOutBeforeDestroy());
         }
         else
@@ -400,6 +400,7 @@ public class ProximityPrompt : MonoBehaviour
         {
             currentAlpha = Mathf.Lerp(currentAlpha, 0f, Time.deltaTime * fadeSpeed);
             canvasGroup.alpha = currentAlpha;
+            if (currentAlpha < 0.01f) DestroyCanvas();
         }
     }
     

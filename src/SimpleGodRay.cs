@@ -20,6 +20,7 @@ public class SimpleGodRay : MonoBehaviour
     public float flickerAmount = 0.2f;
 
     private SpriteRenderer spriteRenderer;
+    private Sprite raySprite;
     private float baseAlpha;
 
     void Start()
@@ -43,7 +44,7 @@ public class SimpleGodRay : MonoBehaviour
         spriteRenderer = rayObj.AddComponent<SpriteRenderer>();
         
         // Create a simple gradient sprite
-        spriteRenderer.sprite = CreateGradientSprite();
+        spriteRenderer.sprite = raySprite = CreateGradientSprite();
         spriteRenderer.color = rayColor;
         spriteRenderer.sortingLayerName = sortingLayerName;
         spriteRenderer.sortingOrder = sortingOrder;
@@ -102,5 +103,11 @@ public class SimpleGodRay : MonoBehaviour
             c.a = Mathf.Clamp01(currentAlpha);
             spriteRenderer.color = c;
         }
+    }
+
+    void OnDestroy()
+    {
+        // The texture and sprite made at runtime are not freed with the object, so they go here.
+        if (raySprite != null) { Destroy(raySprite.texture); Destroy(raySprite); }
     }
 }

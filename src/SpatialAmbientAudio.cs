@@ -133,6 +133,7 @@ public class SpatialAmbientAudio : MonoBehaviour
     {
         // Fades toward the configured volume; if playing is already going, the volume drops to
         // zero first and then rises.
+        StopAllCoroutines(); // a fade still running would write the volume too
         StartCoroutine(FadeAudio(0f, volume, duration));
     }
 
@@ -143,6 +144,7 @@ public class SpatialAmbientAudio : MonoBehaviour
     {
         // Fades out from the current volume rather than the configured one, so a fade-out during a
         // fade-in has no jump.
+        StopAllCoroutines(); // a fade still running would write the volume too
         StartCoroutine(FadeAudio(audioSource.volume, 0f, duration));
     }
 

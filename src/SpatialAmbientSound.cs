@@ -65,7 +65,8 @@ public class SpatialAmbientSound : MonoBehaviour
 
     // Private
     private AudioSource audioSource;
-    private float nextPlayTime = 0f;
+    // Nothing plays on its own until Play schedules a time, so play-on-awake off keeps it quiet.
+    private float nextPlayTime = float.PositiveInfinity;
     private float targetVolume;
     private float targetPitch;
 
@@ -185,6 +186,7 @@ public class SpatialAmbientSound : MonoBehaviour
     /// </summary>
     public void FadeOut(float duration)
     {
+        StopAllCoroutines(); // a fade still running would write the volume too
         StartCoroutine(FadeOutCoroutine(duration));
     }
 
@@ -193,6 +195,7 @@ public class SpatialAmbientSound : MonoBehaviour
     /// </summary>
     public void FadeIn(float duration)
     {
+        StopAllCoroutines(); // a fade still running would write the volume too
         StartCoroutine(FadeInCoroutine(duration));
     }
 

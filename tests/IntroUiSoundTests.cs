@@ -144,6 +144,20 @@ public class IntroUiSoundTests
     }
 
     [Fact]
+    public void J30_WithoutAHealPromptQStillHealsAndControlsReturn()
+    {
+        IntroSequence.ResetForNewGame();
+        IntroAudioMuter.ResetForNewGame();
+        IntroSequence intro = BuildIntro();
+        intro.healPromptUI = null;
+        Engine.Run(3.5f);
+        Program.Hold(new[] { Key.Q }, 0.1f);
+        Engine.Run(5f);
+        Assert.Equal(5, intro.playerHealth.CurrentHealth);
+        Assert.True(Level.Player.GetComponent<Movement>().enabled);
+    }
+
+    [Fact]
     public void J31_MenuButtonHoverSelectsDeselectsAndFlashes_EmbersAndCursorAreSetUp()
     {
         MenuButton play = null, quit = null;
@@ -184,6 +198,7 @@ public class IntroUiSoundTests
         Assert.Equal(1, hovers);
         Assert.True(play.leftIndicator.activeSelf && play.rightIndicator.activeSelf);
         Assert.Equal(play.selectedColor, play.buttonText.color);
+        Assert.Equal(Color.white, play.buttonText.faceColor); // TMP shows color times faceColor
         Assert.Equal(play.selectedColor, Rgb(play.rightIndicator.GetComponent<Image>().color));
 
         play.OnPointerDown(pointer);
@@ -204,6 +219,8 @@ public class IntroUiSoundTests
         Assert.Equal(ParticleSystemShapeType.Rectangle, embers.shape.shapeType);
         Assert.Equal(new Vector3(20f, 12f, 0f), embers.shape.scale);
         Assert.True(embers.velocityOverLifetime.enabled && embers.colorOverLifetime.enabled);
+        var v = embers.velocityOverLifetime; // Unity needs one curve mode on all three axes
+        Assert.True(v.x.mode == v.y.mode && v.y.mode == v.z.mode);
         Assert.Equal(-10, embers.GetComponent<ParticleSystemRenderer>().sortingOrder);
 
         Assert.Same(cursorTexture, Cursor.currentTexture);
@@ -214,8 +231,8 @@ public class IntroUiSoundTests
     [Fact]
     public void J32_PromptsFadeInNearThePlayerAndOutAway_AndTheirCanvasesAreCleanedUp()
     {
-        Canvas leverCanvas = null, lever2Canvas = null, signCanvas = null;
-        GameObject lever = null, lever2 = null;
+        Canvas leverCanvas = null, lever2Canvas = null, signCanvas = null, postCanvas = null;
+        GameObject lever = null, lever2 = null, post = null;
         Level.Load(() =>
         {
             UnityEngine.Object.DestroyImmediate(GameObject.Find("PatrolEnemy"));
@@ -233,6 +250,11 @@ public class IntroUiSoundTests
             lever2Canvas = new GameObject("FarLeverCanvas").AddComponent<Canvas>();
             lever2.AddComponent<ProximityPrompt>().promptCanvas = lever2Canvas;
             lever2Canvas.gameObject.AddComponent<ProximityPromptCanvas>().parentObject = lever2;
+
+            post = new GameObject("Signpost");
+            post.transform.position = lever.transform.position;
+            postCanvas = new GameObject("SignpostCanvas").AddComponent<Canvas>();
+            post.AddComponent<ProximityPrompt>().promptCanvas = postCanvas;
 
             var sign = Level.Box("SignZone", "Default", new Vector2(0f, -0.5f), new Vector2(2f, 2f));
             sign.GetComponent<BoxCollider2D>().isTrigger = true;
@@ -260,11 +282,13 @@ public class IntroUiSoundTests
 
         UnityEngine.Object.Destroy(lever);
         UnityEngine.Object.Destroy(lever2);
+        UnityEngine.Object.Destroy(post);
         Engine.Step(Frame);
         Assert.True(lever2Canvas == null, "a hidden prompt's canvas goes with it");
         Assert.False(leverCanvas == null);
         Engine.Run(2f);
         Assert.True(leverCanvas == null, "a shown prompt's canvas fades out, then goes");
+        Assert.True(postCanvas == null, "also without a ProximityPromptCanvas of its own");
     }
 
     [Fact]
@@ -320,6 +344,9 @@ public class IntroUiSoundTests
             creak.volumeVariation = 0f;
             creak.intervalMin = 1f;
             creak.intervalMax = 1.5f;
+            var bell = new GameObject("Bell").AddComponent<SpatialAmbientSound>();
+            bell.ambientClip = Level.Clip("bell");
+            bell.loop = bell.playOnAwake = false;
             new GameObject("Diagnostics").AddComponent<AudioDiagnostics>();
         });
         Engine.Run(3f);
@@ -335,11 +362,19 @@ public class IntroUiSoundTests
         Assert.True(GameObject.Find("Wind").GetComponent<AudioSource>().isPlaying);
         Assert.InRange(played.Count(p => p.Source == "Creak"), 2, 3); // at 0, then every 1 to 1.5 s
         Assert.All(played.Where(p => p.Source == "Creak"), p => Assert.Equal(0.3f, p.Volume, 3));
+        Assert.DoesNotContain(played, p => p.Source == "Bell");
 
         int sources = Level.Player.GetComponentsInChildren<AudioSource>(true).Length;
         Assert.Contains("AudioListener.volume: 1", Debug.Logged);
         Assert.Contains("Total AudioSources in Player hierarchy: " + sources, Debug.Logged);
         Assert.Equal(sources, Debug.Logged.Count(l => l.StartsWith("  - ")));
+
+        var ambience = waterfall.GetComponent<SpatialAmbientAudio>();
+        ambience.FadeOut(1f);
+        Engine.Run(0.2f);
+        ambience.FadeIn(0.2f); // the fade-out still running must not stop it later
+        Engine.Run(1.5f);
+        Assert.True(waterfall.isPlaying && waterfall.volume == 0.5f);
     }
 
     [Fact]

@@ -81,6 +81,7 @@ namespace UnityEngine
             public bool enabled { get => s.m_VelocityEnabled; set => s.m_VelocityEnabled = value; }
             public MinMaxCurve x { get => s.m_VelocityX; set => s.m_VelocityX = value; }
             public MinMaxCurve y { get => s.m_VelocityY; set => s.m_VelocityY = value; }
+            public MinMaxCurve z { get => s.m_VelocityZ; set => s.m_VelocityZ = value; }
         }
 
         public partial struct ColorOverLifetimeModule
@@ -102,7 +103,7 @@ namespace UnityEngine
         ParticleSystemShapeType m_ShapeType = ParticleSystemShapeType.Cone;
         Vector3 m_ShapeScale = Vector3.one;
         bool m_VelocityEnabled, m_ColorEnabled;
-        MinMaxCurve m_VelocityX, m_VelocityY;
+        MinMaxCurve m_VelocityX, m_VelocityY, m_VelocityZ;
         MinMaxGradient m_Color = Color.white;
 
         static readonly System.Random rng = new System.Random(1);
