@@ -5,8 +5,9 @@ using System.Collections;
 using UnityEngine.UI;
 
 /// <summary>
-/// Unlocks an ability once. It records the pickup in PlayerPrefs so it does not return, then runs
-/// the flash, the slow motion and the on-screen text before removing itself.
+/// Unlocks an ability once. It records the pickup in PlayerPrefs so it does not return while the
+/// ability is held, then runs the flash, the slow motion and the on-screen text before removing
+/// itself.
 /// </summary>
 public class AbilityPickup : MonoBehaviour
 {
@@ -136,9 +137,10 @@ public class AbilityPickup : MonoBehaviour
         spriteRenderer = GetComponentInChildren<SpriteRenderer>();
         
         // Built from the world position, so moving the pickup in the scene gives it a new key and
-        // it shows up again. PickupSequence writes this same key.
+        // it shows up again. PickupSequence writes this same key. A collected pickup stays gone
+        // only while its ability is still held, so it returns after AbilityManager resets them.
         prefKey = $"AbilityPickup_{abilityName}_{transform.position.x}_{transform.position.y}";
-        if (PlayerPrefs.GetInt(prefKey, 0) == 1)
+        if (PlayerPrefs.GetInt(prefKey, 0) == 1 && (AbilityManager.Instance == null || AbilityManager.Instance.HasAbility(abilityName)))
         {
             Destroy(gameObject);
             return;

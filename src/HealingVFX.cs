@@ -105,6 +105,13 @@ public class HealingVFX : MonoBehaviour
             playerHealth.OnHealCancel.RemoveListener(StopHealVFX);
             playerHealth.OnHeartGained.RemoveListener(PlayHeartGainedVFX);
         }
+        
+        // Deactivation ends the flash coroutine before its cleanup, so the material comes back here
+        if (isFlashing)
+        {
+            isFlashing = false;
+            playerSpriteRenderer.material = originalMaterial;
+        }
     }
     
     void Update()

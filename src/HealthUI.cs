@@ -254,12 +254,12 @@ public class HealthUI : MonoBehaviour
                         heartImages[i].material = null;
                     }
                 }
-                else if (i >= currentDisplayedHealth && i >= currentHealth)
+                else if (i >= currentDisplayedHealth && (i >= currentHealth || !enableHealEffect))
                 {
-                    // Not healing and already empty - set appropriate sprite
+                    // Already empty, or healed with no heal effect - set appropriate sprite
                     heartImages[i].sprite = isFull ? fullHeartSprite : emptyHeartSprite;
                 }
-                // If healing (i >= currentDisplayedHealth && i < currentHealth), don't touch sprite - heal coroutine handles it
+                // If healing with the heal effect (i >= currentDisplayedHealth && i < currentHealth), don't touch sprite - heal coroutine handles it
                 
                 // Apply shine effect only to full hearts
                 // Update for all hearts when health changes
@@ -467,7 +467,8 @@ public class HealthUI : MonoBehaviour
         if (healEffectObj != null)
             Destroy(healEffectObj);
             
-        if (heartImage != null)
+        // A heart lost again while it grew stays as the break left it
+        if (heartImage != null && heartIndex < currentDisplayedHealth)
         {
             heartImage.sprite = fullHeartSprite;
             // Re-apply shine material if enabled

@@ -155,7 +155,7 @@ public class HitReaction : MonoBehaviour
     private void OnEnvironmentalHit(Vector2 hazardSource)
     {
         if (!isHitReacting && !isDead)
-            StartCoroutine(EnvironmentalHitReactionSequence());
+            StartCoroutine("EnvironmentalHitReactionSequence");
     }
     
     private void OnDeath(bool isEnvironmentalDeath)
@@ -500,8 +500,8 @@ public class HitReaction : MonoBehaviour
             // Play the fall death animation by sampling it manually
             float animLength = fallDeathAnimation.length;
             float elapsedTime = 0f;
-            // The clip is stepped in fixed 1/60 s increments instead of measured frame time, so
-            // playback length depends on how long each wait actually takes.
+            // The clip is sampled at most 60 times a second and advanced by the time each wait
+            // actually took, so it plays for its own length at any frame rate.
             float sampleRate = 60f; // Sample at 60fps
             
             while (elapsedTime < animLength)
@@ -519,8 +519,9 @@ public class HitReaction : MonoBehaviour
                 }
                 
                 // Wait for next frame (sample rate)
+                float waitStart = Time.time;
                 yield return new WaitForSeconds(1f / sampleRate);
-                elapsedTime += 1f / sampleRate;
+                elapsedTime += Time.time - waitStart;
             }
             
             // Sample the animation at the end time to ensure final state
@@ -547,43 +548,41 @@ public class HitReaction : MonoBehaviour
             yield return new WaitForSeconds(0.3f);
         }
         
-        // Call RespawnPlayer from RespawnManager in the same sequence
-        if (RespawnManager.Instance != null)
+        // Control comes back with or without a RespawnManager; only RespawnPlayer needs one
+        // Re-enable animator before respawn for proper look when respawn starts
+        if (rb != null)
+            rb.bodyType = RigidbodyType2D.Dynamic;
+        
+        if (animator != null && animator.runtimeAnimatorController != null)
         {
-            // Re-enable animator before respawn for proper look when respawn starts
-            if (rb != null)
-                rb.bodyType = RigidbodyType2D.Dynamic;
-            
-            if (animator != null && animator.runtimeAnimatorController != null)
-            {
-                animator.enabled = true;
-                animator.Rebind();
-                animator.Update(0);
-            }
-            
-            // Reset sprite appearance
-            if (spriteRenderer != null)
-            {
-                spriteRenderer.color = Color.white;
-                spriteRenderer.transform.localScale = originalScale;
-                spriteRenderer.transform.localPosition = originalSpriteLocalPosition;
-            }
-            
-            if (playerCombat != null)
-                playerCombat.enabled = true;
-            
-            if (movement != null)
-                movement.enabled = true;
-            
-            // Reset hit reaction flag before respawning
-            isHitReacting = false;
-            
-            // false marks this as a hazard respawn, as opposed to the true passed after a real
-            // death.
-            RespawnManager.Instance.RespawnPlayer(false);  // Soft death = false
-            if (playerHealth != null)
-                playerHealth.StartInvincibility();
+            animator.enabled = true;
+            animator.Rebind();
+            animator.Update(0);
         }
+        
+        // Reset sprite appearance
+        if (spriteRenderer != null)
+        {
+            spriteRenderer.color = Color.white;
+            spriteRenderer.transform.localScale = originalScale;
+            spriteRenderer.transform.localPosition = originalSpriteLocalPosition;
+        }
+        
+        if (playerCombat != null)
+            playerCombat.enabled = true;
+        
+        if (movement != null)
+            movement.enabled = true;
+        
+        // Reset hit reaction flag before respawning
+        isHitReacting = false;
+        
+        // false marks this as a hazard respawn, as opposed to the true passed after a real
+        // death.
+        if (RespawnManager.Instance != null)
+            RespawnManager.Instance.RespawnPlayer(false);  // Soft death = false
+        if (playerHealth != null)
+            playerHealth.StartInvincibility();
     }
     
     private IEnumerator DeathSequence(bool isEnvironmentalDeath)
@@ -606,6 +605,7 @@ public class HitReaction : MonoBehaviour
         if (isHitReacting)
         {
             StopCoroutine("HitReactionSequence");
+            StopCoroutine("EnvironmentalHitReactionSequence");
             isHitReacting = false;
         }
         
@@ -635,8 +635,8 @@ public class HitReaction : MonoBehaviour
             }
         }
         
-        // Use the hit death VFX list
-        List<HitVFXConfig> deathVFXList = hitDeathVFXList;
+        // A fall or hazard death uses the fall death VFX list, any other the hit death list
+        List<HitVFXConfig> deathVFXList = isEnvironmentalDeath ? fallDeathVFXList : hitDeathVFXList;
         
         // 获取VFX的父级Transform（用于挂载）
         Transform deathParentTransform = spriteRenderer != null ? spriteRenderer.transform : transform;

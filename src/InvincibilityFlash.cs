@@ -103,4 +103,15 @@ public class InvincibilityFlash : MonoBehaviour
             spriteMaterial.SetColor(ColorPropertyID, originalColor);
         }
     }
+    
+    /// <summary>
+    /// The material instance that reading the renderer's material made goes with this object.
+    /// </summary>
+    void OnDestroy()
+    {
+        if (spriteMaterial != null)
+        {
+            Destroy(spriteMaterial);
+        }
+    }
 }

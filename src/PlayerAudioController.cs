@@ -696,15 +696,10 @@ public class PlayerAudioController : MonoBehaviour
         // pitch times speed. For example, 2 × 2 = 4 plays at 2.
         finalPitch = Mathf.Clamp(finalPitch, 0.5f, 2f);
         
-        // Store original pitch and set new one
-        float originalPitch = audioSource.pitch;
-        // The pitch is set on the shared source only for the moment PlayOneShot starts, then
-        // restored, so the caller's pitch setting is not kept. Clips that are already playing on
-        // this source may also follow later pitch changes.
+        // A one-shot follows its source's pitch while it plays, so the pitch stays set until the
+        // next sound on this source sets its own. Clips still playing then follow that change.
         audioSource.pitch = finalPitch;
         audioSource.PlayOneShot(clip, finalVolume);
-        // Restore original pitch
-        audioSource.pitch = originalPitch;
     }
     
     /// <summary>
@@ -721,9 +716,6 @@ public class PlayerAudioController : MonoBehaviour
         {
             return;
         }
-        
-        // Store original pitch
-        float originalPitch = audioSource.pitch;
         
         // Play each clip with the same volume and pitch
         foreach (AudioClip clip in clips)
@@ -754,7 +746,6 @@ public class PlayerAudioController : MonoBehaviour
             audioSource.PlayOneShot(clip, finalVolume);
         }
         
-        // Restore original pitch
-        audioSource.pitch = originalPitch;
+        // The pitch stays set, as in PlayRandomSound, so the layered clips keep it while they play
     }
 }

@@ -365,7 +365,8 @@ public class PlayerCombat : MonoBehaviour
         // Can always try to buffer input, but attack takes precedence
         if (CanAttack())
         {
-            Vector2 input = movement.moveInput;
+            // Without Movement there is no stick input, so the attack is a side attack
+            Vector2 input = movement != null ? movement.moveInput : Vector2.zero;
             
             // Check up attack first
             if (input.y > 0.5f)
@@ -398,7 +399,7 @@ public class PlayerCombat : MonoBehaviour
     {
         // This has to stay in step with the direction selection in AttackAction. The two hold the
         // same rules.
-        Vector2 input = movement.moveInput;
+        Vector2 input = movement != null ? movement.moveInput : Vector2.zero;
         
         // Check up attack first
         if (input.y > 0.5f)
@@ -447,13 +448,13 @@ public class PlayerCombat : MonoBehaviour
         }
         
         // Can't attack in air if disabled
-        if (!canAttackInAir && !movement.isGrounded)
+        if (!canAttackInAir && movement != null && !movement.isGrounded)
         {
             return false;
         }
         
         // Can't attack during wall slide if disabled
-        if (!canAttackOnWall && movement.isWallSliding)
+        if (!canAttackOnWall && movement != null && movement.isWallSliding)
         {
             return false;
         }
@@ -497,12 +498,12 @@ public class PlayerCombat : MonoBehaviour
         anim.SetBool("isAttacking", true);
         
         // Determine attack direction
-        attackDirection = movement.facingDirection;
+        attackDirection = movement != null ? movement.facingDirection : 1;
         currentAttackType = attackTrigger;
         
         // Track whether we were grounded when attack started (for landing cancel)
         // Cancel should only happen if we were airborne when attack BEGAN, not due to other factors
-        wasGroundedWhenAttackStarted = movement.isGrounded;
+        wasGroundedWhenAttackStarted = movement == null || movement.isGrounded;
         
         // Track when down attack was pressed (for grace period pogo)
         if (attackTrigger == "attackDown")
@@ -688,7 +689,7 @@ public class PlayerCombat : MonoBehaviour
         Rigidbody2D rb = GetComponent<Rigidbody2D>();
         // Airborne with vertical speed between -0.5 and 0.5, no jump or fall flag is set, and the
         // animator keeps whatever its controller chooses.
-        if (rb != null && !movement.isGrounded)
+        if (rb != null && movement != null && !movement.isGrounded)
         {
             if (rb.linearVelocity.y > 0.5f)
             {
@@ -717,6 +718,8 @@ public class PlayerCombat : MonoBehaviour
         CancelInvoke("ResetAttack");
         
         isAttacking = false;
+        isAttackingUp = false;
+        isAttackingDown = false;
         anim.SetBool("isAttacking", false);
         
         // Play landing animation directly (cancels attack animation)
@@ -795,9 +798,9 @@ public class PlayerCombat : MonoBehaviour
         else // normal attack
         {
             hitboxSize = new Vector2(normalHitboxWidth, normalHitboxHeight);
-            // The side offset uses the live facingDirection, not the locked attackDirection. So
-            // turning during the 0.15 second window moves the offset.
-            hitboxOffset = new Vector2(normalHitboxOffset.x * movement.facingDirection, normalHitboxOffset.y);
+            // The side offset uses the attackDirection locked in by PerformAttack, so turning
+            // during the 0.15 second window does not move the offset.
+            hitboxOffset = new Vector2(normalHitboxOffset.x * attackDirection, normalHitboxOffset.y);
             angle = 0f;
         }
         
@@ -860,8 +863,8 @@ public class PlayerCombat : MonoBehaviour
                 }
                 else
                 {
-                    // Normal attack: based on facing direction
-                    attackDirection = Vector2.right * movement.facingDirection;
+                    // Normal attack: based on the facing direction locked in when the swing began
+                    attackDirection = Vector2.right * this.attackDirection;
                 }
                 
                 // Pass attack direction along with hit point
@@ -933,7 +936,7 @@ public class PlayerCombat : MonoBehaviour
                 else if (usePlayerFacingDirection)
                 {
                     // Use player facing direction
-                    float facingAngle = movement.facingDirection == 1 ? 0 : 180;
+                    float facingAngle = attackDirection == 1 ? 0 : 180;
                     if (currentAttackType == "attackUp")
                         facingAngle = 90;
                     else if (currentAttackType == "attackDown")
@@ -961,7 +964,7 @@ public class PlayerCombat : MonoBehaviour
                 {
                     // Side hits are mirrored by facing. Vertical hits always keep a positive X
                     // scale.
-                    hitVFXScale.x = Mathf.Abs(hitVFXScale.x) * movement.facingDirection;
+                    hitVFXScale.x = Mathf.Abs(hitVFXScale.x) * attackDirection;
                 }
                 hitVFX.transform.localScale = hitVFXScale;
                 
@@ -1154,7 +1157,7 @@ public class PlayerCombat : MonoBehaviour
     void ApplyKnockbackSideways(KnockbackSideways obstacle, Vector3 targetPosition)
     {
         // Skip sideways knockback if grounded and obstacle doesn't allow it
-        if (!obstacle.allowKnockbackWhenGrounded && movement.isGrounded)
+        if (!obstacle.allowKnockbackWhenGrounded && (movement == null || movement.isGrounded))
         {
             return;
         }
@@ -1246,8 +1249,7 @@ public class PlayerCombat : MonoBehaviour
             else
             {
                 hitboxSize = new Vector2(normalHitboxWidth, normalHitboxHeight);
-                // Uses the locked attackDirection, while DealDamage uses live facing. The two can
-                // differ if the player turns mid-attack.
+                // Uses the locked attackDirection, as DealDamage does.
                 hitboxOffset = new Vector2(normalHitboxOffset.x * attackDirection, normalHitboxOffset.y);
                 angle = 0f;
             }

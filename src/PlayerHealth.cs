@@ -194,6 +194,8 @@ public class PlayerHealth : MonoBehaviour
             OnSoulChanged?.Invoke(currentSoul, maxSoul);
         }
 
+        // A heal cycle in progress ends with the death, so it cannot complete on a dead player
+        CancelHealing();
         OnDeath?.Invoke(isEnvironmentalDeath);
     }
 

@@ -63,6 +63,14 @@ public class SoulGaugeEyes : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        if (playerHealth != null)
+        {
+            playerHealth.OnSoulChanged.RemoveListener(UpdateEyesVisibility);
+        }
+    }
+
     void UpdateEyesVisibility(int currentSoul, int maxSoul)
     {
         // Zero maxSoul counts as empty to avoid dividing by zero.

@@ -210,5 +210,10 @@ public class SoulGaugeUI : MonoBehaviour
         {
             Destroy(soulMaterial);
         }
+
+        if (playerHealth != null)
+        {
+            playerHealth.OnSoulChanged.RemoveListener(UpdateSoulDisplay);
+        }
     }
 }

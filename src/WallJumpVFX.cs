@@ -91,8 +91,7 @@ public class WallJumpVFX : MonoBehaviour
                 // Flip X velocity for left jumps
                 var x = velocityOverLifetime.x;
                 x.constantMin *= -1;
-                x.constantMax *= -1;
-                x.constant *= -1;
+                x.constantMax *= -1; // constant is the same value as constantMax, so this flips it too
                 velocityOverLifetime.x = x;
             }
         }

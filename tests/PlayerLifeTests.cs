@@ -86,6 +86,14 @@ public class PlayerLifeTests
         AssertNear(CheckpointAt, player.transform.position);
         Assert.Equal(4, health.CurrentHealth);
         Assert.Equal(0f, FadeAlpha());
+
+        // Killed while the hazard's reaction runs: the death stops it, so it gives back no control
+        Engine.Run(1.5f);
+        health.TakeDamageFromEnvironment(new Vector2(-2f, -1f));
+        Engine.Run(0.1f);
+        health.TakeDamage(5, new Vector2(-1f, -0.5f));
+        Engine.Run(2.5f);
+        Assert.False(player.GetComponent<Movement>().enabled);
     }
 
     [Fact]
@@ -165,6 +173,18 @@ public class PlayerLifeTests
         Engine.Run(0.5f);
         Assert.Same(hud.fullHeartSprite, lastHeart.sprite);
 
+        // A heart lost again while it grows back stays empty
+        health.TakeDamage(1, new Vector2(2f, -0.5f));
+        Engine.Run(2f);
+        health.Heal(1);
+        Engine.Run(0.1f);
+        health.TakeDamage(1, new Vector2(2f, -0.5f));
+        Engine.Run(0.6f);
+        Assert.Same(hud.emptyHeartSprite, lastHeart.sprite);
+        hud.enableHealEffect = false;                     // without the grow-in, a healed heart is full at once
+        health.Heal(1);
+        Assert.Same(hud.fullHeartSprite, lastHeart.sprite);
+
         health.GainSoul(99);
         Engine.Run(2f);
         Material soul = UnityEngine.Object.FindFirstObjectByType<SoulGaugeUI>().soulFillImage.material;
@@ -230,5 +250,13 @@ public class PlayerLifeTests
         float x = player.transform.position.x;
         Press(0.2f, Key.K);
         Assert.True(player.transform.position.x > x + 3f);
+
+        // Started again with abilities reset on Awake: dash is gone, so its pickup is back
+        Engine.Reset();
+        SceneManager.RegisterScene(Level.SceneName, () => { Level.Build(); AddDashPickup(); });
+        SceneManager.LoadScene(Level.SceneName);
+        Engine.Run(0.3f);
+        Assert.False(AbilityManager.Instance.hasDash);
+        Assert.NotNull(GameObject.Find("DashPickup"));
     }
 }

@@ -32,7 +32,12 @@ public class PlayerTests
 
         Hold(0.25f, Key.D);
         Assert.True(player.transform.position.x > 1.5f);
+        var sounds = player.GetComponent<PlayerAudioController>();
+        sounds.jumpPitch = 1.5f;
+        sounds.pitchVariation = 0f;
         Hold(0.1f, Key.Space);
+        Assert.True(sounds.audioSource.isPlaying);
+        Assert.Equal(1.5f, sounds.audioSource.pitch);    // the jump one-shot plays at its pitch
         Assert.False(movement.isGrounded);
         Assert.True(player.transform.position.y > 0.5f);
         Assert.True(jumpTrail.particleCount > 0);
@@ -66,9 +71,13 @@ public class PlayerTests
 
         AbilityManager.Instance.UnlockAbility("walljump");
         AbilityManager.Instance.UnlockAbility("dash");
+        var dust = player.GetComponent<WallJumpVFX>().wallJumpParticlePrefab.GetComponent<ParticleSystem>().velocityOverLifetime;
+        dust.enabled = true;
+        dust.x = 4f;
         Assert.True(WallJump() < 28.8f);
         Assert.Equal(-1, movement.facingDirection);
-        Assert.NotNull(GameObject.Find("WallJumpVFX(Clone)"));
+        GameObject wallJumpVfx = GameObject.Find("WallJumpVFX(Clone)");
+        Assert.Equal(-4f, wallJumpVfx.GetComponent<ParticleSystem>().velocityOverLifetime.x.constant);  // jumping left
         Assert.True(Dash() > 3f);
         Assert.Equal(1, Played("wallJumpSounds"));
         Assert.Equal(1, Played("dashSounds"));
@@ -155,6 +164,25 @@ public class PlayerTests
         Assert.True(rb.linearVelocity.x > 10f);
     }
 
+    // PlayerCombat on an object without the optional Movement still swings to the side and hits.
+    [Fact]
+    public void AttackWithoutMovementHitsToTheRight()
+    {
+        Load();
+        GameObject enemy = GameObject.Find("PatrolEnemy");
+        var swinger = new GameObject("Swinger");
+        swinger.transform.position = enemy.transform.position + Vector3.left * 1.2f;
+        swinger.AddComponent<Animator>();
+        var combat = swinger.AddComponent<PlayerCombat>();
+        combat.attackPoint = Level.Child(swinger, "AttackPoint", new Vector3(0.8f, 0f, 0f)).transform;
+        combat.enemyLayers = LayerMask.GetMask("Enemy");
+        Engine.Step(1f / 60f);
+
+        combat.AttackAction(InputAction.CallbackContext.ForHost(InputActionPhase.Performed, 1f));
+        Engine.Run(0.5f);
+        Assert.Equal(2, enemy.GetComponent<EnemyHealth>().currentHealth);
+    }
+
     // J3: damage lowers health; HitReaction freezes, flashes, knocks back, shakes the camera and
     // makes the player invincible (blinking) until it ends.
     [Fact]
@@ -166,10 +194,14 @@ public class PlayerTests
         var rb = player.GetComponent<Rigidbody2D>();
         var sprite = player.GetComponentInChildren<SpriteRenderer>();
         var composer = UnityEngine.Object.FindFirstObjectByType<CinemachinePositionComposer>();
+        var sounds = player.GetComponent<PlayerAudioController>();
+        sounds.hurtLayeredPitch = 1.5f;
+        sounds.hurtLayeredSpeed = 1.2f;
 
         health.TakeDamage(1, player.transform.position + Vector3.right);
         Engine.Step(1f / 60f);
         Assert.Equal(4, health.CurrentHealth);
+        Assert.Equal(1.8f, sounds.audioSource.pitch, 3);   // the layered hurt clips play at pitch x speed
         Assert.True(hit.IsFreezing);
         Assert.Equal(RigidbodyType2D.Kinematic, rb.bodyType);
         Assert.Same(hit.whiteFlashMaterial, sprite.material);
