@@ -548,41 +548,43 @@ public class HitReaction : MonoBehaviour
             yield return new WaitForSeconds(0.3f);
         }
         
-        // Control comes back with or without a RespawnManager; only RespawnPlayer needs one
-        // Re-enable animator before respawn for proper look when respawn starts
-        if (rb != null)
-            rb.bodyType = RigidbodyType2D.Dynamic;
-        
-        if (animator != null && animator.runtimeAnimatorController != null)
-        {
-            animator.enabled = true;
-            animator.Rebind();
-            animator.Update(0);
-        }
-        
-        // Reset sprite appearance
-        if (spriteRenderer != null)
-        {
-            spriteRenderer.color = Color.white;
-            spriteRenderer.transform.localScale = originalScale;
-            spriteRenderer.transform.localPosition = originalSpriteLocalPosition;
-        }
-        
-        if (playerCombat != null)
-            playerCombat.enabled = true;
-        
-        if (movement != null)
-            movement.enabled = true;
-        
-        // Reset hit reaction flag before respawning
-        isHitReacting = false;
-        
-        // false marks this as a hazard respawn, as opposed to the true passed after a real
-        // death.
+        // Call RespawnPlayer from RespawnManager in the same sequence
         if (RespawnManager.Instance != null)
+        {
+            // Re-enable animator before respawn for proper look when respawn starts
+            if (rb != null)
+                rb.bodyType = RigidbodyType2D.Dynamic;
+            
+            if (animator != null && animator.runtimeAnimatorController != null)
+            {
+                animator.enabled = true;
+                animator.Rebind();
+                animator.Update(0);
+            }
+            
+            // Reset sprite appearance
+            if (spriteRenderer != null)
+            {
+                spriteRenderer.color = Color.white;
+                spriteRenderer.transform.localScale = originalScale;
+                spriteRenderer.transform.localPosition = originalSpriteLocalPosition;
+            }
+            
+            if (playerCombat != null)
+                playerCombat.enabled = true;
+            
+            if (movement != null)
+                movement.enabled = true;
+            
+            // Reset hit reaction flag before respawning
+            isHitReacting = false;
+            
+            // false marks this as a hazard respawn, as opposed to the true passed after a real
+            // death.
             RespawnManager.Instance.RespawnPlayer(false);  // Soft death = false
-        if (playerHealth != null)
-            playerHealth.StartInvincibility();
+            if (playerHealth != null)
+                playerHealth.StartInvincibility();
+        }
     }
     
     private IEnumerator DeathSequence(bool isEnvironmentalDeath)
