@@ -155,7 +155,7 @@ public class HitReaction : MonoBehaviour
     private void OnEnvironmentalHit(Vector2 hazardSource)
     {
         if (!isHitReacting && !isDead)
-            StartCoroutine(EnvironmentalHitReactionSequence());
+            StartCoroutine("EnvironmentalHitReactionSequence");
     }
     
     private void OnDeath(bool isEnvironmentalDeath)
@@ -500,8 +500,8 @@ public class HitReaction : MonoBehaviour
             // Play the fall death animation by sampling it manually
             float animLength = fallDeathAnimation.length;
             float elapsedTime = 0f;
-            // The clip is stepped in fixed 1/60 s increments instead of measured frame time, so
-            // playback length depends on how long each wait actually takes.
+            // The clip is sampled at most 60 times a second and advanced by the time each wait
+            // actually took, so it plays for its own length at any frame rate.
             float sampleRate = 60f; // Sample at 60fps
             
             while (elapsedTime < animLength)
@@ -519,8 +519,9 @@ public class HitReaction : MonoBehaviour
                 }
                 
                 // Wait for next frame (sample rate)
+                float waitStart = Time.time;
                 yield return new WaitForSeconds(1f / sampleRate);
-                elapsedTime += 1f / sampleRate;
+                elapsedTime += Time.time - waitStart;
             }
             
             // Sample the animation at the end time to ensure final state
@@ -606,6 +607,7 @@ public class HitReaction : MonoBehaviour
         if (isHitReacting)
         {
             StopCoroutine("HitReactionSequence");
+            StopCoroutine("EnvironmentalHitReactionSequence");
             isHitReacting = false;
         }
         
@@ -635,8 +637,8 @@ public class HitReaction : MonoBehaviour
             }
         }
         
-        // Use the hit death VFX list
-        List<HitVFXConfig> deathVFXList = hitDeathVFXList;
+        // A fall or hazard death uses the fall death VFX list, any other the hit death list
+        List<HitVFXConfig> deathVFXList = isEnvironmentalDeath ? fallDeathVFXList : hitDeathVFXList;
         
         // 获取VFX的父级Transform（用于挂载）
         Transform deathParentTransform = spriteRenderer != null ? spriteRenderer.transform : transform;
