@@ -493,12 +493,10 @@ public class BossAudioController : MonoBehaviour
         AudioClip clip = idleSounds[Random.Range(0, idleSounds.Length)];
         if (clip != null)
         {
-            // All one-shots share one source. The pitch is set only around the PlayOneShot call
-            // and then restored, so the next sound starts from the source's usual pitch.
-            float originalPitch = audioSource.pitch;
+            // All one-shots share one source. Its pitch also applies to the one-shots still
+            // playing, so it stays at this sound's pitch; each one-shot sets its own.
             audioSource.pitch = idlePitch;
             audioSource.PlayOneShot(clip, idleVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 
@@ -555,10 +553,8 @@ public class BossAudioController : MonoBehaviour
         if (alertSound == null || audioSource == null)
             return;
 
-        float originalPitch = audioSource.pitch;
         audioSource.pitch = alertPitch;
         audioSource.PlayOneShot(alertSound, alertVolume);
-        audioSource.pitch = originalPitch;
         
         // Start background music when boss gets alerted
         if (BossBattleMusicManager.Instance != null)
@@ -575,10 +571,8 @@ public class BossAudioController : MonoBehaviour
         AudioClip clip = attackChargeSounds[Random.Range(0, attackChargeSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = attackChargePitch;
             audioSource.PlayOneShot(clip, attackChargeVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 
@@ -593,10 +587,8 @@ public class BossAudioController : MonoBehaviour
         AudioClip clip = clubSwingSounds[Random.Range(0, clubSwingSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = clubSwingPitch;
             audioSource.PlayOneShot(clip, clubSwingVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 
@@ -611,10 +603,8 @@ public class BossAudioController : MonoBehaviour
         AudioClip clip = clubImpactSounds[Random.Range(0, clubImpactSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = clubImpactPitch;
             audioSource.PlayOneShot(clip, clubImpactVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 
@@ -629,10 +619,8 @@ public class BossAudioController : MonoBehaviour
         AudioClip clip = shockwaveSwingSounds[Random.Range(0, shockwaveSwingSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = shockwaveSwingPitch;
             audioSource.PlayOneShot(clip, shockwaveSwingVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 
@@ -647,10 +635,8 @@ public class BossAudioController : MonoBehaviour
         AudioClip clip = shockwaveImpactSounds[Random.Range(0, shockwaveImpactSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = shockwaveImpactPitch;
             audioSource.PlayOneShot(clip, shockwaveImpactVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 
@@ -665,10 +651,8 @@ public class BossAudioController : MonoBehaviour
         AudioClip clip = shockwaveProjectileSounds[Random.Range(0, shockwaveProjectileSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = shockwaveProjectilePitch;
             audioSource.PlayOneShot(clip, shockwaveProjectileVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 
@@ -680,13 +664,11 @@ public class BossAudioController : MonoBehaviour
         AudioClip clip = footstepSounds[Random.Range(0, footstepSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             // The pitch varies evenly around the base value. With 0.7 and a variation of 0.1, each
             // step plays somewhere between 0.6 and 0.8.
             float randomPitch = footstepPitch + Random.Range(-footstepPitchVariation, footstepPitchVariation);
             audioSource.pitch = randomPitch;
             audioSource.PlayOneShot(clip, footstepVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 
@@ -698,26 +680,20 @@ public class BossAudioController : MonoBehaviour
         AudioClip clip = hitSounds[Random.Range(0, hitSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = hitPitch;
             audioSource.PlayOneShot(clip, hitVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 
     void PlayDeathSound()
     {
-        if (deathSounds == null || deathSounds.Length == 0 || audioSource == null)
-            return;
-
-        // Play one random death sound on the main audio source
-        AudioClip clip = deathSounds[Random.Range(0, deathSounds.Length)];
-        if (clip != null)
+        // Play one random death sound on the main audio source, if there is one; the cinematic and
+        // decay sounds below play either way
+        AudioClip clip = deathSounds != null && deathSounds.Length > 0 ? deathSounds[Random.Range(0, deathSounds.Length)] : null;
+        if (clip != null && audioSource != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = deathPitch;
             audioSource.PlayOneShot(clip, deathVolume);
-            audioSource.pitch = originalPitch;
         }
 
         // Always play cinematic death sound (it's separate from regular death decay)
@@ -768,10 +744,8 @@ public class BossAudioController : MonoBehaviour
         AudioClip clip = deathImpactSounds[Random.Range(0, deathImpactSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = deathImpactPitch;
             audioSource.PlayOneShot(clip, deathImpactVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 

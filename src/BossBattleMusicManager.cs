@@ -382,8 +382,12 @@ public class BossBattleMusicManager : MonoBehaviour
             battleSource.Stop();
         }
         
-        // Also stop any active fade
+        // Also stop any active fade, the coroutine ones too, or they would play a track again
         isFading = false;
+        if (fadeCoroutine != null)
+        {
+            StopCoroutine(fadeCoroutine);
+        }
     }
     
     /// <summary>

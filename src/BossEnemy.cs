@@ -602,10 +602,10 @@ public class BossEnemy : MonoBehaviour, IAttackable
     {
         currentState = BossState.Moving;
         
-        Vector2 direction = (player.position - transform.position).normalized;
-        // The direction is normalized before y is zeroed, so horizontal speed shrinks with the
-        // vertical gap. For example, dx 3 and dy 4 give 0.6 × moveSpeed.
+        Vector2 direction = player.position - transform.position;
+        // y is zeroed before the direction is normalized, so the vertical gap does not slow the walk.
         direction.y = 0;
+        direction = direction.normalized;
         
         transform.position += (Vector3)(direction * moveSpeed * Time.deltaTime);
         

@@ -325,11 +325,10 @@ public class BossEnemyNew : MonoBehaviour, IAttackable
     
     void WalkTowardsPlayer()
     {
-        // Normalizing before dropping y means that when the player is above or below, the
-        // horizontal speed falls below walkSpeed. Example: direction (0.6, 0.8) moves at 0.6 ×
-        // walkSpeed.
-        Vector2 direction = (player.position - transform.position).normalized;
+        // y is dropped before normalizing, so a player above or below does not slow the walk.
+        Vector2 direction = player.position - transform.position;
         direction.y = 0;
+        direction = direction.normalized;
         
         // This moves the transform directly instead of setting Rigidbody2D velocity, so walking
         // ignores physics forces. It adds to gravity rather than working through it.

@@ -443,12 +443,10 @@ public class BushEnemyAudioController : EnemyAudioController
         AudioClip clip = idleSounds[UnityEngine.Random.Range(0, idleSounds.Length)];
         if (clip != null)
         {
-            // PlayOneShot uses the source's current pitch at the moment of the call, so pitch is
-            // set just for this call and restored for the next.
-            float originalPitch = audioSource.pitch;
+            // The source's pitch also applies to its playing one-shots, so it stays at this
+            // sound's pitch; each one-shot sets its own.
             audioSource.pitch = idlePitch;
             audioSource.PlayOneShot(clip, idleVolume);
-            audioSource.pitch = originalPitch;
         }
     }
     
@@ -476,10 +474,8 @@ public class BushEnemyAudioController : EnemyAudioController
         AudioClip clip = emergeToChaseSound[UnityEngine.Random.Range(0, emergeToChaseSound.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = emergePitch;
             audioSource.PlayOneShot(clip, emergeVolume);
-            audioSource.pitch = originalPitch;
         }
     }
     
@@ -496,10 +492,8 @@ public class BushEnemyAudioController : EnemyAudioController
         AudioClip clip = returnToIdleSound[UnityEngine.Random.Range(0, returnToIdleSound.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = returnToIdlePitch;
             audioSource.PlayOneShot(clip, returnToIdleVolume);
-            audioSource.pitch = originalPitch;
         }
     }
     
@@ -598,10 +592,8 @@ public class BushEnemyAudioController : EnemyAudioController
         AudioClip clip = hitSounds[UnityEngine.Random.Range(0, hitSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = hitPitch;
             audioSource.PlayOneShot(clip, hitVolume);
-            audioSource.pitch = originalPitch;
         }
     }
     
@@ -618,10 +610,8 @@ public class BushEnemyAudioController : EnemyAudioController
         AudioClip clip = lastHitSounds[UnityEngine.Random.Range(0, lastHitSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = lastHitPitch;
             audioSource.PlayOneShot(clip, lastHitVolume);
-            audioSource.pitch = originalPitch;
         }
     }
     
@@ -638,10 +628,8 @@ public class BushEnemyAudioController : EnemyAudioController
         AudioClip clip = groundImpactSounds[UnityEngine.Random.Range(0, groundImpactSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = groundImpactPitch;
             audioSource.PlayOneShot(clip, groundImpactVolume);
-            audioSource.pitch = originalPitch;
         }
     }
     
@@ -658,10 +646,8 @@ public class BushEnemyAudioController : EnemyAudioController
         AudioClip clip = deathExplosionSounds[UnityEngine.Random.Range(0, deathExplosionSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = deathExplosionPitch;
             audioSource.PlayOneShot(clip, deathExplosionVolume);
-            audioSource.pitch = originalPitch;
         }
     }
     

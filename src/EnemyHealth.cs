@@ -159,6 +159,8 @@ public class EnemyHealth : MonoBehaviour
     private bool isFlashing = false; // Track if enemy is currently flashing
     private bool lockedFlipState = false; // Actively lock flip during flash
     private bool currentLockedFlip = false; // The flip value to lock to
+    private bool flashDisabledAnimator = false; // A flash has turned the animator off and not yet back on
+    private bool bossDeathHoldsTimeScale = false; // The boss death sequence has slowed time and not yet restored it
     
     /// <summary>
     /// Public property to check if enemy is dead.
@@ -524,7 +526,8 @@ public class EnemyHealth : MonoBehaviour
         lockedFlipState = true;
         currentLockedFlip = spriteRenderer.flipX; // Capture current flip when flash starts
         
-        // Stop any existing flash coroutine to prevent stacking
+        // Stop any existing flash coroutine to prevent stacking; one cut short gives the animator back first
+        if (flashDisabledAnimator) animator.enabled = true;
         StopAllCoroutines();
         StartCoroutine(FlashRoutine());
     }
@@ -536,6 +539,7 @@ public class EnemyHealth : MonoBehaviour
         if (animator != null)
         {
             wasAnimatorEnabled = animator.enabled;
+            flashDisabledAnimator = wasAnimatorEnabled;
             animator.enabled = false;
         }
         
@@ -592,6 +596,7 @@ public class EnemyHealth : MonoBehaviour
         
         // Restore animator
         if (animator != null && wasAnimatorEnabled) animator.enabled = true;
+        flashDisabledAnimator = false;
     }
 
     void Die(Vector2 knockbackDirection)
@@ -746,6 +751,7 @@ public class EnemyHealth : MonoBehaviour
         
         // 2. Slow down time
         Time.timeScale = bossDeathTimeScale;
+        bossDeathHoldsTimeScale = true;
         
         // 3. Freeze frame with white flash
         if (flashMaterial != null)
@@ -851,6 +857,7 @@ public class EnemyHealth : MonoBehaviour
         
         // 6. Back to normal time
         Time.timeScale = originalTimeScale;
+        bossDeathHoldsTimeScale = false;
         
         // If we didn't play death anim during slow-mo, trigger it now at normal speed
         if (!playDeathAnimInSlowMo)
@@ -957,6 +964,13 @@ public class EnemyHealth : MonoBehaviour
     
     void DisableComponentsOnDeath()
     {
+        // Without colliders a dynamic body falls through the floor, so it is held where it is
+        if (rb != null)
+        {
+            rb.bodyType = RigidbodyType2D.Kinematic;
+            rb.linearVelocity = Vector2.zero;
+        }
+        
         // Disable all colliders first
         Collider2D[] allColliders = GetComponents<Collider2D>();
         foreach (var collider in allColliders)
@@ -1089,7 +1103,8 @@ public class EnemyHealth : MonoBehaviour
             yield return null;
         }
         
-        // Destroy enemy after fade
+        // Destroy enemy after fade, once a boss death sequence has given time its scale back
+        while (bossDeathHoldsTimeScale) yield return null;
         Destroy(gameObject);
     }
     

@@ -434,7 +434,7 @@ public class FlyingEnemy : MonoBehaviour, IAttackable
             hitCount++;
         }
 
-        // Diagonal at +45 degrees: steer at +90 degrees
+        // Diagonal at +45 degrees: steer at -90 degrees, away from it
         Vector2 positiveDiagonal = Quaternion.Euler(0, 0, 45) * desiredDirection;
         RaycastHit2D positiveHit = Physics2D.Raycast(
             transform.position, 
@@ -446,11 +446,11 @@ public class FlyingEnemy : MonoBehaviour, IAttackable
         {
             // Side hits steer perpendicular to the desired heading, away from the side that was
             // hit. The push does not depend on how close the wall is.
-            avoidanceDir += (Vector2)(Quaternion.Euler(0, 0, 90) * desiredDirection);
+            avoidanceDir += (Vector2)(Quaternion.Euler(0, 0, -90) * desiredDirection);
             hitCount++;
         }
 
-        // Diagonal at -45 degrees: steer at -90 degrees
+        // Diagonal at -45 degrees: steer at +90 degrees, away from it
         Vector2 negativeDiagonal = Quaternion.Euler(0, 0, -45) * desiredDirection;
         RaycastHit2D negativeHit = Physics2D.Raycast(
             transform.position, 
@@ -460,7 +460,7 @@ public class FlyingEnemy : MonoBehaviour, IAttackable
         );
         if (negativeHit.collider != null)
         {
-            avoidanceDir += (Vector2)(Quaternion.Euler(0, 0, -90) * desiredDirection);
+            avoidanceDir += (Vector2)(Quaternion.Euler(0, 0, 90) * desiredDirection);
             hitCount++;
         }
 

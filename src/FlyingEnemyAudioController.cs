@@ -516,12 +516,10 @@ public class FlyingEnemyAudioController : EnemyAudioController
         AudioClip clip = diveAttackSounds[Random.Range(0, diveAttackSounds.Length)];
         if (clip != null)
         {
-            // PlayOneShot uses the source pitch at the moment it is called, so the pitch is set
-            // just for this call and then put back for the other one-shots.
-            float originalPitch = audioSource.pitch;
+            // The source pitch also applies to its playing one-shots, so it stays at this
+            // sound's pitch; each one-shot sets its own.
             audioSource.pitch = diveAttackPitch;
             audioSource.PlayOneShot(clip, diveAttackVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 
@@ -532,10 +530,8 @@ public class FlyingEnemyAudioController : EnemyAudioController
         AudioClip clip = hitSounds[Random.Range(0, hitSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = hitPitch;
             audioSource.PlayOneShot(clip, hitVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 
@@ -546,10 +542,8 @@ public class FlyingEnemyAudioController : EnemyAudioController
         AudioClip clip = lastHitSounds[Random.Range(0, lastHitSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = lastHitPitch;
             audioSource.PlayOneShot(clip, lastHitVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 
@@ -560,10 +554,8 @@ public class FlyingEnemyAudioController : EnemyAudioController
         AudioClip clip = groundImpactSounds[Random.Range(0, groundImpactSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = groundImpactPitch;
             audioSource.PlayOneShot(clip, groundImpactVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 
@@ -574,10 +566,8 @@ public class FlyingEnemyAudioController : EnemyAudioController
         AudioClip clip = deathExplosionSounds[Random.Range(0, deathExplosionSounds.Length)];
         if (clip != null)
         {
-            float originalPitch = audioSource.pitch;
             audioSource.pitch = deathExplosionPitch;
             audioSource.PlayOneShot(clip, deathExplosionVolume);
-            audioSource.pitch = originalPitch;
         }
     }
 

@@ -168,6 +168,13 @@ public class GroundPatrolEnemy : MonoBehaviour, IAttackable
         UpdateAnimator();
     }
     
+    void FixedUpdate()
+    {
+        // Cleared before each physics step, whose wall contacts set it again, so a floor contact
+        // in the same step cannot clear it before Patrol reads it.
+        isAgainstWall = false;
+    }
+    
     /// <summary>
     /// Detects the player and updates chase state.
     /// </summary>
@@ -458,10 +465,6 @@ public class GroundPatrolEnemy : MonoBehaviour, IAttackable
                 }
             }
         }
-        
-        // Any other contact clears the flag, so touching the floor after a wall contact can reset
-        // it before Patrol reads it.
-        isAgainstWall = false;
     }
     
     private void DealContactDamage(Collision2D collision)

@@ -61,6 +61,7 @@ public class HitImpactVFX : MonoBehaviour
     {
         public GameObject gameObject;
         public SpriteRenderer spriteRenderer;
+        public Sprite sprite;
         public Vector2 velocity;
         public float lifetime;
     }
@@ -139,8 +140,7 @@ public class HitImpactVFX : MonoBehaviour
             particleObj.transform.localPosition = Vector3.zero;
             
             SpriteRenderer sr = particleObj.AddComponent<SpriteRenderer>();
-            // A new texture is generated per particle; textures made at runtime are not freed when
-            // this object is destroyed.
+            // A new texture is generated per particle; OnDestroy frees it with its sprite.
             sr.sprite = CreateCircleSprite();
             sr.color = particleColor;
             sr.sortingOrder = 101;
@@ -157,6 +157,7 @@ public class HitImpactVFX : MonoBehaviour
             {
                 gameObject = particleObj,
                 spriteRenderer = sr,
+                sprite = sr.sprite,
                 velocity = velocity,
                 lifetime = 0f
             };
@@ -258,6 +259,17 @@ public class HitImpactVFX : MonoBehaviour
         
         line.lineRenderer.SetPosition(0, Vector3.zero);
         line.lineRenderer.SetPosition(1, endPoint);
+    }
+    
+    void OnDestroy()
+    {
+        // Textures, sprites and the material made at runtime are not freed with the object
+        foreach (var particle in particles)
+        {
+            Destroy(particle.sprite.texture);
+            Destroy(particle.sprite);
+        }
+        Destroy(lineMaterial);
     }
     
     public void Pause()

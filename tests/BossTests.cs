@@ -179,6 +179,35 @@ public class BossTests
     }
 
     [Fact]
+    public void J15_StoppedMusicStaysStopped_OneShotsKeepTheirPitch_DeathWithoutDeathClipsOrAnimationWaitEndsWhole()
+    {
+        var boss = Arena(newBoss: true);   // asleep: the player stays 12 units away
+        var audio = boss.GetComponent<BossAudioController>();
+        var health = boss.GetComponent<EnemyHealth>();
+        var music = GameObject.Find("BossMusic").GetComponent<BossBattleMusicManager>();
+        music.StartBattleMusic();
+        Engine.Run(0.7f);   // ambient faded out (0.5 s), in the silence before the battle music
+        music.StopAllMusic();
+        Engine.Run(1.5f);
+        Assert.False(music.battleSource.isPlaying || music.ambientSource.isPlaying);
+
+        health.TakeDamage(1, Vector2.right);
+        Engine.Step(1f / 60f);
+        Assert.True(Heard("hitSounds") && audio.audioSource.isPlaying);
+        Assert.Equal(audio.hitPitch, audio.audioSource.pitch);   // a source's pitch applies to its playing one-shots
+
+        audio.deathSounds = null;
+        health.waitForDeathAnimation = false;
+        var anim = boss.GetComponentInChildren<Animator>();
+        anim.runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "Death", length = 2f } };
+        health.TakeDamage(1, Vector2.right);
+        anim.Play("Death", 0, 0f);   // the trigger's state; its clip outlasts the 1.5 s fade
+        Assert.True(Until(() => boss == null, 10f));
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(Heard("cinematicDeathSound") && Heard("deathDecaySound"));
+    }
+
+    [Fact]
     public void J16_BossEnemy_ActivatesHopsBackWithShockwavesWalksJumpSlamsClubsAndHurtsOnContact()
     {
         var boss = Arena(newBoss: false).transform;

@@ -77,7 +77,7 @@ public class EnemyTests
     [Fact]
     public void GroundPatrolEnemy_TurnsAtAWallAndAtALedge()
     {
-        GameObject onLedge = null, byWall = null;
+        GameObject onLedge = null, byWall = null, onSlab = null;
         Load(() =>
         {
             Place(Level.Player, 3f, -0.5f);
@@ -85,6 +85,9 @@ public class EnemyTests
             onLedge = Level.BuildPatrolEnemy(new Vector3(20f, 4f, 0f));
             Level.Box("Block", "Ground", new Vector2(-10f, 0f), new Vector2(1f, 2f));
             byWall = Level.BuildPatrolEnemy(new Vector3(-12f, -0.5f, 0f));
+            Level.Box("Block2", "Ground", new Vector2(26f, 0f), new Vector2(1f, 2f));
+            Level.Box("Slab", "Ground", new Vector2(23.5f, -0.9f), new Vector2(4f, 0.2f));   // its own floor, touched after the wall
+            onSlab = Level.BuildPatrolEnemy(new Vector3(24f, -0.3f, 0f));
         });
         float ledgeMin = 99f, ledgeMax = -99f, wallMax = -99f;
         for (int i = 0; i < 180; i++)
@@ -99,6 +102,7 @@ public class EnemyTests
         Assert.Equal(4f, onLedge.transform.position.y, 1);
         Assert.True(wallMax <= -10.9f);                          // the block's face is at -10.5
         Assert.True(byWall.transform.position.x < -12.5f);
+        Assert.True(onSlab.transform.position.x < 23f);          // turned at the block's face at 25.5
     }
 
     [Fact]
@@ -193,8 +197,8 @@ public class EnemyTests
         });
         float maxUp = 0f;
         for (int i = 0; i < 45; i++) { Engine.Step(Frame); maxUp = Mathf.Max(maxUp, enemy.GetComponent<Rigidbody2D>().linearVelocity.y); }
-        Assert.True(maxUp > 1f);                                 // the straight line to the player heads down
-        Assert.True(enemy.transform.position.x < 4f);
+        Assert.Equal(0f, maxUp);                                 // the line to the player runs under the pillar, seen up-right: steers down, away
+        Assert.True(enemy.transform.position.x > 4f);            // so it is not held at the pillar's face
     }
 
     [Fact]
@@ -312,6 +316,29 @@ public class EnemyTests
     }
 
     [Fact]
+    public void EnemyHealth_TwoQuickHitsGiveTheAnimatorBack_ACorpseThatDoesNotFallStaysPut()
+    {
+        GameObject enemy = null;
+        Load(() =>
+        {
+            Place(Level.Player, -12f, -0.5f);
+            enemy = Level.BuildPatrolEnemy(new Vector3(8f, -0.5f, 0f));
+            var h = enemy.GetComponent<EnemyHealth>();
+            h.knockbackForceX = h.knockbackForceY = 0f;
+        });
+        var health = enemy.GetComponent<EnemyHealth>();
+        Engine.Run(0.3f);
+        health.TakeDamage(1, Vector2.right);
+        Engine.Step(Frame);
+        health.TakeDamage(1, Vector2.right);                     // within the first hit's 0.1 s flash
+        Engine.Run(0.3f);
+        Assert.True(enemy.GetComponent<Animator>().enabled);
+        health.TakeDamage(1, Vector2.right);                     // dies, fallToGroundOnDeath off: colliders go, death knockback up
+        Engine.Run(0.5f);
+        Assert.Equal(-0.5f, enemy.transform.position.y, 1);
+    }
+
+    [Fact]
     public void HitAndDeathEffects_RemoveThemselves()
     {
         GameObject enemy = null;
@@ -340,12 +367,14 @@ public class EnemyTests
         });
         Engine.Run(0.3f);
         Swing();
-        Assert.NotNull(GameObject.Find("Impact(Clone)"));
+        var dot = GameObject.Find("Impact(Clone)").GetComponentInChildren<SpriteRenderer>().sprite;
+        var texture = dot.texture;
         var template = GameObject.CreatePrefab("FragmentTemplate").AddComponent<VineFragment>();
         SpriteShatter.ShatterSprite(enemy.GetComponent<SpriteRenderer>(), enemy.transform.position, 4, 0.5f, template);
         Assert.Equal(4, Object.FindObjectsByType<VineFragment>(FindObjectsSortMode.None).Length);
         Engine.Run(0.6f);
         Assert.Null(GameObject.Find("Impact(Clone)"));           // lineDuration 0.5, before PlayerCombat's 2 s
+        Assert.True(dot == null && texture == null);             // its runtime sprites and textures go with it
         Assert.NotNull(GameObject.Find("Burst(Clone)"));
         Assert.NotNull(GameObject.Find("Embers(Clone)"));
         Engine.Run(1.2f);
