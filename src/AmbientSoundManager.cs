@@ -119,8 +119,7 @@ public class AmbientSoundManager : MonoBehaviour
         {
             // With variation 0.1 the pitch falls between 0.9 and 1.1. It is set on the shared
             // source, so it also affects a one-shot still playing.
-            float pitchVariation = 1f + Random.Range(-randomSoundPitchVariation, randomSoundPitchVariation);
-            randomSource.pitch = pitchVariation;
+            randomSource.pitch = 1f + Random.Range(-randomSoundPitchVariation, randomSoundPitchVariation);
             randomSource.PlayOneShot(sound, randomSoundsVolume);
         }
     }

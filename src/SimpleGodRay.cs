@@ -85,8 +85,7 @@ public class SimpleGodRay : MonoBehaviour
         
         // Pivot at bottom centre, so the object's position is the faint end and scaling grows the
         // ray upward.
-        Sprite sprite = Sprite.Create(texture, new Rect(0, 0, width, height), new Vector2(0.5f, 0f));
-        return sprite;
+        return Sprite.Create(texture, new Rect(0, 0, width, height), new Vector2(0.5f, 0f));
     }
 
     void Update()
