@@ -312,7 +312,7 @@ public class IntroSequence : MonoBehaviour
             yield return new WaitForSeconds(0.1f); // Ensure screen is black before fading in
             FadeController.Instance.FadeToClear(null);
 
-            // Start audio re-enable after camera is clear
+            // Start audio re-enable while the screen fades to clear
             StartCoroutine(SetupAudioAfterStart());
 
             // Wait for a dramatic pause before fading in audio
@@ -558,7 +558,7 @@ public class IntroSequence : MonoBehaviour
             yield return null;
         }
 
-        // If cancelled (due to soul check fail at loop start), AND currently healing, stop visual effects
+        // If health was filled mid-heal by something else, stop visual effects
         if (hasStartedHealing)
         {
             playerHealth.CancelHealing(false); 
