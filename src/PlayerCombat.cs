@@ -133,8 +133,8 @@ public class PlayerCombat : MonoBehaviour
     private Transform currentAttackPoint; // Which attack point is currently active
     private string currentAttackType = ""; // "attack", "attackUp", or "attackDown"
     private int attackDirection = 1; // 1 = right, -1 = left
-    public bool isAttackingUp { get; private set; } // True if currently doing up attack (public for PlayerAnimatorController)
-    public bool isAttackingDown { get; private set; } // True if currently doing down attack (public for PlayerAnimatorController)
+    public bool isAttackingUp { get; private set; } // True if currently doing up attack (public for CameraLookUpDown)
+    public bool isAttackingDown { get; private set; } // True if currently doing down attack (public for CameraLookUpDown)
     private bool wasGroundedLastFrame = false; // Track grounded status to detect landing
     private bool wasGroundedWhenAttackStarted = false; // Track grounding state when attack began
     private float downAttackPressTime = -999f; // Track when down attack was pressed (for grace period)
@@ -155,7 +155,7 @@ public class PlayerCombat : MonoBehaviour
 
     /// <summary>
     /// Returns true if player is currently in knockback (horizontal knockback that prevents input)
-    /// Used by Movement and PlayerAnimatorController to prevent interference
+    /// Used by Movement to prevent interference
     /// </summary>
     public bool IsInKnockback()
     {
@@ -566,9 +566,7 @@ public class PlayerCombat : MonoBehaviour
                 // the offset is (-0.5, 0, 0). The rotation is not mirrored in instance mode.
                 finalOffset.x *= attackDirection;
                 
-                Vector3 finalRotation = rotation;
-                
-                Quaternion rotationQuat = Quaternion.Euler(finalRotation);
+                Quaternion rotationQuat = Quaternion.Euler(rotation);
                 
                 // Calculate world position
                 Vector3 worldOffset = new Vector3(finalOffset.x, finalOffset.y, finalOffset.z);
@@ -681,7 +679,7 @@ public class PlayerCombat : MonoBehaviour
         isAttackingUp = false;
         isAttackingDown = false;
         // Only isAttacking is cleared here. isAttackingUp and isAttackingDown are cleared above
-        // for PlayerAnimatorController.
+        // for CameraLookUpDown.
         anim.SetBool("isAttacking", false);
         
         // Check if we're in the air after attack ends
@@ -852,23 +850,23 @@ public class PlayerCombat : MonoBehaviour
             IAttackable attackable = enemy.GetComponent<IAttackable>();
             if (attackable != null)
             {
-                Vector2 attackDirection = Vector2.zero;
+                Vector2 swingDirection = Vector2.zero;
                 if (currentAttackType == "attackUp")
                 {
-                    attackDirection = Vector2.up;
+                    swingDirection = Vector2.up;
                 }
                 else if (currentAttackType == "attackDown")
                 {
-                    attackDirection = Vector2.down;
+                    swingDirection = Vector2.down;
                 }
                 else
                 {
                     // Normal attack: based on the facing direction locked in when the swing began
-                    attackDirection = Vector2.right * this.attackDirection;
+                    swingDirection = Vector2.right * attackDirection;
                 }
                 
                 // Pass attack direction along with hit point
-                attackable.OnAttacked(enemy.ClosestPoint(currentAttackPoint.position), attackDirection);
+                attackable.OnAttacked(enemy.ClosestPoint(currentAttackPoint.position), swingDirection);
             }
             
             // Notify DestructibleVineDoor about player attack hit position for spawning particles
@@ -910,12 +908,12 @@ public class PlayerCombat : MonoBehaviour
             if (hitVFXConfig != null && hitVFXConfig.vfxPrefab != null)
             {
                 // Get hit point on collider surface
-                Vector2 attackPoint = currentAttackPoint.position;
-                Vector2 hitPoint = enemy.ClosestPoint(attackPoint);
+                Vector2 attackPosition = currentAttackPoint.position;
+                Vector2 hitPoint = enemy.ClosestPoint(attackPosition);
                 // Points from the surface back toward the attack point. If the attack point lies
                 // inside the collider, the two points match and this becomes zero, so there is no
                 // offset and the angle is 0.
-                Vector2 hitDirection = -(hitPoint - attackPoint).normalized;
+                Vector2 hitDirection = -(hitPoint - attackPosition).normalized;
                 
                 Vector3 spawnPos = hitPoint;
                 
@@ -1053,12 +1051,12 @@ public class PlayerCombat : MonoBehaviour
                 if (pogoVFXConfig != null && pogoVFXConfig.vfxPrefab != null)
                 {
                     // Get hit point on collider surface
-                    Vector2 attackPoint = attackPointDown.position;
+                    Vector2 attackPosition = attackPointDown.position;
                     Vector2 checkDirection = Vector2.down;
                     float maxDistance = 5.0f;
                     
                     // Try normal first
-                    RaycastHit2D hit = Physics2D.Raycast(attackPoint, checkDirection, maxDistance, enemyLayers);
+                    RaycastHit2D hit = Physics2D.Raycast(attackPosition, checkDirection, maxDistance, enemyLayers);
                     
                     // If raycast fails, use closest point on surface as fallback
                     Vector3 spawnPos;
@@ -1072,7 +1070,7 @@ public class PlayerCombat : MonoBehaviour
                     else
                     {
                         // Fallback: use closest point from attack point
-                        spawnPos = col.ClosestPoint(attackPoint);
+                        spawnPos = col.ClosestPoint(attackPosition);
                         // The fallback assumes an up-facing surface, so the VFX is pushed upward.
                         pogoDirection = Vector2.up; // Default pogo direction
                     }
@@ -1133,8 +1131,7 @@ public class PlayerCombat : MonoBehaviour
         if (rb != null)
         {
             // Preserve horizontal velocity while adding vertical knockback
-            Vector2 currentVelocity = new Vector2(rb.linearVelocity.x, obstacle.knockbackUpForce);
-            rb.linearVelocity = currentVelocity;
+            rb.linearVelocity = new Vector2(rb.linearVelocity.x, obstacle.knockbackUpForce);
             
             // Pogo is vertical, cancel any horizontal knockback flag so input resumes
             isHorizontalKnockback = false;
@@ -1262,7 +1259,7 @@ public class PlayerCombat : MonoBehaviour
     {
         Vector3 boxCenter = center + (Vector3)offset;
         Quaternion rotation = Quaternion.Euler(0, 0, angle);
-        Vector3 halfSize = (Vector3)(size * 0.5f);
+        Vector3 halfSize = size * 0.5f;
         
         // Calculate corners
         Vector3[] corners = new Vector3[4];
