@@ -410,7 +410,7 @@ public class HitReaction : MonoBehaviour
             
             if (movement != null)
             {
-                // Manually flip sprite.transform.localScale.x based on movement.FaceDirection
+                // Manually flip sprite.transform.localScale.x based on movement.facingDirection
                 Vector3 spriteScale = spriteRenderer.transform.localScale;
                 spriteScale.x = -movement.facingDirection;
                 spriteRenderer.transform.localScale = spriteScale;
@@ -887,8 +887,8 @@ public class HitReaction : MonoBehaviour
             if (rb != null)
                 rb.bodyType = RigidbodyType2D.Dynamic;
 
-            MonoBehaviour[] allScriptsRespawn2 = FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None);
-            foreach (MonoBehaviour script in allScriptsRespawn2)
+            MonoBehaviour[] allScriptsRespawn = FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None);
+            foreach (MonoBehaviour script in allScriptsRespawn)
             {
                 if (script != null && script.gameObject == gameObject && script != this)
                 {
