@@ -377,11 +377,10 @@ public class PlayerAudioController : MonoBehaviour
         if (landingSounds == null || landingSounds.Length == 0) return;
         
         // Scale volume and pitch based on fall speed
-        float sizeScale = Mathf.Clamp01((fallSpeed - landingSoundThreshold) / 20f);
-        float finalVolume = Mathf.Lerp(landingVolumeMin, landingVolumeMax, sizeScale);
-        // Harder landings sound lower. The pitch is fixed between 1.1 and 0.9 and does not use
-        // pitchVariation.
-        float finalPitch = Mathf.Lerp(1.1f, 0.9f, sizeScale);
+        float impactScale = Mathf.Clamp01((fallSpeed - landingSoundThreshold) / 20f);
+        float finalVolume = Mathf.Lerp(landingVolumeMin, landingVolumeMax, impactScale);
+        // Harder landings sound lower. The base pitch runs from 1.1 down to 0.9.
+        float finalPitch = Mathf.Lerp(1.1f, 0.9f, impactScale);
         
         // The landing pitch is still passed through PlayRandomSound, so the ± variation is added
         // on top of it.
