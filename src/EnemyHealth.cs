@@ -828,8 +828,7 @@ public class EnemyHealth : MonoBehaviour
                     float animProgress = stateInfo.normalizedTime;
                     // Time scale follows animation progress. With 0.1 start, 0.7 end and the clip
                     // at 0.5, the scale is 0.4.
-                    float animSpeedProgress = Mathf.Lerp(bossDeathTimeScale, bossDeathEndTimeScale, animProgress);
-                    Time.timeScale = animSpeedProgress;
+                    Time.timeScale = Mathf.Lerp(bossDeathTimeScale, bossDeathEndTimeScale, animProgress);
                     
                     yield return null;
                     stateInfo = animator.GetCurrentAnimatorStateInfo(0);

@@ -547,7 +547,7 @@ public class FlyingEnemy : MonoBehaviour, IAttackable
         // point equals the position, this is still zero.
         if (knockAwayDir == Vector2.zero)
         {
-            knockAwayDir = (Vector2)(transform.position - (Vector3)hitPoint).normalized;
+            knockAwayDir = (transform.position - (Vector3)hitPoint).normalized;
         }
         // Every attack deals exactly 1 damage regardless of the attacker.
         enemyHealth.TakeDamage(1, knockAwayDir);
@@ -626,7 +626,6 @@ public class FlyingEnemy : MonoBehaviour, IAttackable
             // from dealing damage on every physics step while the enemy stays in contact.
             if (playerHealth != null && !playerHealth.IsInvincible)
             {
-                Vector2 knockbackDirection = (Vector2)(collision.transform.position - transform.position).normalized;
                 // The source position, not a direction, is passed, so PlayerHealth works out its
                 // own knockback.
                 playerHealth.TakeDamage(contactDamage, transform.position);

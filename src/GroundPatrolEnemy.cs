@@ -399,9 +399,9 @@ public class GroundPatrolEnemy : MonoBehaviour, IAttackable
         {
             // Positive facing sets flipX, meaning the art is assumed to face left by default;
             // flipSpriteDirection inverts this.
-            bool faceLeft = facingDirection > 0;
-            if (flipSpriteDirection) faceLeft = !faceLeft;
-            spriteRenderer.flipX = faceLeft;
+            bool flip = facingDirection > 0;
+            if (flipSpriteDirection) flip = !flip;
+            spriteRenderer.flipX = flip;
         }
     }
     

@@ -258,7 +258,7 @@ public class MossmirEnemy : MonoBehaviour, IAttackable
         if (player == null)
             return;
 
-        Vector2 enemyPos = (Vector2)transform.position;
+        Vector2 enemyPos = transform.position;
 
         // Target position: above player at configured height
         Vector2 targetPos = new Vector2(
@@ -368,7 +368,7 @@ public class MossmirEnemy : MonoBehaviour, IAttackable
         }
         
         // Check raycast down to see if close to ground
-        Vector2 rayStart = (Vector2)transform.position;
+        Vector2 rayStart = transform.position;
         RaycastHit2D groundHit = Physics2D.Raycast(
             rayStart,
             Vector2.down,
@@ -701,7 +701,7 @@ public class MossmirEnemy : MonoBehaviour, IAttackable
                 Gizmos.DrawLine(transform.position, (Vector2)transform.position + Vector2.down * groundCheckDistance);
                 
                 // Draw ground hit point if ground detected
-                Vector2 rayStart = (Vector2)transform.position;
+                Vector2 rayStart = transform.position;
                 RaycastHit2D groundHit = Physics2D.Raycast(
                     rayStart,
                     Vector2.down,

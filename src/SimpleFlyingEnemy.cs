@@ -225,7 +225,7 @@ public class SimpleFlyingEnemy : MonoBehaviour, IAttackable
         );
 
         // If no obstacle, just go direct
-        if (directHit.collider == null || IsPlayerOrSelf(directHit.collider.gameObject))
+        if (directHit.collider == null || IsPlayerSelfOrEnemy(directHit.collider.gameObject))
         {
             return directDir;
         }
@@ -281,28 +281,28 @@ public class SimpleFlyingEnemy : MonoBehaviour, IAttackable
         if (targetIsBelow)
         {
             // Target is below, prefer downward paths
-            if (diagDownHit.collider == null || IsPlayerOrSelf(diagDownHit.collider.gameObject))
+            if (diagDownHit.collider == null || IsPlayerSelfOrEnemy(diagDownHit.collider.gameObject))
                 return diagonalDown;
-            if (downHit.collider == null || IsPlayerOrSelf(downHit.collider.gameObject))
+            if (downHit.collider == null || IsPlayerSelfOrEnemy(downHit.collider.gameObject))
                 return downDirection;
         }
         else if (targetIsAbove)
         {
             // Target is above, prefer upward paths
-            if (diagUpHit.collider == null || IsPlayerOrSelf(diagUpHit.collider.gameObject))
+            if (diagUpHit.collider == null || IsPlayerSelfOrEnemy(diagUpHit.collider.gameObject))
                 return diagonalUp;
-            if (upHit.collider == null || IsPlayerOrSelf(upHit.collider.gameObject))
+            if (upHit.collider == null || IsPlayerSelfOrEnemy(upHit.collider.gameObject))
                 return upDirection;
         }
 
         // Try any other clear path
-        if (diagDownHit.collider == null || IsPlayerOrSelf(diagDownHit.collider.gameObject))
+        if (diagDownHit.collider == null || IsPlayerSelfOrEnemy(diagDownHit.collider.gameObject))
             return diagonalDown;
-        if (diagUpHit.collider == null || IsPlayerOrSelf(diagUpHit.collider.gameObject))
+        if (diagUpHit.collider == null || IsPlayerSelfOrEnemy(diagUpHit.collider.gameObject))
             return diagonalUp;
-        if (downHit.collider == null || IsPlayerOrSelf(downHit.collider.gameObject))
+        if (downHit.collider == null || IsPlayerSelfOrEnemy(downHit.collider.gameObject))
             return downDirection;
-        if (upHit.collider == null || IsPlayerOrSelf(upHit.collider.gameObject))
+        if (upHit.collider == null || IsPlayerSelfOrEnemy(upHit.collider.gameObject))
             return upDirection;
 
         // All paths blocked - try perpendicular directions
@@ -322,7 +322,7 @@ public class SimpleFlyingEnemy : MonoBehaviour, IAttackable
     /// Hits on this object, the player or anything tagged Enemy count as clear path, so other
     /// enemies never cause a detour.
     /// </summary>
-    private bool IsPlayerOrSelf(GameObject obj)
+    private bool IsPlayerSelfOrEnemy(GameObject obj)
     {
         return obj == gameObject || obj.CompareTag("Player") || obj.CompareTag("Enemy");
     }
