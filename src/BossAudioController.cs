@@ -754,8 +754,6 @@ public class BossAudioController : MonoBehaviour
         if (deathDecaySound == null || deathDecayAudioSource == null)
             return;
 
-        float duration = deathDecayDuration;
-        
         // Use a MonoBehaviour coroutine runner instead of StartCoroutine
         // since the script might be destroyed
         GameObject decaySource = deathDecayAudioSource.gameObject;
@@ -770,7 +768,7 @@ public class BossAudioController : MonoBehaviour
         }
         
         // DelayedDeathDecay has already waited the delay, so the runner starts at once.
-        runner.StartDecaySound(deathDecayAudioSource, deathDecaySound, 0f, duration, deathDecayVolume, deathDecayPitch);
+        runner.StartDecaySound(deathDecayAudioSource, deathDecaySound, 0f, deathDecayDuration, deathDecayVolume, deathDecayPitch);
     }
 
     IEnumerator PlayDeathDecayDelayed(float delay, float duration)

@@ -452,9 +452,9 @@ public class BossEnemyNew : MonoBehaviour, IAttackable
         Vector2 hitboxCenter = (Vector2)transform.position + 
                                new Vector2(clubHitboxOffset.x * facingDirection, clubHitboxOffset.y);
         
-        Collider2D[] hitPlayers = Physics2D.OverlapBoxAll(hitboxCenter, clubHitboxSize, 0f);
+        Collider2D[] hitTargets = Physics2D.OverlapBoxAll(hitboxCenter, clubHitboxSize, 0f);
         
-        foreach (Collider2D hit in hitPlayers)
+        foreach (Collider2D hit in hitTargets)
         {
             if (hit.CompareTag("Player"))
             {

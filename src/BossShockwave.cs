@@ -117,7 +117,7 @@ public class BossShockwave : MonoBehaviour
         Transform colliderTransform = collider.transform;
         // TransformPoint applies the collider's scale and rotation to its offset, so the drawn box
         // follows a flipped or animated hitbox child.
-        Vector2 offset = (Vector2)(colliderTransform.TransformPoint(collider.offset) - colliderTransform.position);
+        Vector2 offset = colliderTransform.TransformPoint(collider.offset) - colliderTransform.position;
         Vector2 worldCenter = (Vector2)colliderTransform.position + offset;
         Vector2 size = new Vector2(
             collider.size.x * Mathf.Abs(colliderTransform.lossyScale.x),
