@@ -179,8 +179,7 @@ public class BushEnemyAudioController : EnemyAudioController
     private bool wasChasing;
     private int lastHealth;
     /// <summary>
-    /// Starting at -1 lets the first hit play even at Time.time 0, because 0 &gt;= -1 + 0.15 is
-    /// false only before 0.15 s... so a hit in the first 0.15 s of play is skipped.
+    /// Starting at -1 lets the first hit play even at Time.time 0, because 0 &gt;= -1 + 0.15.
     /// </summary>
     private float lastHitSoundTime = -1f;
     /// <summary>
@@ -664,9 +663,8 @@ public class BushEnemyAudioController : EnemyAudioController
         
         // Use shared delay from VFX so visual cue and decay start together.
         float syncedDelay = deathEffect != null ? deathEffect.orangeDeathAnimationDelay : deathDecayDelay;
-        float duration = deathDecayDuration;
         
-        StartCoroutine(PlayDeathDecayDelayed(syncedDelay, duration));
+        StartCoroutine(PlayDeathDecayDelayed(syncedDelay, deathDecayDuration));
     }
     
     /// <summary>

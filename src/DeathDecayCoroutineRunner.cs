@@ -3,8 +3,8 @@ using UnityEngine.Audio;
 using System.Collections;
 
 /// <summary>
-/// Simple MonoBehaviour to run the death decay coroutine for PlayerHealth.
-/// Attach this to the same GameObject as PlayerHealth or ensure it is in the scene.
+/// Simple MonoBehaviour to run the death decay coroutine for BossAudioController.
+/// BossAudioController adds it to the decay sound's own GameObject.
 /// </summary>
 public class DeathDecayCoroutineRunner : MonoBehaviour
 {

@@ -577,9 +577,8 @@ public class FlyingEnemyAudioController : EnemyAudioController
         
         // Sync with orange phase duration if available
         float delay = deathEffect != null ? deathEffect.orangeDeathAnimationDelay : deathDecayDelay;
-        float duration = deathDecayDuration;
         
-        StartCoroutine(PlayDeathDecayDelayed(delay, duration));
+        StartCoroutine(PlayDeathDecayDelayed(delay, deathDecayDuration));
     }
 
     IEnumerator PlayDeathDecayDelayed(float delay, float duration)
