@@ -108,7 +108,7 @@ public class BossTests
     static BossShockwave[] Shockwaves() => UnityEngine.Object.FindObjectsByType<BossShockwave>(FindObjectsSortMode.None);
 
     [Fact]
-    public void J15_BossEnemyNew_WakesFightsThroughItsClipEventsDiesAndOpensTheDoor()
+    public void BossEnemyNew_WakesFightsThroughItsClipEventsDiesAndOpensTheDoor()
     {
         var boss = Arena(newBoss: true);
         var ai = boss.GetComponent<BossEnemyNew>();
@@ -179,7 +179,7 @@ public class BossTests
     }
 
     [Fact]
-    public void J15_StoppedMusicStaysStopped_OneShotsKeepTheirPitch_DeathWithoutDeathClipsOrAnimationWaitEndsWhole()
+    public void StoppedMusicStaysStopped_OneShotsKeepTheirPitch_DeathWithoutDeathClipsOrAnimationWaitEndsWhole()
     {
         var boss = Arena(newBoss: true);   // asleep: the player stays 12 units away
         var audio = boss.GetComponent<BossAudioController>();
@@ -208,7 +208,7 @@ public class BossTests
     }
 
     [Fact]
-    public void J16_BossEnemy_ActivatesHopsBackWithShockwavesWalksJumpSlamsClubsAndHurtsOnContact()
+    public void BossEnemy_ActivatesHopsBackWithShockwavesWalksJumpSlamsClubsAndHurtsOnContact()
     {
         var boss = Arena(newBoss: false).transform;
         var anim = boss.GetComponentInChildren<Animator>();

@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Xunit.Abstractions;
 
-// Camera jobs J25-J29: Camera.main is placed by the stand-in's CinemachineCamera (Follow + composer offset).
+// Camera jobs: Camera.main is placed by the stand-in's CinemachineCamera (Follow + composer offset).
 public class CameraTests
 {
     readonly ITestOutputHelper output;
@@ -36,7 +36,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void J25_ZonesLockOrClampTheCameraByPriorityAndLeavingFreesIt()
+    public void ZonesLockOrClampTheCameraByPriorityAndLeavingFreesIt()
     {
         GameObject player = Load(() =>
         {
@@ -57,7 +57,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void J25_ZonesAlsoSteerTheViewOfAPlayerThatAppearsAfterTheManagerStarted()
+    public void ZonesAlsoSteerTheViewOfAPlayerThatAppearsAfterTheManagerStarted()
     {
         GameObject player = null;
         Load(() =>
@@ -72,7 +72,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void J26_HoldingUpOrDownShiftsTheViewAfterItsDelayAndLedgesLookDown()
+    public void HoldingUpOrDownShiftsTheViewAfterItsDelayAndLedgesLookDown()
     {
         GameObject player = Load(() =>
         {
@@ -113,7 +113,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void J27_TraumaHitsAndDeathShakeTheViewAndItSettles()
+    public void TraumaHitsAndDeathShakeTheViewAndItSettles()
     {
         UnityEngine.Random.InitState(7);
         GameObject player = Load(() => { });
@@ -127,7 +127,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void J28_FollowerPointsTheCameraAtPlayerManagersPlayerAlsoAfterASceneLoad()
+    public void FollowerPointsTheCameraAtPlayerManagersPlayerAlsoAfterASceneLoad()
     {
         GameObject first = Load(() =>
         {
@@ -147,7 +147,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void J29_ParallaxLayersMoveByTheirFactorAndLoopingLayersWrap()
+    public void ParallaxLayersMoveByTheirFactorAndLoopingLayersWrap()
     {
         GameObject player = Load(() =>
         {

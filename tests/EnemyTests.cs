@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-// Enemy jobs J8–J14: the level as the example builds it, enemies added as a scene would hold them.
+// Enemy jobs: the level as the example builds it, enemies added as a scene would hold them.
 public class EnemyTests
 {
     const float Frame = 1f / 60f;

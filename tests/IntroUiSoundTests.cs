@@ -12,7 +12,7 @@ using UnityEngine.Timeline;
 using UnityEngine.UI;
 using Xunit;
 
-// J30–J35: intro, menu, prompts, dropdown sample, ambient sound and visuals.
+// Intro, menu, prompts, dropdown sample, ambient sound and visuals.
 public class IntroUiSoundTests
 {
     const float Frame = 1f / 60f;
@@ -82,7 +82,7 @@ public class IntroUiSoundTests
     }
 
     [Fact]
-    public void J30_IntroMutesFadesPlaysTimelineHealsThenReturnsControls_AndIsSkippedOnTheNextVisit()
+    public void IntroMutesFadesPlaysTimelineHealsThenReturnsControls_AndIsSkippedOnTheNextVisit()
     {
         IntroSequence.ResetForNewGame();
         IntroAudioMuter.ResetForNewGame();
@@ -144,7 +144,7 @@ public class IntroUiSoundTests
     }
 
     [Fact]
-    public void J30_WithoutAHealPromptQStillHealsAndControlsReturn()
+    public void WithoutAHealPromptQStillHealsAndControlsReturn()
     {
         IntroSequence.ResetForNewGame();
         IntroAudioMuter.ResetForNewGame();
@@ -158,7 +158,7 @@ public class IntroUiSoundTests
     }
 
     [Fact]
-    public void J31_MenuButtonHoverSelectsDeselectsAndFlashes_EmbersAndCursorAreSetUp()
+    public void MenuButtonHoverSelectsDeselectsAndFlashes_EmbersAndCursorAreSetUp()
     {
         MenuButton play = null, quit = null;
         CustomCursor cursor = null;
@@ -229,7 +229,7 @@ public class IntroUiSoundTests
     }
 
     [Fact]
-    public void J32_PromptsFadeInNearThePlayerAndOutAway_AndTheirCanvasesAreCleanedUp()
+    public void PromptsFadeInNearThePlayerAndOutAway_AndTheirCanvasesAreCleanedUp()
     {
         Canvas leverCanvas = null, lever2Canvas = null, signCanvas = null, postCanvas = null;
         GameObject lever = null, lever2 = null, post = null;
@@ -292,7 +292,7 @@ public class IntroUiSoundTests
     }
 
     [Fact]
-    public void J33_DropdownSampleWritesBothValuesOrTheErrorText()
+    public void DropdownSampleWritesBothValuesOrTheErrorText()
     {
         TextMeshProUGUI text = null;
         TMP_Dropdown plain = null, withPlaceholder = null;
@@ -325,7 +325,7 @@ public class IntroUiSoundTests
     }
 
     [Fact]
-    public void J34_AmbientLoopsAndOneShotsPlay_AndDiagnosticsLogThePlayersSources()
+    public void AmbientLoopsAndOneShotsPlay_AndDiagnosticsLogThePlayersSources()
     {
         UnityEngine.Random.InitState(7);
         Level.Load(() =>
@@ -378,7 +378,7 @@ public class IntroUiSoundTests
     }
 
     [Fact]
-    public void J35_GodRayBuildsAndFlickers_SunSetsItsDirection_BlurTintsTheBlade()
+    public void GodRayBuildsAndFlickers_SunSetsItsDirection_BlurTintsTheBlade()
     {
         GameObject sun = null, blade = null;
         LoadPlain(() =>

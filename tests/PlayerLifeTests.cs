@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// J4 die and respawn, J5 heal, J6 HUD, J7 ability pickup: the example's level, keys held as the player would.
+// Die and respawn, heal, HUD, ability pickup: the example's level, keys held as the player would.
 public class PlayerLifeTests
 {
     const float Frame = 1f / 60f;

@@ -20,7 +20,7 @@ public class PlayerTests
 
     static int Played(string clip) => AudioSource.Played.Count(p => p.Clip == clip);
 
-    // J1: walk, jump and land; wall jump and dash stay locked until AbilityManager unlocks them.
+    // Walk, jump and land; wall jump and dash stay locked until AbilityManager unlocks them.
     [Fact]
     public void MoveWalksJumpsLandsAndWallJumpsAndDashesOnceUnlocked()
     {
@@ -108,7 +108,7 @@ public class PlayerTests
         Assert.Equal(-movement.wallSlideSpeed, Slowest(0.5f), 2);
     }
 
-    // J2: side, up and down attacks; hits reach IAttackable/EnemyHealth, gain soul, pogo and push back.
+    // Side, up and down attacks; hits reach IAttackable/EnemyHealth, gain soul, pogo and push back.
     [Fact]
     public void AttackHitsTheEnemyGainsSoulPogosAndPushesBack()
     {
@@ -183,7 +183,7 @@ public class PlayerTests
         Assert.Equal(2, enemy.GetComponent<EnemyHealth>().currentHealth);
     }
 
-    // J3: damage lowers health; HitReaction freezes, flashes, knocks back, shakes the camera and
+    // Damage lowers health; HitReaction freezes, flashes, knocks back, shakes the camera and
     // makes the player invincible (blinking) until it ends.
     [Fact]
     public void HurtFreezesFlashesKnocksBackAndProtectsUntilInvincibilityEnds()

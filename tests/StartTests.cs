@@ -6,7 +6,7 @@ using Xunit;
 
 public class StartTests
 {
-    // J0: the example's own input file, fed to the host, plays the level to the end.
+    // The example's own input file, fed to the host, plays the level to the end.
     [Fact]
     public void ExampleInputRunsToTheEndWithAHealthChangeAndACheckpoint()
     {

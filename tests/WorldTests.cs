@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// World jobs J17, J18, J19 and J23, in the example's level with the example's player.
+// World jobs (doors, lever, vine door, key, checkpoint), in the example's level with the example's player.
 public class WorldTests
 {
     const float Frame = 1f / 60f;
@@ -30,7 +30,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J17_SwordHitLeverOpensDoorOnceAndDoorStaysOpen()
+    public void SwordHitLeverOpensDoorOnceAndDoorStaysOpen()
     {
         AttackableLever lever = null;
         AnimatedDoor door = null;
@@ -71,7 +71,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J17_BossDoorForgetsBeingOpen()
+    public void BossDoorForgetsBeingOpen()
     {
         AnimatedDoor door = null;
         Level.Load(() =>
@@ -88,7 +88,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J18_VineDoorFlashesShakesShedsAndBreaksOnLastHit()
+    public void VineDoorFlashesShakesShedsAndBreaksOnLastHit()
     {
         DestructibleVineDoor vine = null;
         Material flash = new Material(Shader.Find("WhiteFlash"));
@@ -129,7 +129,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J18_BrokenVineDoorStandsAgainInANewSession()
+    public void BrokenVineDoorStandsAgainInANewSession()
     {
         DestructibleVineDoor vine = null;
         System.Action extra = () =>
@@ -151,7 +151,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J19_KeyOpensOneDoorAndIsSpent()
+    public void KeyOpensOneDoorAndIsSpent()
     {
         KeyDoorSystem keys = null;
         GameObject door = null, key = null;
@@ -182,7 +182,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J23_RestingAtCheckpointSavesHealsAndNotifiesOnce()
+    public void RestingAtCheckpointSavesHealsAndNotifiesOnce()
     {
         GameObject promptObj = null;
         Level.Load(() =>

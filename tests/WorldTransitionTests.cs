@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 using Xunit;
 
-// J20-J22 (collapsing bridges and floors) and J24 (spawn points and door transitions).
+// Collapsing bridges and floors, spawn points and door transitions.
 public class WorldTransitionTests
 {
     static readonly Key[] Right = { Key.D };
