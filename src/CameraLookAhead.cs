@@ -127,7 +127,7 @@ public class CameraLookAhead : MonoBehaviour
         {
             // One side has edge! Now determine WHICH direction to look
             // Look toward the side WITH edge (opposite of ground)
-            Vector2 checkOrigin = (Vector2)player.position;
+            Vector2 checkOrigin = player.position;
             
             if (hasLeftEdge && !hasRightEdge)
             {
@@ -194,7 +194,7 @@ public class CameraLookAhead : MonoBehaviour
         );
         
         Gizmos.color = groundBelow ? Color.green : Color.red;
-        Gizmos.DrawLine(player.position, (Vector3)((Vector2)player.position + Vector2.down * 2f));
+        Gizmos.DrawLine(player.position, (Vector2)player.position + Vector2.down * 2f);
         
         // Draw edge check lines (from player center, matching detection logic)
         Vector2 checkOriginFromCenter = (Vector2)player.position + Vector2.up * 0.5f;
@@ -219,7 +219,7 @@ public class CameraLookAhead : MonoBehaviour
         if (groundBelow)
         {
             // Determine which direction would be checked
-            Vector2 actualCheckOrigin = (Vector2)player.position;
+            Vector2 actualCheckOrigin = player.position;
             if (checkLeftEdge && !checkRightEdge)
             {
                 actualCheckOrigin = leftOrigin;

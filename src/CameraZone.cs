@@ -135,7 +135,7 @@ public class CameraZone : MonoBehaviour
         {
             // Size is drawn unscaled and unrotated, so the gizmo matches the trigger only for an
             // unscaled, unrotated transform.
-            Gizmos.DrawCube(transform.position + (Vector3)boxCollider.offset, (Vector3)boxCollider.size);
+            Gizmos.DrawCube(transform.position + (Vector3)boxCollider.offset, boxCollider.size);
         }
         else
         {
@@ -143,7 +143,7 @@ public class CameraZone : MonoBehaviour
             BoxCollider2D collider = GetComponent<BoxCollider2D>();
             if (collider != null)
             {
-                Gizmos.DrawCube(transform.position + (Vector3)collider.offset, (Vector3)collider.size);
+                Gizmos.DrawCube(transform.position + (Vector3)collider.offset, collider.size);
             }
         }
         

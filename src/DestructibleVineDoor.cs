@@ -214,7 +214,7 @@ public class DestructibleVineDoor : MonoBehaviour
         if (hitVFXPrefab != null)
         {
             Vector3 spawnPosition = hitPosition + vfxOffset;
-            GameObject vfxInstance = Instantiate(hitVFXPrefab, spawnPosition, Quaternion.identity);
+            Instantiate(hitVFXPrefab, spawnPosition, Quaternion.identity);
         }
 
         // Spawn vine fragments at hit position

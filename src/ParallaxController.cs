@@ -61,7 +61,7 @@ public class ParallaxController : MonoBehaviour
             
             // Calculate parallax strength based on layer depth
             // Assuming layers are ordered from back to front
-            float strength = (float)i / (float)Mathf.Max(1, childCount - 1);
+            float strength = (float)i / Mathf.Max(1, childCount - 1);
             // Strength rises linearly from 0 for the first child to 0.8 for the last; with 4
             // children, the third (i = 2) gets 2/3 × 0.8 ≈ 0.53. Max(1, …) keeps a single child
             // from dividing by zero, so it gets 0.
