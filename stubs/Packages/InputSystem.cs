@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (not the engine): Input System keyboard, controls, actions, callback contexts and PlayerInput.
 using System;
 using System.Collections.Generic;
+using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
 {
@@ -15,7 +16,10 @@ namespace UnityEngine.InputSystem
     }
 
     public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
+}
 
+namespace UnityEngine.InputSystem.Controls
+{
     public partial class ButtonControl
     {
         internal bool held;
@@ -28,7 +32,10 @@ namespace UnityEngine.InputSystem
     {
         internal KeyControl() { }
     }
+}
 
+namespace UnityEngine.InputSystem
+{
     public partial class Keyboard
     {
         public static Keyboard current { get; } = new Keyboard();
