@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (not the engine): Input System keyboard, controls, actions, callback contexts and PlayerInput.
 using System;
 using System.Collections.Generic;
-using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
 {
@@ -16,10 +15,7 @@ namespace UnityEngine.InputSystem
     }
 
     public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
-}
 
-namespace UnityEngine.InputSystem.Controls
-{
     public partial class ButtonControl
     {
         internal bool held;
@@ -32,10 +28,7 @@ namespace UnityEngine.InputSystem.Controls
     {
         internal KeyControl() { }
     }
-}
 
-namespace UnityEngine.InputSystem
-{
     public partial class Keyboard
     {
         public static Keyboard current { get; } = new Keyboard();

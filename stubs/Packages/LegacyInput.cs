@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (not the engine): legacy Input and KeyCode, reading the Input System key state.
 using System;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine
 {
